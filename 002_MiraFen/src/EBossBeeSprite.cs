@@ -1,0 +1,16 @@
+namespace MiraFen
+{
+/// <summary>
+/// Count is the number of sprite parts and must stay last.
+/// </summary>
+public enum EBossBeeSprite
+{
+		Body,
+		Tail,
+		Wing,
+		EyesClosed,
+		EyesOpen,
+		EyesPupils,
+		Count
+}
+}

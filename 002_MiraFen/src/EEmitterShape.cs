@@ -1,0 +1,10 @@
+namespace MiraFen
+{
+    /// <summary>
+    /// Shapes a particle emitter can use.
+    /// </summary>
+    public enum EEmitterShape
+    {
+        Circle
+    }
+}

@@ -1,0 +1,11 @@
+namespace MiraFen {
+    
+    /// <summary>
+    /// Count is the number of sprite parts and must stay last.
+    /// </summary>
+    public enum EGhostSprite
+    {
+        Body,
+        Count
+    }
+}

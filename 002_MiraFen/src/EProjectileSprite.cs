@@ -1,0 +1,12 @@
+namespace MiraFen
+{
+	/// <summary>
+	/// Count is the number of sprite parts and must stay last.
+	/// </summary>
+	public enum EProjectileSprite
+	{
+		PeaShooter,
+		BirdEgg,
+		Count
+	}
+}
