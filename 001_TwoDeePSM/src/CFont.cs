@@ -398,6 +398,79 @@ namespace TwoDeePSM
 			RenderStringEx(ref pRenderer, ref pTransform, strbString, null, fX, fY, fSize, eAlign, ref vCol, ref vShadow, fDepth);
 		}
 
+		/// <summary>
+		/// Draws sb if given, else s. Each page is one batch per layer; a two pass outlined font
+		/// first draws layer 1 in vShadow, nudged down and right. fDepth orders batches only, and
+		/// float.MaxValue means no explicit depth (0). Glyphs lie at z 0 either way.
+		/// </summary>
+		public void RenderStringEx(ref CRenderBuffer pRenderer, ref CXForm2D pXForm, NTStringBuilder strb, string sz, float fX, float fY, float fSize, int eAlign, ref SVector vCol, ref SVector vShadow, float fDepth)
+		{
+			float fScale = fSize / m_fHeight;
+			float fLen;
+			if (strb != null)
+			{
+				SplitStringForRender(strb);
+				fLen = GetStringLength(strb, fSize);
+			}
+			else
+			{
+				SplitStringForRender(sz);
+				fLen = GetStringLength(sz, fSize);
+			}
+
+			if ((eAlign & (int)ETextAlign.Centre) != 0) fX -= fLen * 0.5f;
+			else if ((eAlign & (int)ETextAlign.Right) != 0) fX -= fLen;
+			if ((eAlign & (int)ETextAlign.Middle) != 0) fY -= fSize * 0.5f;
+			else if ((eAlign & (int)ETextAlign.Bottom) != 0) fY -= fSize;
+
+			if (fDepth == float.MaxValue) fDepth = 0.0f;
+			CMaterial[,] aMaterials = m_bStenciled ? m_aStencilMaterials : m_aMaterials;
+
+			for (int iLayer = m_bTwoPassOutlined ? 1 : 0; iLayer >= 0; --iLayer)
+			{
+				uint uCol = (iLayer == 1) ? vShadow.ToARGB() : vCol.ToARGB();
+				float fOfs = (iLayer == 1) ? fSize * 0.05f : 0.0f;
+
+				for (int iPage = 0; iPage < m_iNumPages; ++iPage)
+				{
+					List<SFontRenderChar> list = renderLists[iPage];
+					if (list.Count == 0 || pRenderer.BeginBatch(aMaterials[iLayer, iPage], EPrimitiveType.QuadList, fDepth, list.Count * 6) == -1)
+					{
+						continue;
+					}
+					foreach (SFontRenderChar rc in list)
+					{
+						SFontChar ch = m_aChars[(uint)rc.c].bExists ? m_aChars[(uint)rc.c] : m_aChars[(uint)' '];
+						float fX0 = fOfs + ((strb != null) ? GetPosition(fX, strb, fScale, rc.index) : GetPosition(fX, sz, fScale, rc.index)) + ch.fXOfs * fScale;
+						float fY0 = fOfs + fY + ch.fYOfs * fScale;
+						float fX1 = fX0 + ch.fWidth * fScale;
+						float fY1 = fY0 + ch.fHeight * fScale;
+						// Corners 0,1,3 then 0,3,2 as the engine's quad lists: top-left, top-right,
+						// bottom-right, top-left, bottom-right, bottom-left.
+						RenderVertex(pRenderer, pXForm, fX0, fY0, ch.afU[0], ch.afV[0], uCol);
+						RenderVertex(pRenderer, pXForm, fX1, fY0, ch.afU[1], ch.afV[0], uCol);
+						RenderVertex(pRenderer, pXForm, fX1, fY1, ch.afU[1], ch.afV[1], uCol);
+						RenderVertex(pRenderer, pXForm, fX0, fY0, ch.afU[0], ch.afV[0], uCol);
+						RenderVertex(pRenderer, pXForm, fX1, fY1, ch.afU[1], ch.afV[1], uCol);
+						RenderVertex(pRenderer, pXForm, fX0, fY1, ch.afU[0], ch.afV[1], uCol);
+					}
+					pRenderer.EndBatch();
+				}
+			}
+		}
+
+		private static void RenderVertex(CRenderBuffer pRenderer, CXForm2D pXForm, float fX, float fY, float fU, float fV, uint uCol)
+		{
+			if (pXForm != null)
+			{
+				pRenderer.SetVertexTransformed(ref pXForm.m_mtxWorld, fX, fY, 0.0f, fU, fV, uCol);
+			}
+			else
+			{
+				pRenderer.SetVertex(fX, fY, 0.0f, fU, fV, uCol);
+			}
+		}
+
 		public float GetKerning(char c0, char c1)
 		{
 			SFontChar pChar = m_aChars[(int)c0];

@@ -43,10 +43,10 @@ namespace TwoDeePSM
 			int iTouch;
 			// Create Arrays
 			s_aTouches = new STouch[MAX_TOUCHES];
-			// Both key arrays are sized by EKEYS_COUNT, so each EKeys value below it indexes them
+			// Both key arrays are sized by EKeys.Max, so each EKeys value below it indexes them
 			// directly.
-			s_aKeyDown = new bool[(int) EKeys.EKEYS_COUNT];
-			s_aKeyPressed = new bool[(int) EKeys.EKEYS_COUNT];
+			s_aKeyDown = new bool[(int) EKeys.Max];
+			s_aKeyPressed = new bool[(int) EKeys.Max];
 			
 			// Initialize Touches
 			for (iTouch = 0; iTouch < MAX_TOUCHES; ++iTouch)
@@ -69,7 +69,7 @@ namespace TwoDeePSM
 			}
 			
 			// Initialize Keys
-			for (iTouch = 0; iTouch < (int) EKeys.EKEYS_COUNT; ++iTouch)
+			for (iTouch = 0; iTouch < (int) EKeys.Max; ++iTouch)
 			{
 				s_aKeyDown[iTouch] = false;
 				s_aKeyPressed[iTouch] = false;
@@ -129,7 +129,7 @@ namespace TwoDeePSM
 			
 			GamePadData padPadData = GamePad.GetData(0);
 			
-			for (iKey = 0; iKey < (int) EKeys.EKEYS_COUNT; ++iKey)
+			for (iKey = 0; iKey < (int) EKeys.Max; ++iKey)
 			{
 				// Last frame's state must be copied before the pad is read again, or the pressed
 				// edge below could never be seen.
@@ -137,22 +137,22 @@ namespace TwoDeePSM
 			}
 			
 			// The d-pad and the left stick both drive the direction keys, so either one moves.
-			s_aKeyDown[(int) EKeys.EKEYS_LEFT] = (IsButtonDown(padPadData, GamePadButtons.Left) || IsThumbStickDir(padPadData, ThumbStickDir.LeftLeft));
-			s_aKeyDown[(int) EKeys.EKEYS_RIGHT] = (IsButtonDown(padPadData, GamePadButtons.Right) || IsThumbStickDir(padPadData, ThumbStickDir.LeftRight));
-			s_aKeyDown[(int) EKeys.EKEYS_UP] = (IsButtonDown(padPadData, GamePadButtons.Up) || IsThumbStickDir(padPadData, ThumbStickDir.LeftUp));
-			s_aKeyDown[(int) EKeys.EKEYS_DOWN] = (IsButtonDown(padPadData, GamePadButtons.Down) || IsThumbStickDir(padPadData, ThumbStickDir.LeftDown));
+			s_aKeyDown[(int) EKeys.Left] = (IsButtonDown(padPadData, GamePadButtons.Left) || IsThumbStickDir(padPadData, ThumbStickDir.LeftLeft));
+			s_aKeyDown[(int) EKeys.Right] = (IsButtonDown(padPadData, GamePadButtons.Right) || IsThumbStickDir(padPadData, ThumbStickDir.LeftRight));
+			s_aKeyDown[(int) EKeys.Up] = (IsButtonDown(padPadData, GamePadButtons.Up) || IsThumbStickDir(padPadData, ThumbStickDir.LeftUp));
+			s_aKeyDown[(int) EKeys.Down] = (IsButtonDown(padPadData, GamePadButtons.Down) || IsThumbStickDir(padPadData, ThumbStickDir.LeftDown));
 			
-			s_aKeyDown[(int) EKeys.EKEYS_FIRE0] = IsButtonDown(padPadData, GamePadButtons.Enter);
-			// No button is mapped to FIRE1, so it never reads as down.
-			s_aKeyDown[(int) EKeys.EKEYS_FIRE1] = false;
-			s_aKeyDown[(int) EKeys.EKEYS_FIRE2] = IsButtonDown(padPadData, GamePadButtons.Back);
-			s_aKeyDown[(int) EKeys.EKEYS_FIRE3] = IsButtonDown(padPadData, GamePadButtons.Start);
-			s_aKeyDown[(int) EKeys.EKEYS_FIRE4] = IsButtonDown(padPadData, GamePadButtons.L);
-			s_aKeyDown[(int) EKeys.EKEYS_FIRE5] = IsButtonDown(padPadData, GamePadButtons.R);
+			s_aKeyDown[(int) EKeys.ActionA] = IsButtonDown(padPadData, GamePadButtons.Enter);
+			// No button is mapped to ActionB, so it never reads as down.
+			s_aKeyDown[(int) EKeys.ActionB] = false;
+			s_aKeyDown[(int) EKeys.ActionBack] = IsButtonDown(padPadData, GamePadButtons.Back);
+			s_aKeyDown[(int) EKeys.ActionPause] = IsButtonDown(padPadData, GamePadButtons.Start);
+			s_aKeyDown[(int) EKeys.ActionLBumper] = IsButtonDown(padPadData, GamePadButtons.L);
+			s_aKeyDown[(int) EKeys.ActionRBumper] = IsButtonDown(padPadData, GamePadButtons.R);
 			
 			s_bBackPressed = false;
 			
-			for (iKey = 0; iKey < (int) EKeys.EKEYS_COUNT; ++iKey)
+			for (iKey = 0; iKey < (int) EKeys.Max; ++iKey)
 			{
 				if (bFocus == true)
 				{
@@ -255,6 +255,6 @@ namespace TwoDeePSM
 		/// This array is built when the class loads, not in Initialize, so it keeps its size even
 		/// if Initialize runs again.
 		/// </summary>
-		private static bool[] s_aPrevDown = new bool[(int) EKeys.EKEYS_COUNT];
+		private static bool[] s_aPrevDown = new bool[(int) EKeys.Max];
 	}
 }

@@ -52,7 +52,7 @@ namespace TwoDeePSM
 			// With no resolver set, external DTDs and entities are not fetched while loading.
 			doc.XmlResolver = null;
 			
-			doc.Load(filename);
+			doc.Load(filename.Replace('\\', '/'));
 			if (doc.DocumentElement.Name == "XnaContent")
 			{
 				//Find data in xml

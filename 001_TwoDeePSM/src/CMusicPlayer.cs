@@ -50,7 +50,7 @@ namespace TwoDeePSM
 
             currentSong = m_bgmInstance;
             // gameHasControl only becomes true after the first poll in Update. Before then a new
-            // song is loaded but not played, and listeners are asked to take over.
+            // song is loaded and held until that poll starts it, and listeners are asked to take over.
             if ( gameHasControl )
             {
                 PlaySongSafe( );
@@ -113,6 +113,9 @@ namespace TwoDeePSM
             if (gameHasControlTimer >= PollDelay)
             {
                 gameHasControlTimer = 0;
+
+                // Starts a song that was requested before control arrived.
+                if ( !gameHasControl ) PlaySongSafe( );
 
                 // Once set, this flag is never cleared anywhere in this class.
                 gameHasControl = true;

@@ -297,12 +297,12 @@ namespace TwoDeePSM
         {
             SVector2D vUp = new SVector2D(0, -1);
             SVector2D vTarget = new SVector2D(0, 0);
-            SetCameraInternal(true, 90.0f * CMath.DEG2RAD, ref vUp, ref vTarget, 1.0f, fVirtualHeightLandscape, fVirtualHeightPortrait, true);
+            SetCameraInternal(true, CMath.DegToRad(90.0f), ref vUp, ref vTarget, 1.0f, fVirtualHeightLandscape, fVirtualHeightPortrait, true);
         }
 
         public static void SetTwoDeeCamera( SVector2D vTarget, SVector2D vUp, float fZoom, float fVirtualHeightLandscape=640f, float fVirtualHeightPortrait=800f )
         {
-            SetCameraInternal(false, 90.0f * CMath.DEG2RAD, ref vUp, ref vTarget, fZoom, fVirtualHeightLandscape, fVirtualHeightPortrait, false);
+            SetCameraInternal(false, CMath.DegToRad(90.0f), ref vUp, ref vTarget, fZoom, fVirtualHeightLandscape, fVirtualHeightPortrait, false);
         }
 
         /// <summary>

@@ -29,6 +29,10 @@ namespace TwoDeePSM
 		PopScreen,
 		PushWithoutActivate,
 		PopFrom,
-		Exit
+		Exit,
+		// Transition styles the game's CUI tests for; each pushes like PushScreen.
+		Anim,
+		Wipe,
+		IAPSwirl
 	}
 }

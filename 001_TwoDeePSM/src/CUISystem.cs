@@ -156,6 +156,9 @@ namespace TwoDeePSM
                     ChangeScreen( m_iScreenStackPtr - 1, m_aiScreenStack[ m_iScreenStackPtr - 1 ] );
                     break;
                 case EUIActivateType.PushScreen:
+                case EUIActivateType.Anim:
+                case EUIActivateType.Wipe:
+                case EUIActivateType.IAPSwirl:
                     ChangeScreen( m_iScreenStackPtr + 1, iScreen );
                     break;
                 case EUIActivateType.PushScreenNoTransition:

@@ -86,7 +86,7 @@ namespace TwoDeePSM
 			
 			// load the file
 			XmlDocument doc = new XmlDocument();
-			doc.Load(filename);
+			doc.Load(filename.Replace('\\', '/'));
 			
 			// check root node - make sure it's a valid font file
 			if (doc.DocumentElement.Name == "font")

@@ -195,7 +195,7 @@ namespace TwoDeePSM
         {
             // Uses ATan2(x, -y) with y growing downwards: (0,-1) gives 0, (1,0) gives 90, (0,1)
             // gives 180 and (-1,0) gives -90, so the result lies in -180..180.
-            return 360.0f * (CMath.ATan2(fX, -fY) / (2.0f * CMath.PI));
+            return 360.0f * (CMath.ATan2(fX, -fY) / (2.0f * CMath.Pi));
         }
     }
 }

@@ -269,7 +269,7 @@ namespace TwoDeePSM
             // With no resolver set, external entities and DTDs are never fetched while loading.
             xmlDocument.XmlResolver = null;
 
-            xmlDocument.Load( filename );
+            xmlDocument.Load( filename.Replace( '\\', '/' ) );
 
             if ( xmlDocument.DocumentElement.Name == "Scene" )
             {

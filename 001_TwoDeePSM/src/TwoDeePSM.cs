@@ -106,4 +106,125 @@ namespace TwoDeePSM
 		public SVector2D	vPos;
 		public float		fRadius;
 	}
+
+	/// <summary>
+	/// Engine front door: starts and steps every subsystem, and answers device queries for the
+	/// PS Vita the stand-in SDK plays.
+	/// </summary>
+	public static class CBase
+	{
+		public const int MAX_SOUND_CHANNELS = 16;
+
+		private static float s_fTimeStep = 16.666667f / 1000.0f;
+
+		public static void PreInitialize()
+		{
+		}
+
+		/// <summary>
+		/// The order matters: the default texture registers with the asset manager, and the game
+		/// reads CLocaliser.CurrentLang to choose its font.
+		/// </summary>
+		public static void Initialize(GraphicsContext graphics)
+		{
+			CAssetManager.Initialize();
+			CXForm2D.Initialize();
+			CRender.Initialize(graphics);
+			CInput.Initialize();
+			CSoundSystem.Initialize(MAX_SOUND_CHANNELS);
+			// The device has no language setting here, so the process culture picks it; an
+			// unshipped language falls back to en-US inside CLocaliser.
+			CLocaliser.LoadLocalisation(System.Globalization.CultureInfo.CurrentUICulture.Name);
+		}
+
+		public static void Update(float fTimeStep)
+		{
+			s_fTimeStep = fTimeStep;
+			CInput.Update();
+			CSoundSystem.Update(fTimeStep);
+		}
+
+		public static void BeginFrame()
+		{
+			CRender.BeginFrame();
+		}
+
+		public static void EndFrame()
+		{
+			CRender.EndFrame();
+		}
+
+		public static float GetTimeStep()
+		{
+			return s_fTimeStep;
+		}
+
+		public static void ResetTimeStep(float fTimeStep)
+		{
+			s_fTimeStep = fTimeStep;
+		}
+
+		public static EDeviceType GetDeviceType()
+		{
+			return EDeviceType.Console;
+		}
+
+		/// <summary>
+		/// A PS Vita with the PSM store: purchases and the intro video are there, but there is no
+		/// stats or analytics service and no 30 fps cap.
+		/// </summary>
+		public static bool FeatureSupported(EDeviceFeature eFeature)
+		{
+			return eFeature == EDeviceFeature.IAPs || eFeature == EDeviceFeature.Video;
+		}
+
+		public static bool IsFocused()
+		{
+			return true;
+		}
+
+		public static bool ShowDebugOutput()
+		{
+			return false;
+		}
+
+		public static float GetUIMipBias()
+		{
+			return 0.0f;
+		}
+
+		// No browser yet, so the address goes to standard error.
+		public static void OpenUrl(string szUrl)
+		{
+			Console.Error.WriteLine(szUrl);
+		}
+
+		public static void RequestQuit()
+		{
+			System.Environment.Exit(0);
+		}
+
+		// There is no video player, so every video has finished at once.
+		public static void PlayVideo(string szFile)
+		{
+		}
+
+		public static bool VideoFinished()
+		{
+			return true;
+		}
+
+		public static void StartAccelerometer()
+		{
+		}
+
+		public static void YieldMS(int iMS)
+		{
+			System.Threading.Thread.Sleep(iMS);
+		}
+	}
 }
+
+// Named by the game's using directives; the types they once held now live in TwoDeePSM.
+namespace TwoDeePSM.Localisation { static class Unused { } }
+namespace TwoDeePSM.Input { static class Unused { } }
