@@ -51,13 +51,13 @@ namespace MiraFen
 				CLocaliser.GetString( "UI_ABOUT_LEGAL5" ),
 			};
 
-			m_pMainFont.RenderString (asQuotes [0], fCenX, 140 + fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), EFontJustify.BottomCenter, ref vText, float.MaxValue);
-			m_pMainFont.RenderString (asQuotes [1], fCenX, 175 + fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), EFontJustify.BottomCenter, ref vText, float.MaxValue);
+			m_pMainFont.RenderString (asQuotes [0], fCenX, 140 + fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), (int)(ETextAlign.Bottom | ETextAlign.Centre), ref vText, float.MaxValue);
+			m_pMainFont.RenderString (asQuotes [1], fCenX, 175 + fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), (int)(ETextAlign.Bottom | ETextAlign.Centre), ref vText, float.MaxValue);
 			
-			m_pMainFont.RenderString (asQuotes [2], fCenX, 510 - fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), EFontJustify.BottomCenter, ref vText, float.MaxValue);
+			m_pMainFont.RenderString (asQuotes [2], fCenX, 510 - fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), (int)(ETextAlign.Bottom | ETextAlign.Centre), ref vText, float.MaxValue);
 			
-			m_pMainFont.RenderString (asQuotes [3], fCenX, 545 - fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), EFontJustify.BottomCenter, ref vText, float.MaxValue);
-			m_pMainFont.RenderString (asQuotes [4], fCenX, 580 - fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), EFontJustify.BottomCenter, ref vText, float.MaxValue);
+			m_pMainFont.RenderString (asQuotes [3], fCenX, 545 - fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), (int)(ETextAlign.Bottom | ETextAlign.Centre), ref vText, float.MaxValue);
+			m_pMainFont.RenderString (asQuotes [4], fCenX, 580 - fSlideX, m_pUI.GetFontSize (EUIFontSize.Small), (int)(ETextAlign.Bottom | ETextAlign.Centre), ref vText, float.MaxValue);
 
 
 
@@ -115,12 +115,12 @@ namespace MiraFen
 			float fIconSize = 80;			
 			
 			bool bOK = m_pUI.ArrowButton( m_xOKButton, CRender.Get2DRightX() - fIconSize, 
-				CRender.Get2DBottomY() - fIconSize + fSlideX, false, false, (uint)(EUIButtonSpecialActions.Tick) );
+				CRender.Get2DBottomY() - fIconSize + fSlideX, false, false, (int)EUIIcon.SmallTick );
 			
 			if( bOK )
 			{
 				// Cancel activation with no target screen.
-				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Cancel );
+				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.PopScreen );
 			}
 		}
 

@@ -87,7 +87,7 @@ namespace MiraFen
 			m_ScrollSprites.Init(m_ScrollMaterial, g_aScrollFrames, 2);
 
 			m_IconMaterial = m_pUI.GetMaterial(EUITexture.Achievements).Clone();
-			m_IconMaterial.m_eStencilMode = EStencilMode.Stencil;
+			m_IconMaterial.m_eStencilMode = EStencilMode.Test;
 			m_IconSprites = new CSpriteSet();
 			m_IconSprites.Init(m_IconMaterial, g_aIconFrames, 5);
 
@@ -123,7 +123,7 @@ namespace MiraFen
 			// Fill list
 			m_AchievementList.Clear();
 
-			for( int i = 0; i < (int)EAchievement.Count; i++ )
+			for( int i = 0; i < (int)EAchievement.NUM_ACHIEVEMENTS; i++ )
 			{
 				SAchievement Achievement = new SAchievement();
 				CAchievementDef AchievementDef = CAchievements.GetAchievementDef( (EAchievement)i );
@@ -188,14 +188,14 @@ namespace MiraFen
 
 			SVector cTitleText = m_pUI.GetColour(EUIColour.PlainText);
 
-			m_pUI.TitleEx (CLocaliser.GetString ("UI_ACHIEVEMENTS_TITLE"), CRender.Get2DCentreX () - fBanner, 50.0f + fY, ((int)EUIJustification.middle | (int)EUIJustification.centre));
+			m_pUI.TitleEx (CLocaliser.GetString ("UI_ACHIEVEMENTS_TITLE"), CRender.Get2DCentreX () - fBanner, 50.0f + fY, ((int)ETextAlign.Middle | (int)ETextAlign.Centre));
 
 
 			float fIconSizeOffset = CRender.Get2DBottomY () / 1024.0f * 75.0f;
 			bool bOK = m_pUI.ArrowButton( m_xOKButton,
 				CRender.Get2DRightX () - fIconSizeOffset - 50,
 				fY + CRender.Get2DTopY () + fIconSizeOffset + 5.0f,
-				false, false, ((int)EUIJustification.middle | (int)EUIJustification.centre));
+				false, false, ((int)ETextAlign.Middle | (int)ETextAlign.Centre));
 
 			m_pMainFont.RenderString(string.Format ("{0}/{1}", m_GamerScore, CAchievements.GetTotalPoints()),
 				CRender.Get2DRightX () - fIconSizeOffset - 185.0f,
@@ -206,7 +206,7 @@ namespace MiraFen
 				float.MaxValue);
 			
 			pTransform.Set(0, 1.0f, 1.0f, CRender.Get2DRightX () - fIconSizeOffset - 155, fY + CRender.Get2DTopY () + fIconSizeOffset + 5.00f, 0, null);
-			pRB.DrawSprite(pTransform, m_IconSprites.Get((int)EAchievementIcon.AchievementScore), cTitleText.ToARGB(), 0.0f);
+			pRB.DrawSprite(pTransform, m_IconSprites.Get((int)EIconSprite.GScore), cTitleText.ToARGB(), 0.0f);
 
 			// The scrollbar alpha is capped at 0.4, so it stays faint even when fully shown.
 			float fC = CMath.Min (0.4f, fA);
@@ -281,7 +281,7 @@ namespace MiraFen
 
 			if (bOK)
 			{
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
 			}
 
 		}
@@ -318,13 +318,13 @@ namespace MiraFen
 					// Rows below the screen, or within 40 pixels of the top, are skipped.
 					bool bInRange = !(fYOffset > CRender.Get2DBottomY() || fYOffset < CRender.Get2DTopY() + 40.0f); 
 
-					int iIcon = !m_AchievementList [i].bEarned ? (int)EAchievementIcon.AchievementLocked : AchievementDef.iIcon;
+					int iIcon = !m_AchievementList [i].bEarned ? (int)EIconSprite.Locked : AchievementDef.iIcon;
 					// A locked row shows the locked description and greyed colours.
-					string szDesc = iIcon == (int)EAchievementIcon.AchievementLocked  ? AchievementDef.szLockedDesc : AchievementDef.szDescription;
+					string szDesc = iIcon == (int)EIconSprite.Locked  ? AchievementDef.szLockedDesc : AchievementDef.szDescription;
 					string szPoints = string.Format ("{0}", AchievementDef.iPoints);
 
-					SVector cDesc = iIcon == (int)EAchievementIcon.AchievementLocked  ? cGreyedOut : cTitleText;
-					SVector cPoints = iIcon == (int)EAchievementIcon.AchievementLocked  ? cGreyedOut : cPlainText;
+					SVector cDesc = iIcon == (int)EIconSprite.Locked  ? cGreyedOut : cTitleText;
+					SVector cPoints = iIcon == (int)EIconSprite.Locked  ? cGreyedOut : cPlainText;
 					SVector cLockedDesc = cPlainText;
 
 					cDesc.fW = fA;
@@ -390,7 +390,7 @@ namespace MiraFen
 						cIconCol.fY = cIconCol.fY * cPoints.fW;
 						cIconCol.fZ = cIconCol.fZ * cPoints.fW;
 
-						pRB.DrawSprite(pTransform, m_IconSprites.Get((int)EAchievementIcon.AchievementScore), cIconCol.ToARGB(), 0.0f);
+						pRB.DrawSprite(pTransform, m_IconSprites.Get((int)EIconSprite.GScore), cIconCol.ToARGB(), 0.0f);
 					}
 
 				}
@@ -419,10 +419,10 @@ namespace MiraFen
 				float fY = CMath.Cos(fAngle)*24.0f;	
 				
 				SVector cColour = i == 0 ? cLightBlue : cDarkBlue;
-				m_pMainFont.RenderString(".", CRender.Get2DCentreX() + fX, CRender.Get2DMiddleY() + fY - 30.0f, m_pUI.GetFontSize (EUIFontSize.Normal), ((int)(EUIJustification.middle) | (int)EUIJustification.centre), ref cColour, float.MaxValue);
+				m_pMainFont.RenderString(".", CRender.Get2DCentreX() + fX, CRender.Get2DMiddleY() + fY - 30.0f, m_pUI.GetFontSize (EUIFontSize.Normal), ((int)(ETextAlign.Middle) | (int)ETextAlign.Centre), ref cColour, float.MaxValue);
 			}
 
-			m_pMainFont.RenderString(CLocaliser.GetString("UI_LEADERBOARD_WAIT"), CRender.Get2DCentreX(), CRender.Get2DMiddleY() + 30.0f, m_pUI.GetFontSize (EUIFontSize.Normal), (int)EUIJustification.centre, ref cDarkBlue, float.MaxValue);
+			m_pMainFont.RenderString(CLocaliser.GetString("UI_LEADERBOARD_WAIT"), CRender.Get2DCentreX(), CRender.Get2DMiddleY() + 30.0f, m_pUI.GetFontSize (EUIFontSize.Normal), (int)ETextAlign.Centre, ref cDarkBlue, float.MaxValue);
 			
 		}
 

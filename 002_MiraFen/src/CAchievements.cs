@@ -8,6 +8,7 @@ namespace MiraFen
 	/// </summary>
 	public class CAchievements
 	{
+		public const int NumAchievements = (int)EAchievement.NUM_ACHIEVEMENTS;
 		// ====================================================================
 		// Init
 		public static void Init( CGameData pGameData )
@@ -193,7 +194,7 @@ namespace MiraFen
     			if( pState.iLocalProgress == pDef.iTargetProgress )
 				{
     				// Add to the list of popups to show to the screen.
-    				if( CBase.FeatureSupported( EDeviceFeature.HP_Graphics ) )
+    				if( CBase.FeatureSupported( EDeviceFeature.Video ) )
     				{
         				// The queue holds at most 20 entries; later popups are dropped silently.
         				if( s_iNumQueuedPopups < 20 )

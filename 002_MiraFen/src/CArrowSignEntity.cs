@@ -52,7 +52,7 @@ namespace MiraFen
 	
 	    public override void Render()
 	    {
-		    CRenderBuffer buffer = m_Manager.GetSceneRenderBuffer(EEntityLayer.Middleground);
+		    CRenderBuffer buffer = m_Manager.GetSceneRenderBuffer(0);
 	
 		    UInt32 uColor = (UInt32)0xFFFFFFFF;
 		

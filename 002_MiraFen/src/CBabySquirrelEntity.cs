@@ -41,7 +41,7 @@ namespace MiraFen{
 			base.Init();
 
 			//setup sprite
-			m_xSprites.Init( m_Manager.GetEntityMaterial(EEntityTexture.BabySquirrel),g_aBabySquirrelFrames,(int)EBabySquirrelSprite.Max );
+			m_xSprites.Init( m_Manager.GetEntityMaterial(EEntityTexture.BabySquirrel),g_aBabySquirrelFrames,(int)EBabySquirrelSprite.Count );
 			
 			// Negative X scale in the level data means facing right.
 			m_fDirection = m_InstanceData.GetXForm().m_fXScale<0?1.0f:-1.0f;
@@ -128,7 +128,7 @@ namespace MiraFen{
 		// Render
 		public override void Render(){
 
-			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer();
+			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer(0);
 
 			CXForm2D x0 = CXForm2D.GetTempInstance();
 			CXForm2D x1 = CXForm2D.GetTempInstance();
@@ -143,9 +143,9 @@ namespace MiraFen{
 			// facing.
 			float fTilt = -m_fDirection*CMath.SmoothStep(m_fJumpTimer)*360;
 			// Squash and bob run at twice the tail-swing rate, once per half walk cycle.
-			float fWalk = 0.05f*m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle*CMath.PI*4);
-			float fWalkY = 2.0f*m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle*CMath.PI*4);
-			float fWalkRot = 6.0f*m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle*CMath.PI*2);
+			float fWalk = 0.05f*m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle*CMath.Pi*4);
+			float fWalkY = 2.0f*m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle*CMath.Pi*4);
+			float fWalkRot = 6.0f*m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle*CMath.Pi*2);
 
 			float fSX = 1.0f-m_fBodyStretch*0.15f-fWalk*0.5f;
 			float fSY = 1.0f+m_fBodyStretch*0.3f+fWalk;
@@ -174,14 +174,14 @@ namespace MiraFen{
 			x3.Set( 0, 1,1,fPointX,fPointY+1,0,x2 );
 
 			rb.DrawSprite( x1, m_xSprites.Get(2),m_Enemy.m_uCol,Z_DEPTH );
-			rb.DrawSprite( x0, m_xSprites.Get(m_bFemale?(int)EBabySquirrelSprite.Torso:(int)EBabySquirrelSprite.Male),m_Enemy.m_uCol,Z_DEPTH );
+			rb.DrawSprite( x0, m_xSprites.Get(m_bFemale?(int)EBabySquirrelSprite.BodyF:(int)EBabySquirrelSprite.Body),m_Enemy.m_uCol,Z_DEPTH );
 			if( m_bShades )
 				rb.DrawSprite( x2, m_xSprites.Get((int)EBabySquirrelSprite.Shades),m_Enemy.m_uCol,Z_DEPTH );
 			else{
 				if(m_Enemy.m_xBlinker.Blink()){
-					rb.DrawSprite( x2, m_xSprites.Get((int)EBabySquirrelSprite.EyeClosed),m_Enemy.m_uCol,Z_DEPTH );
+					rb.DrawSprite( x2, m_xSprites.Get((int)EBabySquirrelSprite.Eyes),m_Enemy.m_uCol,Z_DEPTH );
 				}else{
-					rb.DrawSprite( x3, m_xSprites.Get((int)EBabySquirrelSprite.Eyebrow),m_Enemy.m_uCol,Z_DEPTH );
+					rb.DrawSprite( x3, m_xSprites.Get((int)EBabySquirrelSprite.Pupils),m_Enemy.m_uCol,Z_DEPTH );
 				}
 			}
 

@@ -23,8 +23,8 @@ namespace MiraFen
             m_Material = new TwoDeePSM.CMaterial();
             m_Material.m_bUWrap = true;
             m_Material.m_bVWrap = false;
-            m_Material.m_eBlendMode = EBlendMode.StandardAlphaBlend;
-            m_Material.m_eShader = EShader.Colour;
+            m_Material.m_eBlendMode = EBlendMode.Standard;
+            m_Material.m_eShader = EShader.EShader_Untextured;
             m_Material.m_eStencilMode = TwoDeePSM.EStencilMode.Off;
         }
 
@@ -35,7 +35,7 @@ namespace MiraFen
 
         public void Render()
         {
-            CRenderBuffer RB = m_Level.GetGame().GetEntityManager().GetSceneRenderBuffer((int)ELayer.LightningOutro);
+            CRenderBuffer RB = m_Level.GetGame().GetEntityManager().GetSceneRenderBuffer(0);
 
             // Map size in world units, using 64 x 48 per tile.
             float fMapSpanX = (float)(m_Level.GetTileMap().GetMapWidth() * 64);
@@ -71,7 +71,7 @@ namespace MiraFen
             m_Material.m_Texture = m_Level.GetGame().GetUI().GetCurrentBGTexture();
 
             // Nothing is drawn if the render buffer cannot start a batch.
-            int iResult = RB.BeginBatch(m_Material, EPrimitiveType.TriangleList, fZ, 4);
+            int iResult = RB.BeginBatch(m_Material, EPrimitiveType.QuadList, fZ, 4);
             if (-1 == iResult)
             {
                 return;

@@ -122,7 +122,7 @@ namespace MiraFen
 
         public override void Render()
         {
-            CRenderBuffer rb = m_Manager.GetSceneRenderBuffer((int) ERenderLayer.Entities0);
+            CRenderBuffer rb = m_Manager.GetSceneRenderBuffer(0);
 
             // Facing is forced to 1 here, overriding what Update set, so the sprite is never
             // mirrored and the look offset is never negated.

@@ -113,7 +113,7 @@ namespace MiraFen
 
         public override void Render()
         {
-            CRenderBuffer rb = m_Manager.GetSceneRenderBuffer((int)ERenderLayer.Entities0);
+            CRenderBuffer rb = m_Manager.GetSceneRenderBuffer(0);
 
             // Facing is forced to 1, so the negation below never applies.
             m_fDirection = 1;

@@ -90,7 +90,7 @@ namespace MiraFen
 
         public override void Render()
         {
-            CRenderBuffer rb = m_Manager.GetSceneRenderBuffer((int)ERenderLayer.Entities0);
+            CRenderBuffer rb = m_Manager.GetSceneRenderBuffer(0);
             float fTimeStep = CBase.GetTimeStep();
 
             // Facing is forced to 1, so the root is never mirrored.

@@ -101,7 +101,7 @@ namespace MiraFen
 				fButtonWidth, 
 				fButtonHeight, 
 				fFadeAlpha, 
-				(int)EUIJustification.centre | (int)EUISettingsBits.BUTTON_GREEN);
+				(int)ETextAlign.Centre | (int)EUISettingsBits.BUTTON_GREEN);
 			
 			bool bBack = false;
 			bool bExit = false;
@@ -112,17 +112,17 @@ namespace MiraFen
 				fButtonWidth, 
 				fButtonHeight, 
 				fFadeAlpha, 
-				(int)EUIJustification.centre | (int)EUISettingsBits.BUTTON_RED);
+				(int)ETextAlign.Centre | (int)EUISettingsBits.BUTTON_RED);
 		
 			if( bOK )
 			{
 				// Closes the screen before opening the marketplace.
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
                 m_pUI.GetGameData().ShowMarketplace();
             }
 			else if( bBack )
 			{
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
 			}
 			else if (bExit)
 			{

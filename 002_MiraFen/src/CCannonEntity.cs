@@ -309,7 +309,7 @@ namespace MiraFen
 	
 	    public override void Render()
 	    {
-		    CRenderBuffer buffer	= m_Manager.GetSceneRenderBuffer(EEntityLayer.Middleground);
+		    CRenderBuffer buffer	= m_Manager.GetSceneRenderBuffer(0);
 		    CXForm2D xf				= CXForm2D.GetTempInstance();
 		    CXForm2D xfRot			= CXForm2D.GetTempInstance();
 		

@@ -170,12 +170,12 @@ namespace MiraFen
 			// While blinking, the eye sprite is drawn solid black and the beard is skipped.
 			if( m_Enemy.m_xBlinker.Blink() )
 			{
-				pSceneBuffer.DrawSprite( xHead, m_xSprites.Get( (int)ECaterpillarSprite.EyesOpen ), 0xFF000000, 10.0f );
+				pSceneBuffer.DrawSprite( xHead, m_xSprites.Get( (int)ECaterpillarSprite.Eyes ), 0xFF000000, 10.0f );
 			}
 			else
 			{
-				pSceneBuffer.DrawSprite( xHead, m_xSprites.Get( (int)ECaterpillarSprite.EyesOpen ), m_Enemy.m_uCol, 10.0f );
-				pSceneBuffer.DrawSprite( xBeard, m_xSprites.Get( (int)ECaterpillarSprite.EyesBeard ), m_Enemy.m_uCol, 10.0f );
+				pSceneBuffer.DrawSprite( xHead, m_xSprites.Get( (int)ECaterpillarSprite.Eyes ), m_Enemy.m_uCol, 10.0f );
+				pSceneBuffer.DrawSprite( xBeard, m_xSprites.Get( (int)ECaterpillarSprite.Pupils ), m_Enemy.m_uCol, 10.0f );
 			}
 
 

@@ -117,12 +117,12 @@ namespace MiraFen
 			if (  bOKPressed)
             {
                 //  Tell the screen manager that we have finished with this screen.
-                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Back  );
+                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.PopScreen  );
                 m_pUI.SetDialogResult(EUIDialogResult.OK);
             }
             else if (bCancelPressed)
             {
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
                 m_pUI.SetDialogResult(EUIDialogResult.Cancel);
             }
 

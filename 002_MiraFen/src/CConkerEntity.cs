@@ -196,11 +196,11 @@ namespace MiraFen
 
 
 				// Body
-				pSceneBuffer.DrawSprite( xBodyXForm, m_xSprites.Get( (int)EConkerSprite.Body ), m_Enemy.m_uCol, 10.0f );
+				pSceneBuffer.DrawSprite( xBodyXForm, m_xSprites.Get( (int)EConkerSprite.Shell ), m_Enemy.m_uCol, 10.0f );
 
 
 				// Eyes
-				pSceneBuffer.DrawSprite( xEyeBrowXForm, m_xSprites.Get( (int)EConkerSprite.EyesOpen ), m_Enemy.m_uCol, 10.0f );
+				pSceneBuffer.DrawSprite( xEyeBrowXForm, m_xSprites.Get( (int)EConkerSprite.ShellHighlight ), m_Enemy.m_uCol, 10.0f );
 			}
 			else
 			{
@@ -219,17 +219,17 @@ namespace MiraFen
 				xWalkRoot.Set( 0.0f, 1.0f, 1.0f, m_vPos.fX, m_vPos.fY - 20.0f, 0.0f );
 
 				xRootXForm.Set( m_Enemy.m_fDeathSpin * 0.3f + m_fSepAngle, 1.0f, 1.0f,  0.0f, 0.0f, 0.0f, xWalkRoot );
-				pSceneBuffer.DrawSprite( xRootXForm, m_xSprites.Get( (int)EConkerSprite.EyesClosed ), uColor, 10.0f );
+				pSceneBuffer.DrawSprite( xRootXForm, m_xSprites.Get( (int)EConkerSprite.Conker ), uColor, 10.0f );
 
 				// The halves separate further as the state timer falls, 175 units per unit of
 				// timer below 1.
 				vSep *= ( 1.0f - m_Enemy.m_fStateTimer ) * 175.0f;
 
 				xBodyUXForm.Set( -m_Enemy.m_fDeathSpin * 0.3f + m_fSepAngle, 1.0f, 1.0f,  vSep.fX, vSep.fY, 0.0f, xWalkRoot );
-				pSceneBuffer.DrawSprite( xBodyUXForm, m_xSprites.Get( (int)EConkerSprite.EyeBrowL ), uColor, 10.0f );
+				pSceneBuffer.DrawSprite( xBodyUXForm, m_xSprites.Get( (int)EConkerSprite.ShellHalfL ), uColor, 10.0f );
 
 				xBodyDXForm.Set( m_Enemy.m_fDeathSpin * 0.2f + m_fSepAngle, 1.0f, 1.0f,  -vSep.fX, -vSep.fY, 0.0f, xWalkRoot );
-				pSceneBuffer.DrawSprite( xBodyDXForm, m_xSprites.Get( (int)EConkerSprite.EyeBrowR ), uColor, 10.0f );
+				pSceneBuffer.DrawSprite( xBodyDXForm, m_xSprites.Get( (int)EConkerSprite.ShellHalfR ), uColor, 10.0f );
 			}
 
 			// Particles

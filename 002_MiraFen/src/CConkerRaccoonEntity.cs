@@ -175,18 +175,18 @@ namespace MiraFen
 			//-----------------------------------------------------------------------
 
 			// Arm D
-			pSceneBuffer.DrawSprite( xArmUXForm, m_xSprites.Get( (int)EConkerRaccoonSprite.ArmSpr ), m_Enemy.m_uCol, 10.0f );
+			pSceneBuffer.DrawSprite( xArmUXForm, m_xSprites.Get( (int)EConkerRaccoonSprite.Arm ), m_Enemy.m_uCol, 10.0f );
 			// Head
-			pSceneBuffer.DrawSprite( xHeadXForm, m_xSprites.Get( (int)EConkerRaccoonSprite.Head ), m_Enemy.m_uCol, 10.0f );
+			pSceneBuffer.DrawSprite( xHeadXForm, m_xSprites.Get( (int)EConkerRaccoonSprite.Tail ), m_Enemy.m_uCol, 10.0f );
 
 			// Body
 			pSceneBuffer.DrawSprite( xBodyXForm, m_xSprites.Get( (int)EConkerRaccoonSprite.Body ), m_Enemy.m_uCol, 10.0f );
 
 			// Arm U
-			pSceneBuffer.DrawSprite( xArmDXForm, m_xSprites.Get( (int)EConkerRaccoonSprite.ArmSpr ), m_Enemy.m_uCol, 10.0f );
+			pSceneBuffer.DrawSprite( xArmDXForm, m_xSprites.Get( (int)EConkerRaccoonSprite.Arm ), m_Enemy.m_uCol, 10.0f );
 
 			// Eyes
-			EConkerRaccoonSprite eSpr = bBlink ? EConkerRaccoonSprite.EyesClosed : EConkerRaccoonSprite.EyesOpen;
+			EConkerRaccoonSprite eSpr = bBlink ? EConkerRaccoonSprite.BlinkEyes : EConkerRaccoonSprite.Eyes;
 			pSceneBuffer.DrawSprite( xEyesXForm, m_xSprites.Get( (int)eSpr ), m_Enemy.m_uCol, 10.0f );
 			
 		}

@@ -230,7 +230,7 @@ namespace MiraFen
 								 fSX + CRender.Get2DBottomY() - fSize,
                                  false,
                                  false, 
-                                 ((int) PAD_INPUT.TOUCH_DOWN) | PAD_INPUT.CIRCLE | PAD_INPUT.CROSS );
+                                 (int)EUIIcon.SkipVideo );
 
 
             bool bTimeout = false;
@@ -240,7 +240,7 @@ namespace MiraFen
             bool bSkipTouch = false;
             // A touch held anywhere speeds up the scroll, but only once the screen is fully shown
             // and not while the skip button is animating its press.
-            if ( m_xSkipButton.fPressAnim <= 0.0f && base.GetState() == EUIScreenState.Hold )
+            if ( m_xSkipButton.fPressAnim <= 0.0f && base.GetState() == EUIScreenState.Active )
             {
                 for ( int i = 0; i < 1; ++i )
                 {
@@ -301,11 +301,11 @@ namespace MiraFen
 
             //  Finished? Timeout after the last item shows, or skip button pressed
             bTimeout = (m_fTimer > ( m_iNumItems - 1)*ftoFull + fTime );
-            if ( (bExit || bTimeout) && base.GetState() == EUIScreenState.Hold)
+            if ( (bExit || bTimeout) && base.GetState() == EUIScreenState.Active)
             {
                 //  Go back to main menu
                 m_pUI.SetExitCode( EUIExitCode.QuitToTitleScreen );
-                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.ExitApp );
+                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
             }
         }
         
@@ -334,7 +334,7 @@ namespace MiraFen
             }
 
             //  X pos lerps from offscreen on one side to offscreen on the other
-            float fX = fCX + ( 0.5f - fT ) * (CRender.GetWidth() + CRender.GetHeight() )/1.2f;
+            float fX = fCX + ( 0.5f - fT ) * (CRender.GetVirtualWidth() + CRender.GetVirtualHeight() )/1.2f;
             float fY = fCY;
 
 
@@ -342,7 +342,7 @@ namespace MiraFen
             int iNum = m_aItems[iItem].iNumStrings;
             float linewidth = 40;
 
-			float fAlpha = m_pUI.GetFadeValue();
+			float fAlpha = GetFadeValue();
 
             //  See if this item has a title. If so, we need to include this line in the first group
             String szTitle = m_aItems[iItem].szTitle;
@@ -395,9 +395,9 @@ namespace MiraFen
             SVector vColour = m_pUI.GetColour(EUIColour.PlainText);
             CFont pFont = m_pUI.GetTitleFont();
 
-            float fX = fCX + ( 0.5f - fT ) * (CRender.GetWidth() + CRender.GetHeight() )/1.2f;
+            float fX = fCX + ( 0.5f - fT ) * (CRender.GetVirtualWidth() + CRender.GetVirtualHeight() )/1.2f;
 			float fY = fCY - 100;
-			float fAlpha = m_pUI.GetFadeValue();
+			float fAlpha = GetFadeValue();
 
 
             if ( !String.IsNullOrEmpty( m_aGroups[iGroup].szHeadline ) )

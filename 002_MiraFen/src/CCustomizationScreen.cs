@@ -330,7 +330,7 @@ namespace MiraFen
             {
                 ECustomizeSlot[] part = {	ECustomizeSlot.Head,
 											ECustomizeSlot.Face,
-											ECustomizeSlot.Back,
+											ECustomizeSlot.Body,
 											ECustomizeSlot.Rope
                                         };
 
@@ -386,7 +386,7 @@ namespace MiraFen
 			// for the shop does not save.
 			if (bShop)
 			{
-				m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.Unload);
+				m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PushScreen);
 			}
 			else if ( bPressed )
             {
@@ -396,14 +396,14 @@ namespace MiraFen
                 { //  Go back to progress tree
 					m_pUI.GetGameData().Save();
                     m_pUI.SetExitCode( EUIExitCode.ToProgressTree );
-                    m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.ExitApp );
+                    m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
 
                 }
                 else
                 {
 					m_pUI.GetGameData().Save();
 					// Go back to options menu
-                    m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Back );
+                    m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.PopScreen );
                 }
             }
 			

@@ -123,7 +123,7 @@ namespace MiraFen
 		    CTileMap map			= m_Manager.GetMap();
 		    CTileDef tileDef		= map.GetTileDef(5);
 
-		    CRenderBuffer buffer	= m_Manager.GetSceneRenderBuffer(EEntityLayer.Middleground);
+		    CRenderBuffer buffer	= m_Manager.GetSceneRenderBuffer(0);
 		
 		    //dont bother rendering if waiting to respawn
 		    if(m_eState != EDissolvingPlatformState.Waiting )

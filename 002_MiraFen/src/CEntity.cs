@@ -82,7 +82,7 @@ namespace MiraFen
 		public virtual void DebugRender()
 		{
 			uint color = 0xffb0b000;
-			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer((int)ERENDER_SCENES.MAIN);
+			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer(0);
 			rb.DrawAABB( m_vPos + new SVector2D(m_Bounds.fX0, m_Bounds.fY0), m_vPos + new SVector2D(m_Bounds.fX1, m_Bounds.fY1), color, 0.0f );
 		}
 

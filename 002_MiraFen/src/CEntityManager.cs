@@ -10,6 +10,7 @@ namespace MiraFen
 	/// </summary>
 	public class CEntityManager
 	{
+		public const int TILE_WIDTH = 64;	// matches the tile map
 		
 		protected CGame m_Game;
 		protected CGameData m_GameData;
@@ -24,54 +25,54 @@ namespace MiraFen
 		
 		private static SEntityTexture[] s_aEntityTextures = new SEntityTexture[]
 		{
-			new SEntityTexture("entities/mrsquirrel_spritesheet.png", EBlendMode.Alpha, false),
-			new SEntityTexture("entities/mrsquirrel_accessories.png", EBlendMode.Alpha, false),
-			new SEntityTexture("entities/mrsquirrel_exitmask.png", EBlendMode.Subtract, false),
-			new SEntityTexture("entities/pickups.png", EBlendMode.Alpha, false),
+			new SEntityTexture("entities/mrsquirrel_spritesheet.png", EBlendMode.Standard, false),
+			new SEntityTexture("entities/mrsquirrel_accessories.png", EBlendMode.Standard, false),
+			new SEntityTexture("entities/mrsquirrel_exitmask.png", EBlendMode.Standard, false),
+			new SEntityTexture("entities/pickups.png", EBlendMode.Standard, false),
 			new SEntityTexture("entities/glow.png", EBlendMode.Add, false),
 			new SEntityTexture("entities/powerupglow.png", EBlendMode.Add, false),
-			new SEntityTexture("entities/moving_platform.png", EBlendMode.Subtract, false),
-			new SEntityTexture("entities/exit.png", EBlendMode.Alpha, false),
+			new SEntityTexture("entities/moving_platform.png", EBlendMode.Standard, false),
+			new SEntityTexture("entities/exit.png", EBlendMode.Standard, false),
 			new SEntityTexture("entities/exitswirl.png", EBlendMode.Add, false),
-			new SEntityTexture("entities/grapplepoint.png", EBlendMode.Alpha, false),
-			new SEntityTexture("entities/projectiles.png", EBlendMode.Alpha, true),
-			new SEntityTexture("entities/seasonalparticles.png", EBlendMode.Alpha, false),
-			new SEntityTexture("entities/entityparticles.png", EBlendMode.Alpha, false),
-			new SEntityTexture("entities/water.png", EBlendMode.Subtract, true ),
-			new SEntityTexture("entities/signpostghost.png", EBlendMode.Subtract, false ),
-			new SEntityTexture("entities/ghostlyeffect.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/babysquirrel.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/icyoverlay.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/spring.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/pathgroove.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/fragments.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/fragments_brown.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/arrowsign.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/enemies/conker.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/cannon.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/portal.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/ropes/rope.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/ropes/rope_pink.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/ropes/rope_snake.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/ropes/rope_rainbow.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/ropes/rope_bling.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/ropes/rope_retro.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/ropes/rope_mech.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/ropes/rope_pirate.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/spider.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/bee.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/bird.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/bat.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/raccoon.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/hedgehog.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/caterpillar.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/fishy.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/gator.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/enemies/wrecking_ball.png", EBlendMode.Alpha, false ),
-			new SEntityTexture("entities/enemies/mole.png", EBlendMode.Alpha, false ),			
-			new SEntityTexture("entities/enemies/bosses/bee.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/bosses/bat.png", EBlendMode.Alpha, true ),
-			new SEntityTexture("entities/enemies/bosses/spider.png", EBlendMode.Alpha, true ),
+			new SEntityTexture("entities/grapplepoint.png", EBlendMode.Standard, false),
+			new SEntityTexture("entities/projectiles.png", EBlendMode.Standard, true),
+			new SEntityTexture("entities/seasonalparticles.png", EBlendMode.Standard, false),
+			new SEntityTexture("entities/entityparticles.png", EBlendMode.Standard, false),
+			new SEntityTexture("entities/water.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/signpostghost.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/ghostlyeffect.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/babysquirrel.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/icyoverlay.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/spring.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/pathgroove.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/fragments.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/fragments_brown.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/arrowsign.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/enemies/conker.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/cannon.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/portal.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/ropes/rope.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/ropes/rope_pink.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/ropes/rope_snake.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/ropes/rope_rainbow.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/ropes/rope_bling.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/ropes/rope_retro.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/ropes/rope_mech.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/ropes/rope_pirate.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/spider.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/bee.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/bird.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/bat.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/raccoon.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/hedgehog.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/caterpillar.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/fishy.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/gator.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/enemies/wrecking_ball.png", EBlendMode.Standard, false ),
+			new SEntityTexture("entities/enemies/mole.png", EBlendMode.Standard, false ),			
+			new SEntityTexture("entities/enemies/bosses/bee.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/bosses/bat.png", EBlendMode.Standard, true ),
+			new SEntityTexture("entities/enemies/bosses/spider.png", EBlendMode.Standard, true ),
 		};
 		
 		/// <summary>
@@ -98,7 +99,7 @@ namespace MiraFen
 				m_aEntityMaterials[i].m_bUWrap = s_aEntityTextures[i].m_bUVWrap;
 				m_aEntityMaterials[i].m_bVWrap = s_aEntityTextures[i].m_bUVWrap;
 				m_aEntityMaterials[i].m_eBlendMode = s_aEntityTextures[i].m_eBlendMode;
-				m_aEntityMaterials[i].m_Texture = CTexture.LoadTexture( EAssetGroup.InGame, s_aEntityTextures[i].m_strFileName, true );
+				m_aEntityMaterials[i].m_Texture = CTexture.LoadTexture( EAssetGroup.Permanent, s_aEntityTextures[i].m_strFileName, true );
 			}
 			
 			InitParticleDefs();
@@ -175,13 +176,13 @@ namespace MiraFen
 			int MapWidth = m_Map.GetMapWidth();
 			int MapHeight = m_Map.GetMapHeight();
 			
-			// Actor bounds tiles are editor guides; they stay visible only with debug output on.
+			// Entity control tiles are editor guides; they stay visible only with debug output on.
 			if (!CBase.ShowDebugOutput())
 			{
-				m_Map.GetTileDef( (int)ETileIndex.ActorBoundsTop ).m_bVisible = false;
-				m_Map.GetTileDef( (int)ETileIndex.ActorBoundsLeft ).m_bVisible = false;
-				m_Map.GetTileDef( (int)ETileIndex.ActorBoundsBottom ).m_bVisible = false;
-				m_Map.GetTileDef( (int)ETileIndex.ActorBoundsRight ).m_bVisible = false;	
+				m_Map.GetTileDef( (int)ESpecialTile.EntityControl_TurnAround ).m_bVisible = false;
+				m_Map.GetTileDef( (int)ESpecialTile.EntityControl_JumpAlways ).m_bVisible = false;
+				m_Map.GetTileDef( (int)ESpecialTile.EntityControl_JumpIfRight ).m_bVisible = false;
+				m_Map.GetTileDef( (int)ESpecialTile.EntityControl_JumpIfLeft ).m_bVisible = false;	
 			}
 			
 			for( int py=0; py<MapHeight; ++py )
@@ -191,24 +192,24 @@ namespace MiraFen
 					int TileID = m_Map.GetTile( px, py );
 					
 					// Create dissolving platforms
-					if( TileID == (int)ETileIndex.DissolvingPlatformSolid )
+					if( TileID == (int)ESpecialTile.DissolvingPlatform )
 					{
 						new CDissolvingPlatformEntity( this, null, px, py );
 						// The marker tile becomes plain solid so collision works while the entity
 						// handles dissolving.
-						m_Map.SetTile( px, py, (int)ETileIndex.Solid, true );
+						m_Map.SetTile( px, py, (int)ESpecialTile.DissolvingPlatformInvis, true );
 					}
 					
 					// Create destructable blocks
-					if( TileID == (int)ETileIndex.DestructableBlockSolid )
+					if( TileID == (int)ESpecialTile.DestructableBlock )
 					{
 						new CDestructableBlockEntity( this, null, px, py );
 					}
 					
 					// Toggle blocks
-					if( TileID == (int)ETileIndex.RedBlockSolid || TileID == (int)ETileIndex.GreenBlockSolid )
+					if( TileID == (int)ESpecialTile.ToggleblockOn || TileID == (int)ESpecialTile.ToggleblockOff )
 					{
-						new CToggleBlockEntity( this, null, px, py, ( TileID == (int)ETileIndex.RedBlockSolid ) );
+						new CToggleBlockEntity( this, null, px, py, ( TileID == (int)ESpecialTile.ToggleblockOn ) );
 					}
 					
 					// Base variant from the 2x2 block position, 0 to 2 after folding 3 onto 1,
@@ -666,19 +667,19 @@ namespace MiraFen
 			CParticleDefs.InitDirtFragmentParticles( ref m_aParticleDefs[(int)EParticleDef.DirtFragments], m_EntityParticleSpritesBrownRubble );
 			CParticleDefs.InitAcornParticles( ref m_aParticleDefs[(int)EParticleDef.Acorn], m_EntityParticleSprites );
 			CParticleDefs.InitDustParticles( ref m_aParticleDefs[(int)EParticleDef.Dust], m_EntityParticleSprites );
-			CParticleDefs.InitSnowParticles( ref m_aParticleDefs[(int)EParticleDef.Snow], m_EntityParticleSprites );
+			CParticleDefs.InitSnowParticles( ref m_aParticleDefs[(int)EParticleDef.SnowSpray], m_EntityParticleSprites );
 			CParticleDefs.InitPowerUpParticles( ref m_aParticleDefs[(int)EParticleDef.PowerUp], m_EntityParticleSprites );
-			CParticleDefs.InitHUDParticles( ref m_aParticleDefs[(int)EParticleDef.HUD], m_EntityParticleSprites );
+			CParticleDefs.InitHUDParticles( ref m_aParticleDefs[(int)EParticleDef.HUDPopup], m_EntityParticleSprites );
 			CParticleDefs.InitPoisonParticles( ref m_aParticleDefs[(int)EParticleDef.Poison], m_EntityParticleSprites );
-			CParticleDefs.InitSplatParticles( ref m_aParticleDefs[(int)EParticleDef.EnemySplat], m_EntityParticleSprites );
+			CParticleDefs.InitSplatParticles( ref m_aParticleDefs[(int)EParticleDef.PoisonSmall], m_EntityParticleSprites );
 			// Red splat uses the same setup as the normal splat.
-			CParticleDefs.InitSplatParticles( ref m_aParticleDefs[(int)EParticleDef.RedEnemySplat], m_EntityParticleSprites );
+			CParticleDefs.InitSplatParticles( ref m_aParticleDefs[(int)EParticleDef.ShotImpact], m_EntityParticleSprites );
 			CParticleDefs.InitKillParticles( ref m_aParticleDefs[(int)EParticleDef.EnemyKill], m_EntityParticleSprites );
 			CParticleDefs.InitToggleParticles( ref m_aParticleDefs[(int)EParticleDef.Toggle], m_EntityParticleSprites );
-			CParticleDefs.InitBreakDustParticles( ref m_aParticleDefs[(int)EParticleDef.BreakDust], m_EntityParticleSprites );
+			CParticleDefs.InitBreakDustParticles( ref m_aParticleDefs[(int)EParticleDef.LandingDust], m_EntityParticleSprites );
 			CParticleDefs.InitFruitParticles( ref m_aParticleDefs[(int)EParticleDef.Fruit], m_EntityParticleSprites );
 			CParticleDefs.InitBabyParticles( ref m_aParticleDefs[(int)EParticleDef.Baby], m_EntityParticleSprites );
-			CParticleDefs.InitProgTreeParticles( ref m_aParticleDefs[(int)EParticleDef.ProgressTree], m_EntityParticleSprites );
+			CParticleDefs.InitProgTreeParticles( ref m_aParticleDefs[(int)EParticleDef.ProgTreeStars], m_EntityParticleSprites );
 			CParticleDefs.InitSmallSplashParticles( ref m_aParticleDefs[(int)EParticleDef.SmallSplash], m_EntityParticleSprites );
 			CParticleDefs.InitBigSplashAParticles( ref m_aParticleDefs[(int)EParticleDef.BigSplashA], m_EntityParticleSprites );
 			CParticleDefs.InitBigSplashBParticles( ref m_aParticleDefs[(int)EParticleDef.BigSplashB], m_EntityParticleSprites );

@@ -94,8 +94,8 @@ namespace MiraFen
 
             // Exit takes CIRCLE, CROSS and START, while Retry takes TRIANGLE and SQUARE, so no
             // single pad button triggers both.
-            bool bExitPressed   = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), vExitButtonPos.x, vExitButtonPos.y + fSX,    fButtonWidth, fButtonHeight, fA, ((int)PAD_INPUT.TOUCH_DOWN) | (int)PAD_INPUT.CIRCLE | (int)PAD_INPUT.CROSS | (int)PAD_INPUT.START);
-            bool bReplayPressed = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), vRetryButtonPos.x, vRetryButtonPos.y + fSX, fButtonWidth, fButtonHeight, fA, ((int)PAD_INPUT.TOUCH_DOWN) | PAD_INPUT.TRIANGLE | PAD_INPUT.SQUARE);
+            bool bExitPressed   = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), vExitButtonPos.fX, vExitButtonPos.fY + fSX,    fButtonWidth, fButtonHeight, fA, ((int)PAD_INPUT.TOUCH_DOWN) | (int)PAD_INPUT.CIRCLE | (int)PAD_INPUT.CROSS | (int)PAD_INPUT.START);
+            bool bReplayPressed = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), vRetryButtonPos.fX, vRetryButtonPos.fY + fSX, fButtonWidth, fButtonHeight, fA, ((int)PAD_INPUT.TOUCH_DOWN) | PAD_INPUT.TRIANGLE | PAD_INPUT.SQUARE);
 
             // Render Squirrel Sprite
             {
@@ -117,12 +117,12 @@ namespace MiraFen
             if( bReplayPressed )
             {   //  Restart level
                 m_pUI.SetExitCode( EUIExitCode.Restart );
-                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.ExitApp );
+                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
             }
             else if ( bExitPressed )
             {   //  Go back to Level Complete
                 m_pUI.SetExitCode( EUIExitCode.LevelComplete );
-                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.ExitApp );
+                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
             }
         }
         

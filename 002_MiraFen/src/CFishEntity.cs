@@ -140,7 +140,7 @@ namespace MiraFen
             if (m_fJumpTimer <= 0)
                 return;
 
-            CRenderBuffer buf = m_Manager.GetSceneRenderBuffer(SceneRenderLayers.LAYER_FRONT_MEDIUM);
+            CRenderBuffer buf = m_Manager.GetSceneRenderBuffer(1);
 
             CXForm2D tempBase = CXForm2D.GetTempInstance();
             CXForm2D tempPosition = CXForm2D.GetTempInstance();

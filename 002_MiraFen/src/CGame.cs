@@ -164,7 +164,7 @@ namespace MiraFen
 				
 				if( bFlushLevelAssets )
 				{
-					CAssetManager.FlushGroup( EAssetGroup.LEVEL );
+					CAssetManager.FlushGroup( EAssetGroup.Level );
 				}
 			}
 			
@@ -177,7 +177,7 @@ namespace MiraFen
 			
 			CAnalytics.LogEventWithParam( "StartLevel", "Level", m_GameData.GetCurrentLevelInfoString() );
 			
-			CAssetManager.MarkAsUnreferenced( EAssetGroup.LEVEL );
+			CAssetManager.MarkAsUnreferenced( EAssetGroup.Level );
 			
 			// update attempt counter
 			int iLvl = m_GameData.GetCurrentLevel();
@@ -315,7 +315,7 @@ namespace MiraFen
 						vUp = new SVector2D( 0.0f, -1.0f );
 
 					float fCameraOffset = 30.0f;
-					if( CBase.GetDeviceType() == EDeviceType.BLACKBERRY )
+					if( CBase.GetDeviceType() == EDeviceType.Tablet )
 					{
 						fCameraOffset = 24.0f;
 					}
@@ -366,7 +366,7 @@ namespace MiraFen
 					
 					// When resuming from the progress tree, skip the publisher and developer
 					// splashes and go straight to the loading screen with its bar.
-					if( ( (int)m_eRestoreFlags & (int)ERestoreFlag.ProgressTree ) > 0 )
+					if( ( (int)m_eRestoreFlags & (int)ERestoreFlag.Tombstoned ) > 0 )
 					{
 						bPublisher = false;
 						bDeveloper = false;
@@ -422,7 +422,7 @@ namespace MiraFen
 					// re-uses background colour to reduce asset usage
 					{
 						CMaterial	Mtl = CRender.Get2DRenderBuffer().GetUntexturedMaterial().Clone();
-						Mtl.m_eBlendMode = EBlendMode.OPAQUE;
+						Mtl.m_eBlendMode = EBlendMode.Off;
 						
 						RenderLoadingScreen( Mtl, 0xFF000000 );
 					}
@@ -467,10 +467,10 @@ namespace MiraFen
 				if( CBase.ShowDebugOutput() )
 				{
 					SVector	vWhite = new SVector( 1.0f, 1.0f, 1.0f, 1.0f );
-					string	szDebugOutput = String.Format( "Batches: {0}", (int)CRender.GetCounterValue( ERenderCount.BATCHES ) );
+					string	szDebugOutput = String.Format( "Batches: {0}", (int)CRender.GetCounterValue( ERenderCount.Batches ) );
 					m_DebugFont.RenderString( szDebugOutput, 10, 120, 20, 0, ref vWhite );
 					
-					szDebugOutput = String.Format( "Verts: {0}", (int)CRender.GetCounterValue( ERenderCount.VERTICES ) );
+					szDebugOutput = String.Format( "Verts: {0}", (int)CRender.GetCounterValue( ERenderCount.Verts ) );
 					m_DebugFont.RenderString( szDebugOutput, 10, 140, 20, 0, ref vWhite );
 					
 					szDebugOutput = String.Format( "Mem: {0}Kb", GC.GetTotalMemory(false)/1024 );
@@ -563,33 +563,33 @@ namespace MiraFen
 			m_GameData = new CGameData();
 			m_GameData.Load();
 			
-			m_RenderTexture0 = CTexture.CreateRenderTargetTexture( EAssetGroup.SHARED, "RenderTexture0", 0, 0, 1 );
-			m_RenderTexture1 = CTexture.CreateRenderTargetTexture( EAssetGroup.SHARED, "RenderTexture1", 0, 0, 1 );
+			m_RenderTexture0 = CTexture.CreateRenderTargetTexture( EAssetGroup.Permanent, "RenderTexture0", 0, 0, 1 );
+			m_RenderTexture1 = CTexture.CreateRenderTargetTexture( EAssetGroup.Permanent, "RenderTexture1", 0, 0, 1 );
 
 			// asset group 1 loads are just loaded directly from assize, to keep the group managed loads less complicated but added here so hitting loading screen doesn't hit a spike.
-			m_PublisherScreenMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.LOADSCREEN, "ui/zalrizo.png", false );
-			m_PublisherScreenMaterial.m_eBlendMode = EBlendMode.OPAQUE;
+			m_PublisherScreenMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.Loading, "ui/zalrizo.png", false );
+			m_PublisherScreenMaterial.m_eBlendMode = EBlendMode.Off;
 
-			m_LoadingBarMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.LOADSCREEN, "ui/loading.png", true );
-			m_LoadingBarMaterial.m_eBlendMode = EBlendMode.ADD;
+			m_LoadingBarMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.Loading, "ui/loading.png", true );
+			m_LoadingBarMaterial.m_eBlendMode = EBlendMode.Add;
 
-			m_LoadingScreenMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.LOADSCREEN, "ui/loadingbg.png", true );
-			m_LoadingScreenMaterial.m_eBlendMode = EBlendMode.OPAQUE;
+			m_LoadingScreenMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.Loading, "ui/loadingbg.png", true );
+			m_LoadingScreenMaterial.m_eBlendMode = EBlendMode.Off;
 			
-			m_PeskyScreenMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.LOADSCREEN, "ui/ralnoria.png", true );
-			m_PeskyScreenMaterial.m_eBlendMode = EBlendMode.OPAQUE;
+			m_PeskyScreenMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.Loading, "ui/ralnoria.png", true );
+			m_PeskyScreenMaterial.m_eBlendMode = EBlendMode.Off;
 			
 			m_eInitialLoadStep = EInitialLoad.Start;
 		}
 		
 		protected void ExitInitialLoad()
 		{
-			CAssetManager.FlushGroup( EAssetGroup.LOADSCREEN );
+			CAssetManager.FlushGroup( EAssetGroup.Loading );
 		}
 
 		protected void UpdateInitialLoad()
 		{
-			bool bResuming = ( ( (int)m_eRestoreFlags & (int)ERestoreFlag.ProgressTree ) > 0 );
+			bool bResuming = ( ( (int)m_eRestoreFlags & (int)ERestoreFlag.Tombstoned ) > 0 );
 			
 			// Background work here, stepped through one state each update ...
 			// (converted to manually managed assets to reduce reference counting!)
@@ -634,19 +634,19 @@ namespace MiraFen
 			
 			case EInitialLoad.StandardFont:
 
-				m_DebugFont = CFont.LoadFont( EAssetGroup.SHARED, "base\\mainfont.xml", 0.0f );
+				m_DebugFont = CFont.LoadFont( EAssetGroup.Permanent, "base\\mainfont.xml", 0.0f );
 				break;
 
 			case EInitialLoad.GameFont:
 				if( CLocaliser.CurrentLang == "ja-JP" )
 				{
-					m_TitleFont = CFont.LoadFont( EAssetGroup.SHARED, "fonts\\MSPGothic_88.fnt", 2.0f );
-					m_Font = CFont.LoadFont( EAssetGroup.SHARED, "fonts\\MSPGothic_68.fnt", -0.0f );
+					m_TitleFont = CFont.LoadFont( EAssetGroup.Permanent, "fonts\\MSPGothic_88.fnt", 2.0f );
+					m_Font = CFont.LoadFont( EAssetGroup.Permanent, "fonts\\MSPGothic_68.fnt", -0.0f );
 				}
 				else
 				{
-					m_TitleFont = CFont.LoadFont( EAssetGroup.SHARED, "fonts\\mailraystuff88.fnt", 2.0f );
-					m_Font = CFont.LoadFont( EAssetGroup.SHARED, "fonts\\screengem68.fnt", -0.0f );
+					m_TitleFont = CFont.LoadFont( EAssetGroup.Permanent, "fonts\\mailraystuff88.fnt", 2.0f );
+					m_Font = CFont.LoadFont( EAssetGroup.Permanent, "fonts\\screengem68.fnt", -0.0f );
 				}
 				
 				if( m_TitleFont  != null )
@@ -688,7 +688,7 @@ namespace MiraFen
 			// screen render stop treating the load as a resume. InGame restore takes priority over
 			// IntroVideo, which takes priority over the plain front end.
 			case EInitialLoad.Done:
-					m_eRestoreFlags &= ~ERestoreFlag.ProgressTree;
+					m_eRestoreFlags &= ~ERestoreFlag.Tombstoned;
 					
 					if( ( (int)m_eRestoreFlags & (int)ERestoreFlag.InGame ) > 0 )
 					{
@@ -697,16 +697,16 @@ namespace MiraFen
 						RequestNewState( CGame.EGameState.InGame );
 					}
 					else
-					if( ( (int)m_eRestoreFlags & (int)ERestoreFlag.IntroVideo ) > 0 )
+					if( ( (int)m_eRestoreFlags & (int)ERestoreFlag.PlayedVid ) > 0 )
 					{
-						m_eRestoreFlags &= ~ERestoreFlag.IntroVideo;
+						m_eRestoreFlags &= ~ERestoreFlag.PlayedVid;
 						DisableIntroVideo();
 						m_Transitions.BeginFadeOut( ETransitionType.FadeToWhite );
 						RequestNewState( EGameState.Intro );
 					}
 					else
 					{
-						m_eRestoreFlags &= ~ERestoreFlag.ResumeLevel;
+						m_eRestoreFlags &= ~ERestoreFlag.PauseOnResume;
 						m_Transitions.BeginFadeOut( ETransitionType.FadeToWhite );
 						RequestNewState( EGameState.FrontEnd );
 					}
@@ -825,11 +825,11 @@ namespace MiraFen
 				// A pending ResumeLevel restore is treated like pressing pause, so a restored
 				// level opens on the pause screen. The flag is cleared once used, so this happens
 				// only once.
-				bool bResuming = ( (int)m_eRestoreFlags & (int)ERestoreFlag.ResumeLevel ) > 0;
+				bool bResuming = ( (int)m_eRestoreFlags & (int)ERestoreFlag.PauseOnResume ) > 0;
 
-				if( bResuming || Touch.bTap || CInput.KeyPressed( EKeys.ESCAPE ) )
+				if( bResuming || Touch.bTap || CInput.KeyPressed( EKeys.ActionPause ) )
 				{
-					if( bResuming || CInput.KeyPressed( EKeys.ESCAPE ) || m_HUD.PointInButton( Touch.vCurrPos, EHUDButton.PauseLeft ) || m_HUD.PointInButton( Touch.vCurrPos, EHUDButton.PauseRight ) )
+					if( bResuming || CInput.KeyPressed( EKeys.ActionPause ) || m_HUD.PointInButton( Touch.vCurrPos, EHUDButton.PauseLeft ) || m_HUD.PointInButton( Touch.vCurrPos, EHUDButton.PauseRight ) )
 					{
 						CreateBlurredFrameGrab();
 
@@ -841,7 +841,7 @@ namespace MiraFen
 						
 						if( bResuming )
 						{
-							m_eRestoreFlags &= ~ERestoreFlag.ResumeLevel;
+							m_eRestoreFlags &= ~ERestoreFlag.PauseOnResume;
 						}
 					}
 				}
@@ -891,7 +891,7 @@ namespace MiraFen
 				m_fFailTimer = 1.0f;
 				m_bLevelComplete = false;
 				m_bLevelOver = true;
-				m_GameData.SetFailureType( ( m_Player.IsDrowned() ? EFailure.Water : EFailure.Spikes ) );
+				m_GameData.SetFailureType( ( m_Player.IsDrowned() ? EFailure.Drowned : EFailure.Dead ) );
 			}
 
 			if( !m_bLevelOver && ( m_LevelData.GetTimer() <= 0.0f ) )	// Auto-load fail screen
@@ -1149,10 +1149,10 @@ namespace MiraFen
 				CRenderBuffer rb = CRender.Get2DRenderBuffer();
 
 				mtl.m_Texture = Tex0;
-				mtl.m_eShader = EShader.POSITION_TEXCOORDS;
+				mtl.m_eShader = EShader.EShader_DefaultNoVertCols;
 				// The first two passes are drawn opaque so the stale contents of each target are
 				// fully replaced. Later passes blend over the previous image.
-				mtl.m_eBlendMode = i < 2 ? EBlendMode.OPAQUE : EBlendMode.ALPHA; // first pass needs to overwrite the background!
+				mtl.m_eBlendMode = i < 2 ? EBlendMode.Off : EBlendMode.Standard; // first pass needs to overwrite the background!
 				mtl.m_bUWrap = false;
 				mtl.m_bVWrap = false;
 				
@@ -1203,26 +1203,26 @@ namespace MiraFen
 			bool	bRawKeys = false;
 			bool	bRawTilted = false;
 			
-			if( bRightPressed || CInput.KeyDown( EKeys.RIGHT ) )
+			if( bRightPressed || CInput.KeyDown( EKeys.Right ) )
 			{
 				bRawKeys = true;
 				bMoveR = true;
 			}
 			
-			if( bLeftPressed || CInput.KeyDown( EKeys.LEFT ) )
+			if( bLeftPressed || CInput.KeyDown( EKeys.Left ) )
 			{
 				bRawKeys = true;
 				bMoveL = true;
 			}
 			
-			if( bJumpPressed || CInput.KeyDown( EKeys.JUMP ) )
+			if( bJumpPressed || CInput.KeyDown( EKeys.ActionA ) )
 			{
 				bRawKeys = true;
 				bJump = true;
 			}
 			
 			// maintain a key only mode (for PSVita because touch is pretty awful)
-			if( CInput.KeyDown( EKeys.LEFT ) || CInput.KeyDown( EKeys.RIGHT ) || CInput.KeyDown( EKeys.JUMP ) )
+			if( CInput.KeyDown( EKeys.Left ) || CInput.KeyDown( EKeys.Right ) || CInput.KeyDown( EKeys.ActionA ) )
 			{
 				bRawKeys = false;
 				bRawTilted = true;
@@ -1276,7 +1276,7 @@ namespace MiraFen
 			if( m_bResetFE )
 			{
 				// fresh game so start from the title screen
-				m_UI.ActivateScreen( EUIScreen.Title, EUIActivateType.INIT_SCREEN );
+				m_UI.ActivateScreen( EUIScreen.Title, EUIActivateType.InitialScreen );
 			}
 			else
 			{
@@ -1284,19 +1284,19 @@ namespace MiraFen
 
 				if( m_UI.CustomizeFromResultsScreen() )
 				{
-					m_UI.ActivateScreen( EUIScreen.Customization, EUIActivateType.FROM_BACK );
+					m_UI.ActivateScreen( EUIScreen.Customization, EUIActivateType.PushScreen );
 				}
 				else
 				if( m_UI.BuyFromResultsScreen() )
 				{
 					m_UI.SetBuyFromResultsScreen( false );
-					m_UI.ActivateScreen( EUIScreen.Title, EUIActivateType.QUIT );	//Need this in the stack to correctly navigate back
-					m_UI.ActivateScreen( EUIScreen.Buy, EUIActivateType.FROM_BACK );
+					m_UI.ActivateScreen( EUIScreen.Title, EUIActivateType.PushWithoutActivate );	//Need this in the stack to correctly navigate back
+					m_UI.ActivateScreen( EUIScreen.Buy, EUIActivateType.PushScreen );
 				}
 				else
 				{
-					m_UI.ActivateScreen( EUIScreen.Title, EUIActivateType.QUIT );	// Don't show title screen
-					m_UI.ActivateScreen( EUIScreen.LevelSelect, EUIActivateType.FROM_FORWARD );
+					m_UI.ActivateScreen( EUIScreen.Title, EUIActivateType.PushWithoutActivate );	// Don't show title screen
+					m_UI.ActivateScreen( EUIScreen.LevelSelect, EUIActivateType.PushScreen );
 				}
 			}
 		}
@@ -1328,7 +1328,7 @@ namespace MiraFen
 					else
 					if( m_UI.GetExitCode() == EUIExitCode.StartIntro || m_UI.GetExitCode() == EUIExitCode.StartIntroFromOptions )
 					{
-						m_bHelpScreen = !CBase.FeatureSupported( EDeviceFeature.TOUCH_SCREEN );
+						m_bHelpScreen = !CBase.FeatureSupported( EDeviceFeature.Video );
 						m_bIntroFromOptionsScreen = ( m_UI.GetExitCode() == EUIExitCode.StartIntroFromOptions );
 						
 						m_Transitions.BeginFadeOut( ETransitionType.FadeToBlack );
@@ -1379,7 +1379,7 @@ namespace MiraFen
 		
 		protected void EnterProgressTree()
 		{
-			m_UI.ActivateScreen( EUIScreen.ProgressTree, EUIActivateType.CUT );
+			m_UI.ActivateScreen( EUIScreen.ProgressTree, EUIActivateType.InitialScreenNoTransition );
 		}
 
 		protected void UpdateProgressTree()
@@ -1434,20 +1434,20 @@ namespace MiraFen
 			{
 				if( m_bLevelComplete )
 				{
-					m_UI.ActivateScreen( EUIScreen.Results, EUIActivateType.CUT );
+					m_UI.ActivateScreen( EUIScreen.Results, EUIActivateType.InitialScreenNoTransition );
 				}
 				else
 				{
-					m_UI.ActivateScreen( EUIScreen.Failed, EUIActivateType.CUT );
+					m_UI.ActivateScreen( EUIScreen.Failed, EUIActivateType.InitialScreenNoTransition );
 				}
 			}
 			else if( m_bTriggerSignpost == true )
 			{
-				m_UI.ActivateScreen( EUIScreen.Signpost, EUIActivateType.CUT );
+				m_UI.ActivateScreen( EUIScreen.Signpost, EUIActivateType.InitialScreenNoTransition );
 			}
 			else
 			{
-				m_UI.ActivateScreen( EUIScreen.Paused, EUIActivateType.CUT );
+				m_UI.ActivateScreen( EUIScreen.Paused, EUIActivateType.InitialScreenNoTransition );
 			}
 			
 			m_bTriggerSignpost = false;
@@ -1558,16 +1558,16 @@ namespace MiraFen
 			{
 				// if the player clicked help explicitly start with the controls screen next time.
 				// otherwise first time through don't.
-				m_UI.ActivateScreen( EUIScreen.IntroControls, EUIActivateType.CUT );
+				m_UI.ActivateScreen( EUIScreen.IntroControls, EUIActivateType.InitialScreenNoTransition );
 			}
 			else
 			{
-				m_UI.ActivateScreen( EUIScreen.IntroControls, EUIActivateType.CUT );
+				m_UI.ActivateScreen( EUIScreen.IntroControls, EUIActivateType.InitialScreenNoTransition );
 			}
 			
 			bool	bPC = CBase.GetDeviceType() == EDeviceType.PC;
-			m_LoadingScreenMaterial.m_Texture = CTexture.LoadTexture ( EAssetGroup.LOADSCREEN, bPC ? "ui\\controlstutorial_lo.png" : "ui\\controlstutorial.png", true );
-			m_LoadingScreenMaterial.m_eBlendMode = EBlendMode.OPAQUE;
+			m_LoadingScreenMaterial.m_Texture = CTexture.LoadTexture ( EAssetGroup.Loading, bPC ? "ui\\controlstutorial_lo.png" : "ui\\controlstutorial.png", true );
+			m_LoadingScreenMaterial.m_eBlendMode = EBlendMode.Off;
 			
 			if( CBase.GetDeviceType() == EDeviceType.PC )
 			{
@@ -1611,14 +1611,14 @@ namespace MiraFen
 		protected void ExitIntro()
 		{
 			m_UI.Reset();
-			CAssetManager.FlushGroup( EAssetGroup.LOADSCREEN );
+			CAssetManager.FlushGroup( EAssetGroup.Loading );
 			m_bIntroFromOptionsScreen = false;
 			m_bHelpScreen = false;
 		}
 		
 		protected void EnterCredits()
 		{
-			m_UI.ActivateScreen( EUIScreen.Credits, EUIActivateType.CUT );
+			m_UI.ActivateScreen( EUIScreen.Credits, EUIActivateType.InitialScreenNoTransition );
 			CGameSounds.PlayMusic( "audio/music/night.mp3" );
 		}
 

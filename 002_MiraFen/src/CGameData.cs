@@ -11,6 +11,9 @@ namespace MiraFen
 		public const int NumChapters = 3;
 		public const int NumSeasons = 4;
 		public const int NumStages = 5;
+		public const int LEVELS_PER_SEASON = NumStages;
+		public const int SEASONS_PER_CHAPTER = NumSeasons;
+		public const int MAX_LEVELS_PER_CHAPTER = NumSeasons * NumStages;
 		public const int NumLevelStyles = 4;
 		public const int NumLevels = 60;
 		public const int NumAvailableLevels = 60;
@@ -38,9 +41,9 @@ namespace MiraFen
 		private float m_fTotalPlayTime;
 		private int m_iTargetLevel;
 		private bool m_bBossLevel;
-		private ECustomizeElement[] m_aCustomization = new ECustomizeElement[ (uint)ECustomizeSlot.NUM_CUSTOMIZE_SLOTS ];
-		private bool[] m_abCustomizationUnlocked = new bool[ (uint)ECustomizeElement.NumCustomizeElements ];
-		private bool[] m_abPurchases = new bool[ (uint)EPeskyPurchase.NUM_PURCHASES ];
+		private ECustomizeElement[] m_aCustomization = new ECustomizeElement[ (uint)ECustomizeSlot.Count ];
+		private bool[] m_abCustomizationUnlocked = new bool[ (uint)ECustomizeElement.Count ];
+		private bool[] m_abPurchases = new bool[ (uint)EPeskyPurchase.Count ];
 
 		private bool m_bAccelerometerEnabled = false;
 
@@ -286,17 +289,17 @@ namespace MiraFen
 					m_aLevelInfo[ i ].strName = "";
 				}
 
-				for ( int i = 0; i < (uint)EPeskyPurchase.NUM_PURCHASES; i++ )
+				for ( int i = 0; i < (uint)EPeskyPurchase.Count; i++ )
 				{
 					m_abPurchases[ i ] = false;
 				}
 			}
-			for ( int i = 0; i < (uint)ECustomizeSlot.NUM_CUSTOMIZE_SLOTS; i++ )
+			for ( int i = 0; i < (uint)ECustomizeSlot.Count; i++ )
 			{
 				m_aCustomization[ i ] = ECustomizeElement.None;
 			}
 
-			for ( int i = 0; i < (uint)ECustomizeElement.NumCustomizeElements; i++ )
+			for ( int i = 0; i < (uint)ECustomizeElement.Count; i++ )
 			{
 				m_abCustomizationUnlocked[ i ] = false;
 			}
@@ -376,12 +379,12 @@ namespace MiraFen
 
 			save.uVersion = SaveVersion;
 
-			for ( int i = 0; i < (uint)ECustomizeSlot.NUM_CUSTOMIZE_SLOTS; i++ )
+			for ( int i = 0; i < (uint)ECustomizeSlot.Count; i++ )
 			{
 				save.aCustomization[ i ] = ECustomizeElement.None;
 			}
 
-			for ( int i = 0; i < (uint)ECustomizeElement.NumCustomizeElements; i++ )
+			for ( int i = 0; i < (uint)ECustomizeElement.Count; i++ )
 			{
 				save.abCustomizationUnlocked[ i ] = false;
 			}
@@ -415,16 +418,16 @@ namespace MiraFen
 				{
 					save.aLeaderboardState[ i ] = m_aLeaderboardState[ i ];
 				}
-				for ( int i = 0; i < (uint)ECustomizeSlot.NUM_CUSTOMIZE_SLOTS; i++ )
+				for ( int i = 0; i < (uint)ECustomizeSlot.Count; i++ )
 				{
 					save.aCustomization[ i ] = m_aCustomization[ i ];
 				}
 
-				for ( int i = 0; i < (uint)ECustomizeElement.NumCustomizeElements; i++ )
+				for ( int i = 0; i < (uint)ECustomizeElement.Count; i++ )
 				{
 					save.abCustomizationUnlocked[ i ] = m_abCustomizationUnlocked[ i ];
 				}
-				for ( int i = 0; i < (uint)EPeskyPurchase.NUM_PURCHASES; i++ )
+				for ( int i = 0; i < (uint)EPeskyPurchase.Count; i++ )
 				{
 					save.abPurchases[ i ] = m_abPurchases[ i ];
 				}
@@ -453,7 +456,7 @@ namespace MiraFen
 			save.uChecksum = iChecksum;
 
 			CFile o = new CFile();
-			if (o.Open(SaveName, EOpenMode.OPEN_WRITE))
+			if (o.Open(SaveName, EOpenMode.EFileWriteSaveData))
 			{
 				str = CFile.ObjectToByteArray(save);
 				o.Write(ref str, str.Length);
@@ -466,7 +469,7 @@ namespace MiraFen
 			var save = new CSaveData();
 
 			CFile file = new CFile();
-			if (file.Open(SaveName, EOpenMode.OPEN_READ))
+			if (file.Open(SaveName, EOpenMode.EFileReadSaveData))
 			{
 				byte[] aBytes = new byte[file.Length()];
 				uint iRealChecksum = 0;
@@ -495,16 +498,16 @@ namespace MiraFen
 					m_iTargetLevel = save.iTargetLevel;
 
              
-					for (int i = 0; i < (uint)ECustomizeSlot.NUM_CUSTOMIZE_SLOTS; i++)
+					for (int i = 0; i < (uint)ECustomizeSlot.Count; i++)
 					{
 						m_aCustomization[ i ] = save.aCustomization[ i ];
 					}
 
-					for (int i = 0; i < (uint)ECustomizeElement.NumCustomizeElements; i++)
+					for (int i = 0; i < (uint)ECustomizeElement.Count; i++)
 					{
 						m_abCustomizationUnlocked[ i ] = save.abCustomizationUnlocked[ i ];
 					}
-					for ( int i = 0; i < (uint)EPeskyPurchase.NUM_PURCHASES; i++ )
+					for ( int i = 0; i < (uint)EPeskyPurchase.Count; i++ )
 					{
 						m_abPurchases[ i ] = save.abPurchases[ i ];
 					}
@@ -840,7 +843,7 @@ namespace MiraFen
 
 		public bool AllCostumesUnlocked()
 		{
-			for (int i = 0; i < (uint)ECustomizeElement.NumCustomizeElements; i++)
+			for (int i = 0; i < (uint)ECustomizeElement.Count; i++)
 			{
 				if ( !m_abCustomizationUnlocked[ i ] )		return false;
 			}
@@ -850,7 +853,7 @@ namespace MiraFen
 
 		public void UnlockAllCustomizations()
 		{
-			for (int i = 0; i < (uint)ECustomizeElement.NumCustomizeElements; i++)
+			for (int i = 0; i < (uint)ECustomizeElement.Count; i++)
 			{
 				m_abCustomizationUnlocked[ i ] = true;
 			}
@@ -952,7 +955,7 @@ namespace MiraFen
 		public int GetNumUnlockableAccessories()
 		{
 			int iNumUnlockable = 0;
-			for ( int i = 0; i < (uint)ECustomizeElement.NumCustomizeElements; i++ )
+			for ( int i = 0; i < (uint)ECustomizeElement.Count; i++ )
 			{
 				CCustomizeElement xElt = CCustomSquirrel.GetElement( (ECustomizeElement)i );
 				if ( xElt.iUnlockAt > 0 )
@@ -966,7 +969,7 @@ namespace MiraFen
 		public int GetNumAccessoriesUnlocked()
 		{
 			int iNumUnlocked = 0;
-			for ( int i = 0; i < (uint)ECustomizeElement.NumCustomizeElements; i++ )
+			for ( int i = 0; i < (uint)ECustomizeElement.Count; i++ )
 			{
 				if ( m_abCustomizationUnlocked[ i ] )
 					iNumUnlocked++;
@@ -1194,7 +1197,7 @@ namespace MiraFen
 			{				
 				if ( m_aLevelState[ j ].bFruitCleared )		iNumFruits++;
 			}
-			for ( int j = 0; j < (uint)ECustomizeElement.NumCustomizeElements; j++ )
+			for ( int j = 0; j < (uint)ECustomizeElement.Count; j++ )
 			{
 				if ( !m_abCustomizationUnlocked[ j ] )
 				{

@@ -92,7 +92,7 @@ namespace MiraFen
 			for ( int i=0; i<g_aGameSoundDefs.Length; i++ )
 			{
 				// A slot left null by loading is skipped by Play.
-				s_apGameSounds[i] = CSound.LoadWAV( EAssetGroup.eLEVEL, g_aGameSoundDefs[i].szFileName );
+				s_apGameSounds[i] = CSound.LoadWAV( EAssetGroup.SFX, g_aGameSoundDefs[i].szFileName );
 			}
 		}
 

@@ -51,7 +51,7 @@ namespace MiraFen
 
         public override void Render()
         {
-            CRenderBuffer buf = m_Manager.GetSceneRenderBuffer(SceneRenderLayers.LAYER_FRONT_MEDIUM);
+            CRenderBuffer buf = m_Manager.GetSceneRenderBuffer(1);
 
             CXForm2D xFormBase = CXForm2D.GetTempInstance();
             CXForm2D xFormBody = CXForm2D.GetTempInstance();

@@ -155,28 +155,28 @@ namespace MiraFen{
 					m_iTileY = iTileY;
 
 					int t = mp.GetTile(iTileX,iTileY);
-					if( t==(int)ETile.TurnAround ||
-						t==(int)ETile.JumpForwards ||
-						t==(int)ETile.JumpBackwards ||
-						t==(int)ETile.Squirrel1Dest )
+					if( t==(int)ESpecialTile.EntityControl_TurnAround ||
+						t==(int)ESpecialTile.EntityControl_JumpAlways ||
+						t==(int)ESpecialTile.EntityControl_JumpIfRight ||
+						t==(int)ESpecialTile.EntityControl_JumpIfLeft )
 					{
 						m_iCommandTile = t;
 					}
 					if( m_bUseCommandTiles ){
-						if( t==(int)ETile.TurnAround &&
+						if( t==(int)ESpecialTile.EntityControl_TurnAround &&
 							m_fDontTurnAround <= 0.0f ){
 								m_fDirection = -m_fDirection;
 								//stop it ping-ponging off walls
 								m_fDontTurnAround = 0.75f;
 						}
-						if( t==(int)ETile.JumpForwards ||
-							t==(int)ETile.JumpBackwards ||
-							t==(int)ETile.Squirrel1Dest ){
+						if( t==(int)ESpecialTile.EntityControl_JumpAlways ||
+							t==(int)ESpecialTile.EntityControl_JumpIfRight ||
+							t==(int)ESpecialTile.EntityControl_JumpIfLeft ){
 							bool bJump = true;
 							// Backward-jump tiles fire only when facing right, and Squirrel1Dest
 							// tiles only when facing left.
-							if( t==(int)ETile.JumpBackwards && m_fDirection<0 ) bJump = false;
-							if( t==(int)ETile.Squirrel1Dest && m_fDirection>0 ) bJump = false;
+							if( t==(int)ESpecialTile.EntityControl_JumpIfRight && m_fDirection<0 ) bJump = false;
+							if( t==(int)ESpecialTile.EntityControl_JumpIfLeft && m_fDirection>0 ) bJump = false;
 							// A zero jump velocity turns jumping off entirely.
 							if( m_fJumpVelocity==0 ) bJump = false;
 							if( bJump ){

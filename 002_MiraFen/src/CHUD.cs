@@ -93,13 +93,13 @@ namespace MiraFen
 
 
 			m_ButtonsMaterial = CRender.Get2DRenderBuffer().GetUntexturedMaterial().Clone();
-			m_ButtonsMaterial.m_eBlendMode = EBlendMode.ALPHA_BLEND;
-			m_ButtonsMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.FRONTEND, "textures\\hudbuttons.png", true );
+			m_ButtonsMaterial.m_eBlendMode = EBlendMode.Standard;
+			m_ButtonsMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.HUD, "textures\\hudbuttons.png", true );
             m_ButtonsMaterial.m_fMipBias = CBase.GetUIMipBias();
 
 			m_PanelsMaterial = CRender.Get2DRenderBuffer().GetUntexturedMaterial().Clone();
-			m_PanelsMaterial.m_eBlendMode = EBlendMode.ALPHA_BLEND;
-			m_PanelsMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.FRONTEND, "textures\\hudpanels.png", true );
+			m_PanelsMaterial.m_eBlendMode = EBlendMode.Standard;
+			m_PanelsMaterial.m_Texture = CTexture.LoadTexture( EAssetGroup.HUD, "textures\\hudpanels.png", true );
             m_PanelsMaterial.m_fMipBias = CBase.GetUIMipBias();
 
 			m_aElementSprites[0]	= new CSpriteDef( m_ButtonsMaterial,	0, 0,		160,128,		80, 64	);
@@ -134,7 +134,7 @@ namespace MiraFen
 		public void Dispose()
 		{
 			// Disposal flushes the whole frontend asset group, including the two HUD textures.
-			CAssetManager.FlushGroup( EAssetGroup.FRONTEND );
+			CAssetManager.FlushGroup( EAssetGroup.HUD );
 		}
 
 		public void Reset()
@@ -442,7 +442,7 @@ namespace MiraFen
 			float		fScale = 1 + fAmt;
 
 			int			iLevel = m_Game.GetGameData().GetCurrentLevel();
-            CLevelInfo  li = gd.GetLevelInfo(iLevel);
+            SLevelInfo  li = gd.GetLevelInfo(iLevel);
 
 			// This compares elapsed time, with added time taken out, against the par time, and
 			// switches the clock colour when par can no longer be met.

@@ -53,7 +53,7 @@ namespace MiraFen
 					CRender.Get2DBottomY() - fSize + fSX,
                     false,
                     false,
-			        ((int)PAD_INPUT.TOUCH_DOWN) | PAD_INPUT.CIRCLE | PAD_INPUT.CROSS | PAD_INPUT.START );
+			        (int)EUIIcon.SkipVideo );
             
             if (bExit )
             {
@@ -62,12 +62,12 @@ namespace MiraFen
                 if(CGame.GetInstance().WasIntroFromOptionsScreen())
 				{
 					m_pUI.SetExitCode( EUIExitCode.QuitToTitleScreen );	            
-                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.ExitApp);
+                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 				}
 				else
 				{
 					m_pUI.SetExitCode( EUIExitCode.StartLevel );	            
-					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.ExitApp);
+					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
                 }
             }
         }

@@ -88,7 +88,7 @@ namespace MiraFen
 				// the same frame.
 				if (bFinished)
 				{
-					m_pUI.ActivateScreen(EUIScreen.IntroControls,EUIActivateType.QuickActivate);
+					m_pUI.ActivateScreen(EUIScreen.IntroControls,EUIActivateType.PushScreenNoTransition);
 					bActivateMenuScreen=true;
 				}
 				else
@@ -107,11 +107,11 @@ namespace MiraFen
 				if (CGame.GetInstance().WasIntroFromOptionsScreen())
 				{
 					m_pUI.SetExitCode(EUIExitCode.QuitToTitleScreen);
-					m_pUI.ActivateScreen(EUIScreen.IntroControls,EUIActivateType.ReturnToTitle);
+					m_pUI.ActivateScreen(EUIScreen.IntroControls,EUIActivateType.InitialScreen);
 				}
 				else
 				{
-					m_pUI.ActivateScreen(EUIScreen.IntroControls,EUIActivateType.QuickActivate);
+					m_pUI.ActivateScreen(EUIScreen.IntroControls,EUIActivateType.PushScreenNoTransition);
 				}
 			}
 		}

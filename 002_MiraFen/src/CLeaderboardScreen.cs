@@ -108,7 +108,7 @@ namespace MiraFen
 			m_fScrollDist=-1.0f*m_fBasicHeight*10.0f;
 
 			m_StencilMaterial=CRender.Get2DRenderBuffer().GetUntexturedMaterial().Clone();
-			m_StencilMaterial.m_eStencilMode=EStencilMode.Set;
+			m_StencilMaterial.m_eStencilMode=EStencilMode.Write;
 			// Cached from m_Boards. It bounds the prev/next index and must be kept in step with
 			// that table.
 			m_iBoardCount=m_Boards.Length;
@@ -146,7 +146,7 @@ namespace MiraFen
 			float fButtonSize=230.0f;
 			float fTitleHalfWidth=90.0f;
 
-			fTransition=-fButtonSize*TransitionAnim(0,1,(GetState()==EUIScreenState.FadingIn)?(-10.0f):(+10.0f),false,out fAlpha);
+			fTransition=-fButtonSize*TransitionAnim(0,1,(GetState()==EUIScreenState.Entering)?(-10.0f):(+10.0f),false,out fAlpha);
 
 			pRB.DrawSpriteRect(m_TitleSprite,CRender.Get2DLeftX(),CRender.Get2DTopY()+fTransition,CRender.Get2DRightX(),600.0f,uint.MaxValue,0.0f);
 
@@ -162,14 +162,14 @@ namespace MiraFen
 			}
 			string strString=CLocaliser.GetString(strTitle);
 			strString=strString.ToUpper();
-			m_pUI.TitleEx(strString,CRender.Get2DCentreX()-fTitleHalfWidth,50.0f+fTransition,EUIAlignment.MiddleLeft);
+			m_pUI.TitleEx(strString,CRender.Get2DCentreX()-fTitleHalfWidth,50.0f+fTransition,(int)(ETextAlign.Middle | ETextAlign.Left));
 
 			float fBackButtonSize=CRender.Get2DBottomY()/1024.0f*75;
-			bool bBackPressed=m_pUI.ArrowButton(m_xOKButton,CRender.Get2DRightX()-fBackButtonSize-50.0f,fTransition+CRender.Get2DTopY()+fBackButtonSize+5,false,false,EUIAlignment.MiddleLeft);
+			bool bBackPressed=m_pUI.ArrowButton(m_xOKButton,CRender.Get2DRightX()-fBackButtonSize-50.0f,fTransition+CRender.Get2DTopY()+fBackButtonSize+5,false,false,(int)(ETextAlign.Middle | ETextAlign.Left));
 			// Paging is enabled only in Display. A request that is in flight can never be
 			// abandoned part-way by switching boards.
-			bool bPrev=m_pUI.ArrowButton(m_xPrevButton,CRender.Get2DCentreX()-400.0f,fTransition+50.0f,true,((m_iCurrentBoardIndex>0)&&(m_BoardState==BoardState.Display)),EUIAlignment.MiddleLeft);
-			bool bNext=m_pUI.ArrowButton(m_xNextButton,CRender.Get2DCentreX()+220.0f,fTransition+50.0f,false,((m_iCurrentBoardIndex<(m_iBoardCount-1))&&(m_BoardState==BoardState.Display)),EUIAlignment.MiddleLeft);
+			bool bPrev=m_pUI.ArrowButton(m_xPrevButton,CRender.Get2DCentreX()-400.0f,fTransition+50.0f,true,((m_iCurrentBoardIndex>0)&&(m_BoardState==BoardState.Display)),(int)(ETextAlign.Middle | ETextAlign.Left));
+			bool bNext=m_pUI.ArrowButton(m_xNextButton,CRender.Get2DCentreX()+220.0f,fTransition+50.0f,false,((m_iCurrentBoardIndex<(m_iBoardCount-1))&&(m_BoardState==BoardState.Display)),(int)(ETextAlign.Middle | ETextAlign.Left));
 
 			if (bPrev)
 			{
@@ -186,7 +186,7 @@ namespace MiraFen
 
 			if (bBackPressed)
 			{
-				m_pUI.ActivateScreen(EUIScreen.None,EUIActivateType.PelmeliaConnect);
+				m_pUI.ActivateScreen(EUIScreen.None,EUIActivateType.PopScreen);
 			}
 
 			float fA=CMath.Min(0.4f,fAlpha);
@@ -275,7 +275,7 @@ namespace MiraFen
 				SVector cLight1=m_pUI.GetColour(EUIColour.PlainText);
 				string strErrorString=CLocaliser.GetString("UI_LEADERBOARD_ERROR");
 				xWrapper.Wrap(ref strErrorString);
-				xWrapper.Render(CRender.Get2DCentreX(),CRender.Get2DMiddleY(),EUIAlignment.Center,ref cLight1,ref cLight1);
+				xWrapper.Render(CRender.Get2DCentreX(),CRender.Get2DMiddleY(),(int)(ETextAlign.Middle | ETextAlign.Centre),ref cLight1,ref cLight1);
 				break;
 			default:
 				break;
@@ -300,9 +300,9 @@ namespace MiraFen
 				// Only the leading dot uses the title colour. It is drawn without the fade alpha
 				// applied to the others.
 				cColour=(i==0)?cDark:cLight;
-				m_pMainFont.RenderString(".",CRender.Get2DCentreX()+fOffsetX,CRender.Get2DMiddleY()+fOffsetY-30.0f,m_pUI.GetFontSize(EUIFontSize.Normal),EUIAlignment.Center,ref cColour);
+				m_pMainFont.RenderString(".",CRender.Get2DCentreX()+fOffsetX,CRender.Get2DMiddleY()+fOffsetY-30.0f,m_pUI.GetFontSize(EUIFontSize.Normal),(int)(ETextAlign.Middle | ETextAlign.Centre),ref cColour);
 			}
-			m_pMainFont.RenderString(CLocaliser.GetString("UI_LEADERBOARD_WAIT"),CRender.Get2DCentreX(),CRender.Get2DMiddleY()+30.0f,m_pUI.GetFontSize(EUIFontSize.Normal),EUIAlignment.MiddleLeft,ref cLight);
+			m_pMainFont.RenderString(CLocaliser.GetString("UI_LEADERBOARD_WAIT"),CRender.Get2DCentreX(),CRender.Get2DMiddleY()+30.0f,m_pUI.GetFontSize(EUIFontSize.Normal),(int)(ETextAlign.Middle | ETextAlign.Left),ref cLight);
 		}
 
 		private void RenderEntries(CRenderBuffer pRB,float fA)

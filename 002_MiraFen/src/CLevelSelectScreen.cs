@@ -116,11 +116,11 @@ namespace MiraFen
 
 			if ( m_iTargetChapter > 0 )
 			{
-				bLeftTouch |= CInput.KeyPressed( EKeys.L );
+				bLeftTouch |= CInput.KeyPressed( EKeys.ActionLBumper );
 			}
 			if ( m_iTargetChapter < 2 )
 			{
-				bRightTouch |= CInput.KeyPressed( EKeys.R );
+				bRightTouch |= CInput.KeyPressed( EKeys.ActionRBumper );
 			}
 			float			fX = CRender.Get2DRightX() - m_fXOffset - 25.0f;
 			float			fY = CRender.Get2DBottomY() - m_fYOffset - 95.0f;
@@ -175,7 +175,7 @@ namespace MiraFen
 				}
 				else
 				{
-					m_pUI.ActivateScreen( EUIScreen.Buy, EUIActivateType.Swap );
+					m_pUI.ActivateScreen( EUIScreen.Buy, EUIActivateType.PushScreen );
 				}
 			}
 
@@ -210,8 +210,8 @@ namespace MiraFen
 			bool			bBackSelected = m_pUI.Button( m_xBackButton, CLocaliser.GetString("UI_GENERAL_BACK"), fCenterLeftX, fBottomY + fTopX, fSideButtonWidth, fButtonHeight, fAlpha, 2496u );
 
 
-			bContinueSelected |= CInput.KeyPressed( EKeys.Cross );
-			bBackSelected |= CInput.KeyPressed( EKeys.Triangle );
+			bContinueSelected |= CInput.KeyPressed( EKeys.ActionA );
+			bBackSelected |= CInput.KeyPressed( EKeys.ActionY );
 
 			for ( int iChapter = 0; iChapter < 3; iChapter++ )
 			{
@@ -233,23 +233,23 @@ namespace MiraFen
 			*/
 			if ( bIAPSelected )
 			{
-				m_pUI.ActivateScreen( EUIScreen.Shop, EUIActivateType.Swap );
+				m_pUI.ActivateScreen( EUIScreen.Shop, EUIActivateType.PushScreen );
 			}
 			else if ( bBuySelected )
 			{
-				m_pUI.ActivateScreen( EUIScreen.Buy, EUIActivateType.Swap );
+				m_pUI.ActivateScreen( EUIScreen.Buy, EUIActivateType.PushScreen );
 			}								
 			else if ( bContinueSelected )
 			{
 				// Clearing recently-unlocked flags here means the pulse is shown until a level is
 				// started from this screen.
 				m_pUI.SetExitCode( EUIExitCode.StartLevel );
-				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Replace );
+				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
 				m_pUI.GetGameData().ClearRecentlyUnlockedLevels();
 			}
 			else if ( bBackSelected )
 			{
-				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Pop );
+				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.PopScreen );
 			}
 		}
 		
@@ -288,11 +288,11 @@ namespace MiraFen
 				fTopY = -fBallCenterY * TransitionAnim( 0, 1, 0.0f );
 				if ( bIAPLocking )
 				{
-					m_pTitleFont.RenderString( CLocaliser.GetString("UI_LEVEL_CONSTRUCTION_TITLE"), ( fCenterX ), ( 78.0f + m_fYOffset + fTopY ), m_pUI.GetFontSize( EUIFontSize.Large ), CUI.eFont_Center, ref vTextColour );
+					m_pTitleFont.RenderString( CLocaliser.GetString("UI_LEVEL_CONSTRUCTION_TITLE"), ( fCenterX ), ( 78.0f + m_fYOffset + fTopY ), m_pUI.GetFontSize( EUIFontSize.Large ), (int)ETextAlign.Centre, ref vTextColour );
 				}
 				else
 				{
-					m_pTitleFont.RenderString( aszYear[ iChapter ], fCenterX - fTextWidth, 78.0f + m_fYOffset + fTopY, m_pUI.GetFontSize( EUIFontSize.Large ), CUI.eFont_Left, ref vTextColour );
+					m_pTitleFont.RenderString( aszYear[ iChapter ], fCenterX - fTextWidth, 78.0f + m_fYOffset + fTopY, m_pUI.GetFontSize( EUIFontSize.Large ), (int)ETextAlign.Left, ref vTextColour );
 				}
 				if ( m_fLevelNameTimer > 0.0f )
 				{
@@ -306,11 +306,11 @@ namespace MiraFen
 					int			iStage = pGameData.GetStage( iCurrentLevel );
 
 					szLevelInfo = string.Format("{0}.{1}.{2}: {3}", iChapter2 + 1, iSeason + 1, iStage + 1, pGameData.GetCurrentLevelName());
-					m_pMainFont.RenderString( szLevelInfo, ( fCenterX ), ( 145.0f + m_fYOffset + fTopY ), m_pUI.GetFontSize( EUIFontSize.Normal ), CUI.eFont_Center, ref vTextColour );
+					m_pMainFont.RenderString( szLevelInfo, ( fCenterX ), ( 145.0f + m_fYOffset + fTopY ), m_pUI.GetFontSize( EUIFontSize.Normal ), (int)ETextAlign.Centre, ref vTextColour );
 				}
 				else
 				{
-					m_pMainFont.RenderString( m_aszChapterInfoString[ iChapter ], ( fCenterX ), ( 145.0f + m_fYOffset + fTopY ), m_pUI.GetFontSize( EUIFontSize.Normal ), CUI.eFont_Center, ref vTitleColour );
+					m_pMainFont.RenderString( m_aszChapterInfoString[ iChapter ], ( fCenterX ), ( 145.0f + m_fYOffset + fTopY ), m_pUI.GetFontSize( EUIFontSize.Normal ), (int)ETextAlign.Centre, ref vTitleColour );
 				}
 				if ( !bIAPLocking )
 				{
@@ -326,8 +326,8 @@ namespace MiraFen
 					// The collected count is right-aligned against the left edge of "/total". The
 					// acorn icon sits 30 units left of both strings. For example, with widths 40
 					// and 30, the icon is at fRightPos - 100.
-					m_pMainFont.RenderString( szCollected, fRightPos - fFromTotalWidth, 79.0f + m_fYOffset + fTopY, m_pUI.GetFontSize( EUIFontSize.Larger ), CUI.eFont_Right, ref vTitleColour );
-					m_pMainFont.RenderString( szFromTotal, fRightPos, 85.0f + m_fYOffset + fTopY, m_pUI.GetFontSize( EUIFontSize.Normal ), CUI.eFont_Right, ref vTitleColour );
+					m_pMainFont.RenderString( szCollected, fRightPos - fFromTotalWidth, 79.0f + m_fYOffset + fTopY, m_pUI.GetFontSize( EUIFontSize.Larger ), (int)ETextAlign.Right, ref vTitleColour );
+					m_pMainFont.RenderString( szFromTotal, fRightPos, 85.0f + m_fYOffset + fTopY, m_pUI.GetFontSize( EUIFontSize.Normal ), (int)ETextAlign.Right, ref vTitleColour );
 
 					CXForm2D		pXForm = new CXForm2D();
 					pXForm.Set( 0.0f, 1.0f, 1.0f, fRightPos - fFromTotalWidth - fTotalWidth - 30.0f, 78.0f + m_fYOffset + fTopY, 0.0f );
@@ -364,8 +364,8 @@ namespace MiraFen
 				TransitionAnim( 0, 1, 0.0f, true, out fAlpha );
 				vTitleColour.fW = fAlpha;
 				vTextColour.fW = fAlpha;
-				m_pUI.GetFont().RenderString( CLocaliser.GetString("UI_LEVEL_CONSTRUCTION_1"), ( fChapterX ) + fCenterX, fCenterY - 24.0f, 50.0f, CUI.eFont_Center, ref vTitleColour );
-				m_pUI.GetFont().RenderString( CLocaliser.GetString("UI_LEVEL_CONSTRUCTION_2"), ( fChapterX ) + fCenterX, fCenterY + 24.0f, 35.0f, CUI.eFont_Center, ref vTextColour );
+				m_pUI.GetFont().RenderString( CLocaliser.GetString("UI_LEVEL_CONSTRUCTION_1"), ( fChapterX ) + fCenterX, fCenterY - 24.0f, 50.0f, (int)ETextAlign.Centre, ref vTitleColour );
+				m_pUI.GetFont().RenderString( CLocaliser.GetString("UI_LEVEL_CONSTRUCTION_2"), ( fChapterX ) + fCenterX, fCenterY + 24.0f, 35.0f, (int)ETextAlign.Centre, ref vTextColour );
 			}
 			else
 			{
@@ -378,7 +378,7 @@ namespace MiraFen
 					fAlpha = 0;
 					TransitionAnim( iSeason, 4, 0.7f, true, out fAlpha );
 					vTitleColour.fW = fAlpha;
-						m_pUI.GetFont().RenderString( aszSeasons[ iSeason ], ( fChapterX ) + fMaxX - 64.0f, fY, 30.0f, CUI.eFont_Right, ref vTitleColour );
+						m_pUI.GetFont().RenderString( aszSeasons[ iSeason ], ( fChapterX ) + fMaxX - 64.0f, fY, 30.0f, (int)ETextAlign.Right, ref vTitleColour );
 	
 	
 	
@@ -460,11 +460,11 @@ namespace MiraFen
 								{
 									if ( bHighlighted )
 									{
-										m_pUI.GetFont().RenderString( szLevelNumber, ( fX + 32.0f ), ( fY + 1.0f ), m_pUI.GetFontSize( EUIFontSize.Normal ), CUI.eFont_Center, ref vTitleColour );
+										m_pUI.GetFont().RenderString( szLevelNumber, ( fX + 32.0f ), ( fY + 1.0f ), m_pUI.GetFontSize( EUIFontSize.Normal ), (int)ETextAlign.Centre, ref vTitleColour );
 									}
 									else
 									{
-										m_pUI.GetFont().RenderString( szLevelNumber, ( fX + 32.0f ), ( fY + 1.0f ), m_pUI.GetFontSize( EUIFontSize.Normal ), CUI.eFont_Center, ref vTextColour );
+										m_pUI.GetFont().RenderString( szLevelNumber, ( fX + 32.0f ), ( fY + 1.0f ), m_pUI.GetFontSize( EUIFontSize.Normal ), (int)ETextAlign.Centre, ref vTextColour );
 									}
 								}
 								else

@@ -307,18 +307,18 @@ namespace MiraFen
             // Apply a changing tail position:
             float fTailRot = CMath.Sin(5 * m_Manager.GetAbsoluteTime() + m_fDeSync) * 3.0f;
             pChild.Set(0, 1, 1, -10 + fTailRot, -19, 0, pMain);
-            pScene.DrawSprite(pChild, m_xSprites.Get((int)EMoleSprite.Tail), col, 10);
+            pScene.DrawSprite(pChild, m_xSprites.Get((int)EMoleSprite.Pupils), col, 10);
 
             // Draw red eyes:
             if (m_Enemy.m_xBlinker.Blink())
             {
                 pChild.Set(0, 1, 1, -10, -18, 0, pMain);
-                pScene.DrawSprite(pChild, m_xSprites.Get((int)EMoleSprite.Eyes), col, 10);
+                pScene.DrawSprite(pChild, m_xSprites.Get((int)EMoleSprite.BlinkOverlay), col, 10);
             }
 
             // Draw the burrow:
             pChild.Set(0, 1, 1, m_vPos.fX, m_vPos.fY + CMath.SmoothStep(1 - m_fBurrow) * 24, 0, null);
-            pScene.DrawSprite(pChild, m_xSprites.Get((int)EMoleSprite.Burrow), col, 10);
+            pScene.DrawSprite(pChild, m_xSprites.Get((int)EMoleSprite.MoleHill), col, 10);
 
             // Render the particle emitter:
             m_Emitter.Render(pScene);

@@ -188,7 +188,7 @@ namespace MiraFen
 			int iRows = 4;
 			// The replay row exists only when the feature is supported; otherwise there are 3
 			// rows: music, effects, reset.
-			bool bWorldMap = CBase.FeatureSupported( EDeviceFeature.VITA_TSR );
+			bool bWorldMap = CBase.FeatureSupported( EDeviceFeature.Video );
 			if(!bWorldMap)
 				iRows--;
 
@@ -241,11 +241,11 @@ namespace MiraFen
 						strVal = CLocaliser.GetString("UI_OPTIONS_VOL_OFF");
 					}
 
-					m_pMainFont.RenderString( strVal, fItemX, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY | CSpriteGroup.FLAG_CENTERX, ref fontColour, float.MaxValue );
+					m_pMainFont.RenderString( strVal, fItemX, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)(ETextAlign.Middle | ETextAlign.Centre), ref fontColour, float.MaxValue );
 
 					if( j == 0 )
 					{
-						m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_MUSIC_VOL"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY, ref labelColour, float.MaxValue);
+						m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_MUSIC_VOL"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle, ref labelColour, float.MaxValue);
 
 						if( bPressedP )
 						{
@@ -269,7 +269,7 @@ namespace MiraFen
 					}
 					else
 					{
-						m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_SFX_VOL"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY, ref labelColour, float.MaxValue );
+						m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_SFX_VOL"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle, ref labelColour, float.MaxValue );
 					
 						if( bPressedP )
 						{
@@ -298,7 +298,7 @@ namespace MiraFen
 				// when the replay row is hidden.
 				if( i == iRows-1 )					// Last index!
 				{
-					m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_RESET"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY, ref labelColour, float.MaxValue);
+					m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_RESET"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle, ref labelColour, float.MaxValue);
 
 					bool bPressed = m_pUI.Button( m_xResetButton, CLocaliser.GetString("UI_OPTIONS_RESET_BUTTON"), fItemX, fButY, fItemW, 70.0f, fDelay, CSpriteGroup.FLAG_USEMONOFONT );
 					if( bPressed )
@@ -310,7 +310,7 @@ namespace MiraFen
 				}
 				else if( ( i == iRows-2 ) && bWorldMap )
 				{
-					m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_REPLAY"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY, ref labelColour, float.MaxValue);
+					m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_REPLAY"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle, ref labelColour, float.MaxValue);
 					
 					bool bPressed = m_pUI.Button( m_xViewIntroButton, CLocaliser.GetString("UI_OPTIONS_REPLAY_BUTTON"), fItemX, fButY, fItemW, 70.0f, fDelay, CSpriteGroup.FLAG_USEMONOFONT );
 					
@@ -326,12 +326,12 @@ namespace MiraFen
 						m_pUI.GetGameData().Save( );
 
 						m_pUI.SetExitCode( EUIExitCode.StartIntroFromOptions );
-						m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Fade );
+						m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
 					}
 				}
 				else
 				{
-					m_pMainFont.RenderString( "Screen Format", fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY, ref labelColour, float.MaxValue );
+					m_pMainFont.RenderString( "Screen Format", fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle, ref labelColour, float.MaxValue );
 
 					String str = "Full";
 
@@ -367,14 +367,14 @@ namespace MiraFen
 				m_pUI.GetGameData().SetLetterboxed( m_bLetterboxed );
 				m_pUI.GetGameData().Save( );
 
-				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.FadeOutAndPop );
+				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.PopScreen );
 			}
 			else if( bCancel )
 			{
 				// Reapplies the stored volumes, undoing any live preview from the steppers without
 				// saving.
 				m_pUI.GetGameData().UpdateMasterVolumes();
-				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.FadeOutAndPop );
+				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.PopScreen );
 				
 			}
 		}

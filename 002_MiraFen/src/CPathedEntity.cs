@@ -398,7 +398,7 @@ namespace MiraFen
                 CRenderBuffer rb = m_Manager.GetSceneRenderBuffer(0);
 
                 // Nothing is drawn if the buffer cannot take the batch.
-                int iIdx = rb.BeginBatch(m_Manager.GetEntityMaterial(EEntityTexture.PathGroove), EPrimitiveType.TRIANGLE_STRIP, 17.0f, m_iNumPathVerts);
+                int iIdx = rb.BeginBatch(m_Manager.GetEntityMaterial(EEntityTexture.PathGroove), EPrimitiveType.TriStrip, 17.0f, m_iNumPathVerts);
 
                 if (iIdx != -1)
                 {

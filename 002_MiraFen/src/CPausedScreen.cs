@@ -52,13 +52,13 @@ namespace MiraFen
 				if( m_iButtonPressed == 0 )
 				{
 					m_pUI.SetExitCode( EUIExitCode.Restart );
-					m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Fade );
+					m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
 					CAnalytics.LogEventWithParam("PauseRestart", "Level", m_pUI.GetGameData().GetCurrentLevelInfoString());
 				}
 				else if( m_iButtonPressed == 1 )
 				{
 					m_pUI.SetExitCode( EUIExitCode.QuitToLevelSelect );
-					m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Fade );
+					m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
 				}
 			}
 			
@@ -85,8 +85,8 @@ namespace MiraFen
 			m_pUI.Title(CLocaliser.GetString("UI_PAUSED_TITLE"), 90.0f + fY);			
 			
 			// level details
-			m_pMainFont.RenderString( m_pUI.GetGameData().GetCurrentLevelName( ), fCX, fY + 155.0f, m_pUI.GetFontSize( EUIFontSize.Normal ), CSpriteGroup.FLAG_MIDDY | CSpriteGroup.FLAG_CENTERX, ref fontColour, float.MaxValue );
-			m_pMainFont.RenderString( m_pUI.GetGameData().GetCurrentLevelInfoString( ), fCX, fY + 195.0f, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY | CSpriteGroup.FLAG_CENTERX, ref lightGrey, float.MaxValue );
+			m_pMainFont.RenderString( m_pUI.GetGameData().GetCurrentLevelName( ), fCX, fY + 155.0f, m_pUI.GetFontSize( EUIFontSize.Normal ), (int)(ETextAlign.Middle | ETextAlign.Centre), ref fontColour, float.MaxValue );
+			m_pMainFont.RenderString( m_pUI.GetGameData().GetCurrentLevelInfoString( ), fCX, fY + 195.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)(ETextAlign.Middle | ETextAlign.Centre), ref lightGrey, float.MaxValue );
 
 			// Hints!			
 			float fHintY = CRender.Get2DMiddleY( ) + 20.0f;
@@ -104,9 +104,9 @@ namespace MiraFen
 			CRender.Set2DXForm( pXForm );
 			// Hint lines are drawn relative to the transform origin at (fCX, fHintY), so their
 			// offsets here are local.
-			m_pMainFont.RenderString( strL1, 0.0f, -30.0f /*hint line1 */, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY | CSpriteGroup.FLAG_CENTERX, ref fontColour, float.MaxValue );
-			m_pMainFont.RenderString( strL2, 0.0f, 10.0f, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY | CSpriteGroup.FLAG_CENTERX, ref lightGrey, float.MaxValue );
-			m_pMainFont.RenderString( strL3, 0.0f, 50.0f /* hint line3 */, m_pUI.GetFontSize(EUIFontSize.Normal), CSpriteGroup.FLAG_MIDDY | CSpriteGroup.FLAG_CENTERX, ref lightGrey, float.MaxValue );
+			m_pMainFont.RenderString( strL1, 0.0f, -30.0f /*hint line1 */, m_pUI.GetFontSize(EUIFontSize.Normal), (int)(ETextAlign.Middle | ETextAlign.Centre), ref fontColour, float.MaxValue );
+			m_pMainFont.RenderString( strL2, 0.0f, 10.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)(ETextAlign.Middle | ETextAlign.Centre), ref lightGrey, float.MaxValue );
+			m_pMainFont.RenderString( strL3, 0.0f, 50.0f /* hint line3 */, m_pUI.GetFontSize(EUIFontSize.Normal), (int)(ETextAlign.Middle | ETextAlign.Centre), ref lightGrey, float.MaxValue );
 			// The transform is cleared so later drawing is not scaled.
 			CRender.Set2DXForm( null );
 
@@ -133,7 +133,7 @@ namespace MiraFen
 			else if( bResume )
 			{
 				m_pUI.SetExitCode( EUIExitCode.Resume );
-				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Fade );
+				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
 			}
 			else if( bExit )
 			{

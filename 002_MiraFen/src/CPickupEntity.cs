@@ -67,7 +67,7 @@ namespace MiraFen
 				m_fRespawnTimer = s_fPowerupRespawnDelay;
 				m_bRespawnHold = false;
 			}
-			else if (m_eType>=EPickup.Strawberry && m_eType<=EPickup.Pineapple)
+			else if (m_eType>=EPickup.Fruit1 && m_eType<=EPickup.Fruit5)
 			{
 				m_bPowerUp = false;
 				m_bFruit = true;

@@ -202,11 +202,11 @@ namespace MiraFen
 			m_fSquishTimer				= 0.0f;
 			
 			m_MainSprites				= new CSpriteSet();
-			m_MainSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.Player ), s_aSquirrelFrames, (int) ESquirrelFrames.NumSquirrelFrames );
+			m_MainSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.Player ), s_aSquirrelFrames, (int) EPlayerSprite.Count );
 			
 			// The stencil-write material is cloned so that changing its stencil mode does not
 			// alter the shared untextured material of the render buffer.
-			m_MaskMaterial				= m_Manager.GetSceneRenderBuffer( (int) ERenderLayer.SceneRenderBufferA ).GetUntexturedMaterial().Clone();
+			m_MaskMaterial				= m_Manager.GetSceneRenderBuffer( 0 ).GetUntexturedMaterial().Clone();
  			m_MaskMaterial.m_eStencilMode = EStencilMode.Write;
 			
 			m_xGrappleSprite 			= new CSpriteDef();
@@ -215,11 +215,11 @@ namespace MiraFen
 			m_xPowerupEffectSprite		= new CSpriteDef();
 			m_xPowerupEffectSprite.Init( m_Manager.GetEntityMaterial( EEntityTexture.Glow ), 0.0f, 0.0f, 32.0f, 32.0f, 16.0f, 16.0f  );
 			
-			// The eyes get a cloned additive copy of the player material, so additive blending on
-			// them leaves the main body material unchanged.
+			// The flip trail gets a cloned additive copy of the player material, so additive blending
+			// on it leaves the main body material unchanged.
 			m_AdditiveMaterial			= m_Manager.GetEntityMaterial( EEntityTexture.Player ).Clone();
-			m_AdditiveMaterial.m_eBlendMode = EBlendMode.Additive;
-			m_MainSprites.Get( (int) ESquirrelFrames.Eyes ).pMaterial = m_AdditiveMaterial;
+			m_AdditiveMaterial.m_eBlendMode = EBlendMode.Add;
+			m_MainSprites.Get( (int) EPlayerSprite.FlipTrail ).pMaterial = m_AdditiveMaterial;
 			
 			m_bHasExited				= false;
 			m_fExitXOfs					= 0.0f;
@@ -250,7 +250,7 @@ namespace MiraFen
 			m_bIntroHold				= true;
 			
 			//*** Powerups
-			m_aPowerUps					= new SPowerUp[ (int) EPlayerPowerUp.NumPowerTypes ];
+			m_aPowerUps					= new SPowerUp[ (int) EPlayerPowerUp.Max ];
 			for ( int i = 0; i < m_aPowerUps.Length; ++i )
 			{
 				m_aPowerUps[ i ]				= new SPowerUp();
@@ -303,8 +303,8 @@ namespace MiraFen
 			m_xBlinker					= new CBlinker();
 			
 			//*** Collecting
-			m_afClosestCollectable		= new float[ (int) EPlayerLookAt.NumTypes ];
-			m_avClosestCollectableOfs	= new SVector2D[ (int) EPlayerLookAt.NumTypes ];
+			m_afClosestCollectable		= new float[ (int) EPlayerLookAt.Count ];
+			m_avClosestCollectableOfs	= new SVector2D[ (int) EPlayerLookAt.Count ];
 			
 			//*** Allocations
 			m_avRopePoints				= new SVector2D[ k_iNumRopePoints ];
@@ -325,7 +325,7 @@ namespace MiraFen
 			// units ahead of the facing direction.
 			m_fLookTargetScore			= float.MaxValue;
 			
-			for ( int i = 0; i < (int) EPlayerLookAt.NumTypes; ++i )
+			for ( int i = 0; i < (int) EPlayerLookAt.Count; ++i )
 			{
 				// MaxValue marks "nothing seen yet" for each look-at type;
 				// GetClosestCollectableDist returns it when no collectable of that type reported
@@ -597,7 +597,7 @@ namespace MiraFen
 				}
 				UpdateAnimation( fTimeStep );
 				
-				for ( int i = 0; i < (int) EPlayerPowerUp.NumPowerTypes; ++i )
+				for ( int i = 0; i < (int) EPlayerPowerUp.Max; ++i )
 				{
 					// Discard timers run in every non-inactive state, so dropped power-up sprites
 					// finish falling even after death.
@@ -1081,10 +1081,10 @@ namespace MiraFen
 				int nTileGridXL		= m_Manager.GetTileAt( vTL );
 				int nTileGridXR		= m_Manager.GetTileAt( vBR );
 
-				if ( nTileGridXL == (int) ETileContents.SecretBlock || nTileGridXR == (int) ETileContents.SecretBlock )
+				if ( nTileGridXL == (int) ESpecialTile.SecretBlock || nTileGridXR == (int) ESpecialTile.SecretBlock )
 				{
-					bool bCollidableL	= ( nTileGridXL == (int) ETileContents.SecretBlock ) || (!pMap.GetTileDef( nTileGridXL ).m_bCollidable || pMap.GetTileDef( nTileGridXL ).m_bJumpThrough);
-					bool bCollidableR	= ( nTileGridXR == (int) ETileContents.SecretBlock ) || (!pMap.GetTileDef( nTileGridXR ).m_bCollidable || pMap.GetTileDef( nTileGridXR ).m_bJumpThrough);
+					bool bCollidableL	= ( nTileGridXL == (int) ESpecialTile.SecretBlock ) || (!pMap.GetTileDef( nTileGridXL ).m_bCollidable || pMap.GetTileDef( nTileGridXL ).m_bJumpThrough);
+					bool bCollidableR	= ( nTileGridXR == (int) ESpecialTile.SecretBlock ) || (!pMap.GetTileDef( nTileGridXR ).m_bCollidable || pMap.GetTileDef( nTileGridXR ).m_bJumpThrough);
 				
 					if ( bCollidableL && bCollidableR )
 					{
@@ -1262,7 +1262,7 @@ namespace MiraFen
 				return;
 			}
 			
-			CRenderBuffer pRenderBuffer			= m_Manager.GetSceneRenderBuffer( (int) ERenderLayer.SceneRenderBufferA );
+			CRenderBuffer pRenderBuffer			= m_Manager.GetSceneRenderBuffer( 0 );
 			
 			CCustomSquirrel pCustomSquirrel		= CGame.GetInstance().GetCustomSquirrel();
 			
@@ -1388,7 +1388,7 @@ namespace MiraFen
 				float fSize					= 4.0f + 4.0f * fAmt;
 				float fUp;
 				
-				if ( fAmt < 0.5f ) fUp		= CMath.Sin( fAmt * CMath.PI );
+				if ( fAmt < 0.5f ) fUp		= CMath.Sin( fAmt * CMath.Pi );
 				else fUp					= 1.0f - CMath.Max( 0.0f, ( fAmt - 0.5f ) * 2.0f );
 				uCol						= CRender.RGBA( 1.0f * fUp, 0.75f * fUp, 0.75f * fUp, 1.0f );
 				
@@ -1400,17 +1400,17 @@ namespace MiraFen
 			//Render flip trail
 			if ( m_fBackFlip > 0.0f )
 			{
-				float fAmt						= CMath.Sin( m_fBackFlip * CMath.PI );
+				float fAmt						= CMath.Sin( m_fBackFlip * CMath.Pi );
 				uCol							= CRender.RGBA( 1.0f, 0.4f, 0.2f, fAmt * 1.0f );
 				
 				float fMul						= m_fBackFlipDir * m_fDirection;
 				// The two trail copies are mirrored through the root transform on opposite sides.
 				// fMul flips them to follow the flip direction relative to facing.
 				m_xfFlipTrail.Set( 0.0f, -fMul, 1.0f, fMul * 26.0f, -60.0f, 0.0f, pSquirrelRootXForm );
-				pRenderBuffer.DrawSprite( m_xfFlipTrail, m_MainSprites.Get( (int) ESquirrelFrames.Base ), uCol, 8.0f );
+				pRenderBuffer.DrawSprite( m_xfFlipTrail, m_MainSprites.Get( (int) EPlayerSprite.FlipTrail ), uCol, 8.0f );
 				
 				m_xfFlipTrail.Set( 0.0f, fMul, -1.0f, fMul * -26.0f, -10.0f, 0.0f, pSquirrelRootXForm );
-				pRenderBuffer.DrawSprite( m_xfFlipTrail, m_MainSprites.Get( (int) ESquirrelFrames.Base ), uCol, 8.0f );
+				pRenderBuffer.DrawSprite( m_xfFlipTrail, m_MainSprites.Get( (int) EPlayerSprite.FlipTrail ), uCol, 8.0f );
 			}
 			
 			//Render cannon flip trail
@@ -1423,10 +1423,10 @@ namespace MiraFen
 				
 				CXForm2D xfFlipTrail			= CXForm2D.GetTempInstance();
 				xfFlipTrail.Set( 0.0f, -fMul, 1.0f, fMul * 26.0f, -60.0f, 0.0f, pSquirrelRootXForm );
-				pRenderBuffer.DrawSprite( xfFlipTrail, m_MainSprites.Get( (int) ESquirrelFrames.Base ), uTrailCol, 8.0f );
+				pRenderBuffer.DrawSprite( xfFlipTrail, m_MainSprites.Get( (int) EPlayerSprite.FlipTrail ), uTrailCol, 8.0f );
 				
 				xfFlipTrail.Set( 0.0f, fMul, -1.0f, fMul * -26.0f, -10.0f, 0.0f, pSquirrelRootXForm );
-				pRenderBuffer.DrawSprite( xfFlipTrail, m_MainSprites.Get( (int) ESquirrelFrames.Base ), uTrailCol, 8.0f );
+				pRenderBuffer.DrawSprite( xfFlipTrail, m_MainSprites.Get( (int) EPlayerSprite.FlipTrail ), uTrailCol, 8.0f );
 			}
 			
 			RenderRope();
@@ -1441,9 +1441,9 @@ namespace MiraFen
 		//-----------------------------------------------------------
 		protected void RenderDiscardedPowerups()
 		{
-			CRenderBuffer pRenderBuffer			= m_Manager.GetSceneRenderBuffer( (int) ERenderLayer.SceneRenderBufferB );
+			CRenderBuffer pRenderBuffer			= m_Manager.GetSceneRenderBuffer( 1 );
 			
-			for ( int i = 0; i < (int) EPlayerPowerUp.NumPowerTypes; ++i )
+			for ( int i = 0; i < (int) EPlayerPowerUp.Max; ++i )
 			{
 				// The Time power-up is never drawn as a falling discard; UpdatePowerups never
 				// starts a discard timer for it.
@@ -1468,10 +1468,10 @@ namespace MiraFen
 					CXForm2D pTemp				= CXForm2D.GetTempInstance();
 					pTemp.Set( fAngle, -m_aPowerUps[i].fDiscardFlip, 1.0f, vDiscardPos.fX, vDiscardPos.fY, 0.0f );
 					
-					// The frame is picked by adding the power-up index to InvincibillityHat, so
+					// The frame is picked by adding the power-up index to DiscardedMask, so
 					// the power-up enum order must match the hat frame order.
-					if ( i == (int) EPlayerPowerUp.Invincibility ) pRenderBuffer.DrawSprite( pTemp, m_MainSprites.Get( (int) ESquirrelFrames.InvincibillityHat + i ), uCol, 7.75f );
-					else pRenderBuffer.DrawSprite( pTemp, m_MainSprites.Get( (int) ESquirrelFrames.InvincibillityHat + i ), uCol, 8.25f );
+					if ( i == (int) EPlayerPowerUp.Invincibility ) pRenderBuffer.DrawSprite( pTemp, m_MainSprites.Get( (int) EPlayerSprite.DiscardedMask + i ), uCol, 7.75f );
+					else pRenderBuffer.DrawSprite( pTemp, m_MainSprites.Get( (int) EPlayerSprite.DiscardedMask + i ), uCol, 8.25f );
 				}
 			}
 		}
@@ -1481,7 +1481,7 @@ namespace MiraFen
 		//-----------------------------------------------------------
 		protected void RenderParticles()
 		{
-			CRenderBuffer pRenderBuffer			= m_Manager.GetSceneRenderBuffer( (int) ERenderLayer.SceneRenderBufferA );
+			CRenderBuffer pRenderBuffer			= m_Manager.GetSceneRenderBuffer( 0 );
 			
 			m_CannonSmokeParticles.Render( pRenderBuffer );
 			m_PowerUpParticles.Render( pRenderBuffer );
@@ -1495,7 +1495,7 @@ namespace MiraFen
 		//-----------------------------------------------------------
 		protected void RenderRope()
 		{
-			CRenderBuffer pRenderBuffer			= m_Manager.GetSceneRenderBuffer( (int) ERenderLayer.SceneRenderBufferA );
+			CRenderBuffer pRenderBuffer			= m_Manager.GetSceneRenderBuffer( 0 );
 			
 			float fAlpha						= 1.0f;
 			if ( m_bDrowned )
@@ -1547,7 +1547,7 @@ namespace MiraFen
 					float fDelta				= (float) i / (float) (k_iNumRopePoints - 1);
 					
 					m_avRopePoints[ i ]			= vPlayerPos.Lerp( vGrapplePos, fDelta );
-					m_avRopePoints[ i ].fY		+= fRopeDropRatio * CMath.Sin( fDelta * CMath.PI );
+					m_avRopePoints[ i ].fY		+= fRopeDropRatio * CMath.Sin( fDelta * CMath.Pi );
 				}
 				
 				// A rope retracting after release fades out over the last half of its retract
@@ -1832,7 +1832,7 @@ namespace MiraFen
 		//-----------------------------------------------------------
 		protected void UpdatePowerups( float fTimeStep )
 		{
-			for ( int i = 0; i < (int) EPlayerPowerUp.NumPowerTypes; ++i )
+			for ( int i = 0; i < (int) EPlayerPowerUp.Max; ++i )
 			{
 				if ( m_aPowerUps[ i ].fTimer > 0.0f )
 				{

@@ -149,7 +149,7 @@ namespace MiraFen
 			// affecting the other or the shared UI material.
 			m_TreeMtlAlpha = m_pUI.GetMaterial(EUITexture.ProgressTree).Clone();
 			m_TreeMtlOpaque = m_pUI.GetMaterial(EUITexture.ProgressTree).Clone();
-			m_TreeMtlOpaque.m_eBlendMode = EBlendMode.Disabled;
+			m_TreeMtlOpaque.m_eBlendMode = EBlendMode.Off;
 			
 			m_aTreeSprites = new CSpriteSet();
 			// Frame 4 (the repeating trunk section) is switched to the opaque material; every
@@ -599,17 +599,17 @@ namespace MiraFen
 				if(bEnd)
 				{
 					m_pUI.SetExitCode(EUIExitCode.ToEndSequence);
-					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Immediate);
+					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 				}
 				else if(bDoLevelStart)
 				{
 					m_pUI.SetExitCode(EUIExitCode.StartLevel);
-					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Immediate);
+					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 				}
 				else
 				{
 					m_pUI.SetExitCode(EUIExitCode.QuitToLevelSelect);
-					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Immediate);
+					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 				}
 			}
 			
@@ -802,7 +802,7 @@ namespace MiraFen
 				// so reached thresholds show only their marker.
 				fSize = (fSize + fBlob) * (1.0f - pThreshold.fReached);
 				
-				m_pMainFont.RenderString(pThreshold.strText, fTreeX, fThresholdY - 3.0f, fSize, (int)(EStringJustify.Centre | EStringJustify.Float), ref vecThresholdCol, 23.0f);
+				m_pMainFont.RenderString(pThreshold.strText, fTreeX, fThresholdY - 3.0f, fSize, (int)(ETextAlign.Centre | ETextAlign.Middle), ref vecThresholdCol, 23.0f);
 			}
 			
 			// Animals
@@ -847,8 +847,8 @@ namespace MiraFen
 			for(int i = 0; i < m_iTotalStatLines; ++i)
 			{
 				float fOffset = m_fTextAnimDist * CMath.FAbs(TransitionAnim(0, 1, 0.0f, true));
-				m_pMainFont.RenderString(m_astrStatName[i], fLeft + fOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EStringJustify.Left, ref vecNormalCol, float.MaxValue);
-				m_pMainFont.RenderString(m_astrStatValue[i], fRight + fOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EStringJustify.Float | (int)EStringJustify.Right, ref vecTitleCol, float.MaxValue);
+				m_pMainFont.RenderString(m_astrStatName[i], fLeft + fOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Left, ref vecNormalCol, float.MaxValue);
+				m_pMainFont.RenderString(m_astrStatValue[i], fRight + fOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle | (int)ETextAlign.Right, ref vecTitleCol, float.MaxValue);
 				
 				fY += fDeltaY;
 			}
@@ -869,7 +869,7 @@ namespace MiraFen
 			
 
 			float fXOffset = m_fTextAnimDist * CMath.FAbs(TransitionAnim(0, 1, 0.0f, true));
-			m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fX + fXOffset, fY - 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EStringJustify.Centre, ref vecTitleCol, float.MaxValue);
+			m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fX + fXOffset, fY - 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Centre, ref vecTitleCol, float.MaxValue);
 			fY += fDeltaY;
 			
 			for(int i = 0; i < m_iTotalStatLines; ++i)
@@ -908,16 +908,16 @@ namespace MiraFen
 				// Size peaks at +16 when the bounce is at 0.5 and returns to normal at 0 and 1.
 				float fSizeOffset = 16.0f * CMath.Sin(m_afStatLineBounce[i] * 3.141579f);
 				
-				m_pMainFont.RenderString(m_astrStatName[i], fLeft + fLineXOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EStringJustify.Left, ref vecNormalCol, float.MaxValue);
+				m_pMainFont.RenderString(m_astrStatName[i], fLeft + fLineXOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Left, ref vecNormalCol, float.MaxValue);
 
 				// Use the title colour for the number if it's changed from the previous value
 				if (m_abStatValueChanged[i])
 				{
-					m_pMainFont.RenderString(m_astrStatValue[i], fRight + fLineXOffset, fY, fSizeOffset + m_pUI.GetFontSize(EUIFontSize.Normal), (int)EStringJustify.Float | (int)EStringJustify.Right, ref vecTitleCol, float.MaxValue);
+					m_pMainFont.RenderString(m_astrStatValue[i], fRight + fLineXOffset, fY, fSizeOffset + m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle | (int)ETextAlign.Right, ref vecTitleCol, float.MaxValue);
 				}
 				else
 				{
-					m_pMainFont.RenderString(m_astrStatValue[i], fRight + fLineXOffset, fY, fSizeOffset + m_pUI.GetFontSize(EUIFontSize.Normal), (int)EStringJustify.Float | (int)EStringJustify.Right, ref vecNormalCol, float.MaxValue);
+					m_pMainFont.RenderString(m_astrStatValue[i], fRight + fLineXOffset, fY, fSizeOffset + m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle | (int)ETextAlign.Right, ref vecNormalCol, float.MaxValue);
 				}
 
 
@@ -956,7 +956,7 @@ namespace MiraFen
 			else
 				m_fAcornCountX = CMath.Lerp(m_fAcornCountX, fXPos, 0.05f);
 
-			m_pMainFont.RenderString(sAcorn, m_fAcornCountX, 75.0f - fOffset, fSize, (int)(EStringJustify.Float | EStringJustify.Right), ref vecTitleCol, float.MaxValue);
+			m_pMainFont.RenderString(sAcorn, m_fAcornCountX, 75.0f - fOffset, fSize, (int)(ETextAlign.Middle | ETextAlign.Right), ref vecTitleCol, float.MaxValue);
 				
 			CXForm2D xForm = new CXForm2D();
 			xForm.Set(0.0f, 1.0f, 1.0f, m_fAcornX, 75.0f - fOffset, 0.0f, null);
@@ -972,7 +972,7 @@ namespace MiraFen
 				string sPercent = "";
 				sPercent = string.Format(CLocaliser.GetString("UI_PROGRESS_PERCENTAGE"), fPercent);
 				
-				m_pMainFont.RenderString(sPercent, fCX, 125.0f - fOffset, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EStringJustify.Centre, ref vecNormalCol, float.MaxValue);
+				m_pMainFont.RenderString(sPercent, fCX, 125.0f - fOffset, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Centre, ref vecNormalCol, float.MaxValue);
 			}
 		}
 		

@@ -309,14 +309,14 @@ namespace MiraFen
                       pMain);
 
             // Render the body stack (flipping along the Y axis):
-            pScene.DrawSprite(pWeaponMountOut, m_xSprites.Get((int)ERaccoonSprite.WeaponMount), m_Enemy.m_uCol, 10);
-            pScene.DrawSprite(pEyebrow, m_xSprites.Get((int)ERaccoonSprite.MainEyebrows), m_Enemy.m_uCol, 10);
-            pScene.DrawSprite(pBody, m_xSprites.Get((int)ERaccoonSprite.MainBody), m_Enemy.m_uCol, 10);
-            pScene.DrawSprite(pWeaponMountIn, m_xSprites.Get((int)ERaccoonSprite.WeaponBase), m_Enemy.m_uCol, 10);
-            pScene.DrawSprite(pWeaponBase, m_xSprites.Get((int)ERaccoonSprite.WeaponInternal), m_Enemy.m_uCol, 10);
+            pScene.DrawSprite(pWeaponMountOut, m_xSprites.Get((int)ERaccoonSprite.FrontArm), m_Enemy.m_uCol, 10);
+            pScene.DrawSprite(pEyebrow, m_xSprites.Get((int)ERaccoonSprite.Tail), m_Enemy.m_uCol, 10);
+            pScene.DrawSprite(pBody, m_xSprites.Get((int)ERaccoonSprite.Body), m_Enemy.m_uCol, 10);
+            pScene.DrawSprite(pWeaponMountIn, m_xSprites.Get((int)ERaccoonSprite.Peashooter), m_Enemy.m_uCol, 10);
+            pScene.DrawSprite(pWeaponBase, m_xSprites.Get((int)ERaccoonSprite.Arm), m_Enemy.m_uCol, 10);
 
             // Render the larger "head" on top:
-            ERaccoonSprite eHelmetSprite = (bBlink ? ERaccoonSprite.HelmetSutff : ERaccoonSprite.HelmetAngry);
+            ERaccoonSprite eHelmetSprite = (bBlink ? ERaccoonSprite.BlinkEyes : ERaccoonSprite.Eyes);
             pScene.DrawSprite(pHelmet, m_xSprites.Get((int)eHelmetSprite), m_Enemy.m_uCol, 10);
         }
     };

@@ -229,11 +229,11 @@ namespace MiraFen
       //figure out the stuff that'll be scaly
       m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fCentreX,
         fTitleY, m_pUI.GetFontSize(EUIFontSize.Normal),
-        CRender.Justification.Centre, ref vTitleCol, float.MaxValue);
+        (int)ETextAlign.Centre, ref vTitleCol, float.MaxValue);
 
       m_pMainFont.RenderString(szSubtitle, fCentreX,
         fTitleY + 40.0f, m_pUI.GetFontSize(EUIFontSize.Normal),
-        CRender.Justification.Centre, ref vPlainCol, float.MaxValue);
+        (int)ETextAlign.Centre, ref vPlainCol, float.MaxValue);
 
       float fScaleY = CRender.Get2DMiddleY() + 30.0f;
 
@@ -271,10 +271,10 @@ namespace MiraFen
       CRender.Set2DXForm(pXForm);
 
       m_pMainFont.RenderString(szDisplay0, 0.0f, -30.0f, m_pUI.GetFontSize(EUIFontSize.Larger),
-        CRender.Justification.Centre, ref vPlainCol, float.MaxValue);
+        (int)ETextAlign.Centre, ref vPlainCol, float.MaxValue);
 
       m_pMainFont.RenderString(szDisplay1, 0.0f, 30.0f, m_pUI.GetFontSize(EUIFontSize.Larger),
-        CRender.Justification.Centre, ref vTitleCol, float.MaxValue);
+        (int)ETextAlign.Centre, ref vTitleCol, float.MaxValue);
 
       CRender.Set2DXForm(null);
 
@@ -327,13 +327,13 @@ namespace MiraFen
       if (bGoCustomize == true)
       {
         m_pUI.SetExitCode(EUIExitCode.ToCustomizeScreen);
-        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.DEACTIVATE_SCREENS);
+        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
       }
       else if (bRetry == true)
       {
         //reactivate all the previous screens with a transition
         m_pUI.SetExitCode(EUIExitCode.Restart);
-        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.DEACTIVATE_SCREENS);
+        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
       }
       else if (bContinue == true)
       {
@@ -344,13 +344,13 @@ namespace MiraFen
         else
           m_pUI.SetExitCode(EUIExitCode.ToProgressTree);
 
-        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.DEACTIVATE_SCREENS);
+        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
       }
       else if (bExit == true)
       {
         //just deactivate all previous screens
         m_pUI.SetExitCode(EUIExitCode.QuitToLevelSelect);
-        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.DEACTIVATE_SCREENS);
+        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
       }
       #endregion
 

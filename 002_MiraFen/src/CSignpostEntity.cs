@@ -119,7 +119,7 @@ namespace MiraFen
         }
         public override void Render()
         {
-            uint white = CRender.WHITE;
+            uint white = 0xffffffff;
             CXForm2D xf = CXForm2D.GetTempInstance();
             CRenderBuffer rbuf = m_Manager.GetSceneRenderBuffer( 0 );
             SVector2D pos = m_vPos;

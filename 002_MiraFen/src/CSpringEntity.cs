@@ -81,7 +81,7 @@ namespace MiraFen
             CXForm2D xf = CXForm2D.GetTempInstance();
 
             xf.Set( 0.0f, 1.0f, 1.0f, m_vPos.fX, m_vPos.fY );
-            rbuf.DrawSprite( xf, m_xPlatformSprite, CRender.WHITE, 8.5f );
+            rbuf.DrawSprite( xf, m_xPlatformSprite, 0xffffffff, 8.5f );
             float jump = 20.0f;
             float pad = 30.0f;
             // The spring's visible length is the gap from the fixed base, 50 units below rest, to
@@ -90,7 +90,7 @@ namespace MiraFen
             float gap = (m_vRestPos.fY + jump + pad) - (m_vPos.fY + jump);
             float scale = gap / 34.0f;
             xf.Set( 0.0f, 1.0f, scale, m_vPos.fX, m_vRestPos.fY + jump + pad );
-            rbuf.DrawSprite( xf, m_xSpringSprite, CRender.WHITE, 9.0f );
+            rbuf.DrawSprite( xf, m_xSpringSprite, 0xffffffff, 9.0f );
         }
         public override bool IsSpring()
         {

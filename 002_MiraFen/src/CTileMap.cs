@@ -80,19 +80,19 @@ namespace MiraFen
 
 			// border tile texture and material
 			m_MtlBorder = new CMaterial();
-			m_MtlBorder.m_Texture = CTexture.LoadTexture( EAssetGroup.LEVEL, "levels/" + style + "/bgpattern.png", true );
-			m_MtlBorder.m_eBlendMode = EBlendMode.NONE;
+			m_MtlBorder.m_Texture = CTexture.LoadTexture( EAssetGroup.Level, "levels/" + style + "/bgpattern.png", true );
+			m_MtlBorder.m_eBlendMode = EBlendMode.Off;
 			m_MtlBorder.m_bUWrap = m_MtlBorder.m_bVWrap = true;
 
 			// opaque tile texture and material
 			m_MtlOpaqueTiles = new CMaterial();
-			m_MtlOpaqueTiles.m_Texture = CTexture.LoadTexture( EAssetGroup.LEVEL, "levels/" + style + "/tileset.png", true );
-			m_MtlOpaqueTiles.m_eBlendMode = EBlendMode.NONE;
+			m_MtlOpaqueTiles.m_Texture = CTexture.LoadTexture( EAssetGroup.Level, "levels/" + style + "/tileset.png", true );
+			m_MtlOpaqueTiles.m_eBlendMode = EBlendMode.Off;
 			m_MtlOpaqueTiles.m_bUWrap = m_MtlOpaqueTiles.m_bVWrap = false;
 			
 			// alpha tile texture and material
 			m_MtlAlphaTiles = m_MtlOpaqueTiles.Clone();	// this guarantees identical texture settings
-			m_MtlAlphaTiles.m_eBlendMode = EBlendMode.ALPHA;
+			m_MtlAlphaTiles.m_eBlendMode = EBlendMode.Standard;
 		}
 
 		/// <summary>

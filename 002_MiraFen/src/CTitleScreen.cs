@@ -215,11 +215,11 @@ namespace MiraFen
 
             // While leaving, ray alpha can only fall, following the fade; while arriving it is
             // frozen, and otherwise it grows 0.7 per second up to 1.
-            if (GetState() == EUIScreenState.TransitioningAway)
+            if (GetState() == EUIScreenState.Exiting)
             {
                 m_fRayAlpha = CMath.Min(m_fRayAlpha, GetUnsmoothedFadeValue() );
             }
-            else if ( GetState() != EUIScreenState.TransitioningTo )
+            else if ( GetState() != EUIScreenState.Entering )
             {
                 m_fRayAlpha = CMath.Min( 1.0f, m_fRayAlpha + fTimeStep * 0.7f );
             }
@@ -390,21 +390,21 @@ namespace MiraFen
             
             if ( iap_pressed )
             {
-                m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.FadeToNextScreen);
+                m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PushScreen);
             }
             else if ( about_pressed )
             {
-                m_pUI.ActivateScreen( EUIScreen.About, EUIActivateType.FadeToNextScreen );
+                m_pUI.ActivateScreen( EUIScreen.About, EUIActivateType.PushScreen );
             }
             else if ( options_pressed )
             {
-                m_pUI.ActivateScreen(EUIScreen.Options, EUIActivateType.FadeToNextScreen);
+                m_pUI.ActivateScreen(EUIScreen.Options, EUIActivateType.PushScreen);
             }
             else if ( credits_pressed )
             {
                 CAnalytics.LogEvent( "ViewCredits" );
                 m_pUI.SetExitCode( EUIExitCode.CreditsScreen );
-                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.HideAllScreens );
+                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
             }
             else if ( start_pressed )
             {
@@ -413,38 +413,38 @@ namespace MiraFen
                 if ( !level_unlocked )
                 {
                     m_pUI.SetExitCode( EUIExitCode.StartIntro );
-                    m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.HideAllScreens );
+                    m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
                 }
                 else
                 {
-                    m_pUI.ActivateScreen( EUIScreen.LevelSelect, EUIActivateType.FadeToNextScreen);
+                    m_pUI.ActivateScreen( EUIScreen.LevelSelect, EUIActivateType.PushScreen);
                 }
             }
             else if ( achievements_pressed )
             {
                 CAnalytics.LogEvent( "ViewAchievements" );
-                m_pUI.ActivateScreen( EUIScreen.Achievements, EUIActivateType.FadeToNextScreen ); 
+                m_pUI.ActivateScreen( EUIScreen.Achievements, EUIActivateType.PushScreen ); 
             }
             else if ( leaderboards_pressed )
             {
                 CAnalytics.LogEvent( "ViewLeaderboards" );
-                m_pUI.ActivateScreen( EUIScreen.Leaderboards, EUIActivateType.FadeToNextScreen );  
+                m_pUI.ActivateScreen( EUIScreen.Leaderboards, EUIActivateType.PushScreen );  
             }
             else if ( acorns_pressed )
             {
                 CAnalytics.LogEvent( "ViewGameProgress" );
                 m_pUI.SetExitCode( EUIExitCode.ToProgressTree);
-                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.HideAllScreens );
+                m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
             }
             else if ( bSquirrelButtonTapped )
             {
                 CGameSounds.Play(EGameSound.Select);
                 CAnalytics.LogEvent( "CustomizeSquirrel" );
-                m_pUI.ActivateScreen( EUIScreen.Customization, EUIActivateType.FadeToNextScreen );  
+                m_pUI.ActivateScreen( EUIScreen.Customization, EUIActivateType.PushScreen );  
             }
             else if ( show_buy_pressed )
             {
-                m_pUI.ActivateScreen(EUIScreen.Buy, EUIActivateType.FadeToNextScreen);
+                m_pUI.ActivateScreen(EUIScreen.Buy, EUIActivateType.PushScreen);
             }
         }
 
@@ -463,7 +463,7 @@ namespace MiraFen
             int numRays = 10;
 
             // Each ray spans 45% of its 36-degree slice (2π/10), leaving a gap between neighbours.
-            float fPinch = CMath.k_fPi * 2.0f / numRays * 0.45f;
+            float fPinch = CMath.Pi * 2.0f / numRays * 0.45f;
             float fStartSize = 110;
             // Ray inner radius grows with alpha, so the rays spread out from the logo as they fade
             // in.
@@ -476,13 +476,13 @@ namespace MiraFen
             //
             for ( int i = 0; i < numRays; ++i )
             {
-                float angle = i * CMath.k_fPi * 2.0f / numRays;
+                float angle = i * CMath.Pi * 2.0f / numRays;
                 // All rays rotate together at -0.15 radians per second, driven by the screen timer
                 // that resets on Enter.
                 angle += m_fTimer * -0.15f;
                 float angle2 = angle + fPinch;
                 
-                int base_idx = rb.BeginBatch( m_pUI.GetMaterial(EUITexture.Ray), EPrimitiveType.TriangleList, 0.0f, 4 );
+                int base_idx = rb.BeginBatch( m_pUI.GetMaterial(EUITexture.Ray), EPrimitiveType.QuadList, 0.0f, 4 );
                 // BeginBatch returns -1 when no room is reserved; that ray is skipped for the
                 // frame.
                 if ( base_idx != (-1) )

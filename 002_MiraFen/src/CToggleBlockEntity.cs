@@ -88,7 +88,7 @@ namespace MiraFen
                 {
                     if( m_bVisCheck )
                     {
-                        CParticleDef def = m_Manager.GetParticleDef( EParticleDef.Toggle );
+                        SParticleEmitterDef def = m_Manager.GetParticleDef( EParticleDef.Toggle );
                         new CParticleEmitterEntity( m_Manager, def, m_vRenderPos );
                     }
                     m_Manager.GetMap().SetTile( m_iTileX, m_iTileY, 18, true );

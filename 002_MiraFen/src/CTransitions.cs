@@ -37,7 +37,7 @@ namespace MiraFen
             m_Game = parent;
 
             m_UntexturedMaterial = CRender.Get2DRenderBuffer().GetUntexturedMaterial();
-            m_UntexturedMaterial.m_eBlendMode = EBlendMode.StandardAlphaBlend;
+            m_UntexturedMaterial.m_eBlendMode = EBlendMode.Standard;
 
             // A separate copy so texture settings on the fade-to-texture material do not change
             // the plain block material.
@@ -259,11 +259,11 @@ namespace MiraFen
             if ((fFadeValue >> 24) == 0xff)
             {
                 // known opaque (probably 0)
-                m_FadeToTextureMaterial.m_eBlendMode = EBlendMode.None;
+                m_FadeToTextureMaterial.m_eBlendMode = EBlendMode.Off;
             }
             else
             {
-                m_FadeToTextureMaterial.m_eBlendMode = EBlendMode.StandardAlphaBlend;
+                m_FadeToTextureMaterial.m_eBlendMode = EBlendMode.Standard;
             }
 
             // Covers the screen from the origin to the right and bottom edges plus one pixel.
@@ -286,11 +286,11 @@ namespace MiraFen
             if ((fFadeValue >> 24) == 0xff)
             {
                 // known opaque (probably 0)
-                m_UntexturedMaterial.m_eBlendMode = EBlendMode.None;
+                m_UntexturedMaterial.m_eBlendMode = EBlendMode.Off;
             }
             else
             {
-                m_UntexturedMaterial.m_eBlendMode = EBlendMode.StandardAlphaBlend;
+                m_UntexturedMaterial.m_eBlendMode = EBlendMode.Standard;
             }
 
             // Drawn from the bottom edge with a negative height, covering the full screen upward.
@@ -313,11 +313,11 @@ namespace MiraFen
             if ((fFadeValue >> 24) == 0xff)
             {
                 // known opaque (probably 0)
-                m_UntexturedMaterial.m_eBlendMode = EBlendMode.None;
+                m_UntexturedMaterial.m_eBlendMode = EBlendMode.Off;
             }
             else
             {
-                m_UntexturedMaterial.m_eBlendMode = EBlendMode.StandardAlphaBlend;
+                m_UntexturedMaterial.m_eBlendMode = EBlendMode.Standard;
             }
 
             RB.DrawRect(m_UntexturedMaterial, 0.0f, fY1, fX1, -fY1, fFadeValue, -100.0f);

@@ -10,6 +10,8 @@ namespace MiraFen
 		#region Class Data
 		
 		public const float UI_DEFAULT_BUTTON_HEIGHT = 86.0f;
+		// Button styles; Button has no bits for them, so they set none.
+		public const uint BUTTON_CONTINUE = 0, BUTTON_PURPLE = 0, BUTTON_LEFT = 0, BUTTON_RIGHT = 0;
 
 		protected static SUITexture[] s_aTextures;
 		protected CMaterial[] s_aMaterials;
@@ -260,24 +262,24 @@ namespace MiraFen
 				// The PS Vita uses the low-res mip flag and a sharper mip bias. Other devices use
 				// the hi-res flag.
 				bool bMipMap = s_aTextures[i].bMipMapForHiRes;
-				if (CBase.GetDeviceType() == EDeviceType.PSVita)
+				if (CBase.GetDeviceType() == EDeviceType.Console)
 				{
 					bMipMap = s_aTextures[i].bMipMapForLoRes;
 				}
 	
 				s_aMaterials[i] = new CMaterial();	
-				s_aMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.Global, s_aTextures[i].szFileName, bMipMap);
+				s_aMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.Permanent, s_aTextures[i].szFileName, bMipMap);
 				s_aMaterials[i].m_eBlendMode = s_aTextures[i].eBlend;
 				s_aMaterials[i].m_bUWrap = s_aMaterials[i].m_bVWrap = s_aTextures[i].bUVWrap;
-				if (CBase.GetDeviceType() == EDeviceType.PSVita)
+				if (CBase.GetDeviceType() == EDeviceType.Console)
 				{
 					s_aMaterials[i].m_fMipBias = -0.25f;
 				}
 			}
 			
-			if (CBase.GetDeviceType() != EDeviceType.PSVita)
+			if (CBase.GetDeviceType() != EDeviceType.Console)
 			{
-				s_aMaterials[(int)EUITexture.Logo].m_eShader = EShader.Opaque;
+				s_aMaterials[(int)EUITexture.Logo].m_eShader = EShader.EShader_Default;
 			}
 
 			// Slots not set up below stay as default CSpriteDef objects. The count of 27 must
@@ -287,138 +289,138 @@ namespace MiraFen
 				m_aIcons[i] = new CSpriteDef();
 			}
 			
-			m_aIcons[(int)EIcon.Checkbox].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.SmallTick].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				0, 40, 40, 40, 		//source rect
 				20, 60);			//centre position
 
-			m_aIcons[(int)EIcon.TrophyDiamond].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.SmallAcorn].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				0, 92, 32, 38, 		//source rect
 				16, 112);			//centre position
 
-			m_aIcons[(int)EIcon.TrophyGold].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.SmallStar].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				32, 92, 32, 38, 	//source rect
 				48, 112);			//centre position
 
-			m_aIcons[(int)EIcon.TrophySilver].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.SmallFruit].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				64, 92, 32, 38, 	//source rect
 				80, 112);			//centre position
 
-			m_aIcons[(int)EIcon.TrophyBronze].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.SmallSkull].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				0, 129, 32, 38, 	//source rect
 				16, 147);			//centre position
 
-			m_aIcons[(int)EIcon.Emblem].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.SmallBaby].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				32, 129, 32, 38, 	//source rect
 				48, 147);			//centre position
 
-			m_aIcons[(int)EIcon.Star].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.SmallMrS].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				64, 129, 32, 38, 	//source rect
 				81, 147);			//centre position
 
-			m_aIcons[(int)EIcon.SilverMedal].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.BigStar].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				40, 0, 80, 80, 		//source rect
 				80, 40);			//centre position
 
-			m_aIcons[(int)EIcon.Bolt].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.BigAcorn].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				128, 128, 64, 64, 	//source rect
 				160, 160);		//centre position
 
-			m_aIcons[(int)EIcon.Ball].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.TreeAcorn].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				128, 192, 58, 64, 	//source rect
 				160, 226);	//centre position
 
-			m_aIcons[(int)EIcon.Wrench].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.Fruit1].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				128, 0, 64, 64, 	//source rect
 				160, 32);		//centre position
 
-			m_aIcons[(int)EIcon.Fork].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.Fruit2].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				192, 0, 64, 64, 	//source rect
 				224, 32);		//centre position
 
-			m_aIcons[(int)EIcon.AcornChest].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.Fruit3].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				128, 64, 64, 64, 	//source rect
 				160, 96);		//centre position
 
-			m_aIcons[(int)EIcon.Can].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.Fruit4].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				192, 64, 64, 61, 	//source rect
 				224, 96);		//centre position
 
-			m_aIcons[(int)EIcon.MilkBottle].Init(
-				s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.Fruit5].Init(
+				s_aMaterials[(int)EUITexture.Icons],
 				192, 128, 64, 61, 	//source rect
 				224, 160);		//centre position
 
-			m_aIcons[(int)EIcon.CashRegister].Init(
-					s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.GameCtr].Init(
+					s_aMaterials[(int)EUITexture.Icons],
 					0, 176, 80, 80, 	//source rect
 					80-40, 212);		//centre position
 			
-			m_aIcons[(int)EIcon.Scissors].Init(
-					s_aMaterials[(int)EUITexture.OverallStars],
+			m_aIcons[(int)EUIIcon.Arrow].Init(
+					s_aMaterials[(int)EUITexture.Icons],
 					188, 190, 68, 65, 	//source rect
 					221, 223);		//centre position
 
-			m_aIcons[(int)EIcon.SkipVideo].Init(
+			m_aIcons[(int)EUIIcon.SkipVideo].Init(
 				s_aMaterials[(int)EUITexture.SkipVideo],
 				0, 0, 64, 64, 		//source rect
 				32, 32);			//centre position
 			
-			m_aIcons[(int)EIcon.Help].Init(
-				s_aMaterials[(int)EUITexture.Help],
+			m_aIcons[(int)EUIIcon.HelpButton].Init(
+				s_aMaterials[(int)EUITexture.HelpButton],
 				0, 0, 64, 64, 		//source rect
 				32, 32);			//centre position
 			
-			m_aIcons[(int)EIcon.Shop].Init(
-				s_aMaterials[(int)EUITexture.Shop],
+			m_aIcons[(int)EUIIcon.ShopButton].Init(
+				s_aMaterials[(int)EUITexture.ShopButton],
 				0, 22, 64, 84, 		//source rect
 				32, 74);			//centre position
 
-			m_aIcons[(int)EIcon.MiniRay].Init(
-				s_aMaterials[(int)EUITexture.MiniRay],
+			m_aIcons[(int)EUIIcon.MiniRays].Init(
+				s_aMaterials[(int)EUITexture.MiniRays],
 				0, 0, 128, 128, 	//source rect
 				64, 64);			//centre position
 
-			m_aIcons[(int)EIcon.IapSwirl].Init(
-				s_aMaterials[(int)EUITexture.IapSwirl],
+			m_aIcons[(int)EUIIcon.IAPSwirl].Init(
+				s_aMaterials[(int)EUITexture.IAPSwirl],
 				0, 0, 128, 128, 	//source rect
 				64, 64);			//centre position
 			
-			m_aIcons[(int)EIcon.TapMe].Init(
+			m_aIcons[(int)EUIIcon.TapMe].Init(
 				s_aMaterials[(int)EUITexture.TapMe],
 				0, 0, 128, 96, 		//source rect
 				90, 96);			//centre position
 
-            m_aIcons[(int)EIcon.LeaderboardWorldwide].Init(
-                s_aMaterials[(int)EUITexture.LeaderboardWorldwide],
+            m_aIcons[(int)EUIIcon.LeaderboardWorld].Init(
+                s_aMaterials[(int)EUITexture.LeaderboardWorld],
                 0, 0, 128*2, 128, 	//source rect
                 128, 64);			//centre position
 
-            m_aIcons[(int)EIcon.LeaderboardInPlay].Init(
-                s_aMaterials[(int)EUITexture.LeaderboardInPlay],
+            m_aIcons[(int)EUIIcon.LeaderboardMe].Init(
+                s_aMaterials[(int)EUITexture.LeaderboardMe],
                 0, 0, 128*2, 128, 	//source rect
                 128, 64);			//centre position
             
-            m_aIcons[(int)EIcon.LeaderboardFriends].Init(
+            m_aIcons[(int)EUIIcon.LeaderboardFriends].Init(
                 s_aMaterials[(int)EUITexture.LeaderboardFriends],
                 0, 0, 128*2, 128, 	//source rect
                 128, 64);			//centre position
             
-            m_aIcons[(int)EIcon.ChestyMorgan].Init(
-                s_aMaterials[(int)EUITexture.ChestyMorgan],
+            m_aIcons[(int)EUIIcon.BuyButton].Init(
+                s_aMaterials[(int)EUITexture.BuyButton],
                 0, 0, 128, 128, 	//source rect
                 64, 64);			//centre position
 
@@ -461,7 +463,7 @@ namespace MiraFen
             m_pBouncingBabies.Init( GetMaterial(EUITexture.BabySquirrel) );
 
 			m_bShopAvailable = false;
-			if (CBase.FeatureSupported( EDeviceFeature.IAP ))
+			if (CBase.FeatureSupported( EDeviceFeature.IAPs ))
 			{
 				m_bShopAvailable = true;
 			}
@@ -480,13 +482,13 @@ namespace MiraFen
 			m_BGMaterial = new CMaterial();
 			m_BGMaterial.m_bUWrap = true;
 			m_BGMaterial.m_bVWrap = true;
-			m_BGMaterial.m_eBlendMode = EBlendMode.Opaque;
-			m_BGMaterial.m_eShader = EShader.Opaque;
-			m_BGMaterial.m_eStencilMode = EStencilMode.NoShadows;
+			m_BGMaterial.m_eBlendMode = EBlendMode.Off;
+			m_BGMaterial.m_eShader = EShader.EShader_Default;
+			m_BGMaterial.m_eStencilMode = EStencilMode.Off;
 
 			m_BGBlendMaterial = m_BGMaterial.Clone();
-			m_BGBlendMaterial.m_eBlendMode = EBlendMode.Alpha;
-			m_BGBlendMaterial.m_eShader = EShader.Alpha;
+			m_BGBlendMaterial.m_eBlendMode = EBlendMode.Standard;
+			m_BGBlendMaterial.m_eShader = EShader.EShader_Default;
 
 			m_ButtonMappings = new List<CButtonMap>();
 		}
@@ -498,32 +500,32 @@ namespace MiraFen
 			s_aTextures = new SUITexture[(int)EUITexture.Count]
 			{
 				//szFileName						bDownScale	bMipMapForLowRes	eBlend				bUVWrap
-				new SUITexture("ui\\buttonrect.png",				true,	false,				EBlendMode.Alpha,	false), // EUITexture.BackdropRays
-				new SUITexture("ui\\buttonrect_lit.png",			true,	false,				EBlendMode.Alpha,	false), // EUITexture.BackdropRaysLit
-				new SUITexture("ui\\levelselectbuttons.png",		true,	false,				EBlendMode.Blend,	false), // EUITexture.LevelButtons
-				new SUITexture("ui\\logo.png",					true,	false,				EBlendMode.Blend,	false), // EUITexture.Logo
-				new SUITexture("ui\\uistars.png",					true,	true,				EBlendMode.Blend,	false), // EUITexture.OverallStars
-				new SUITexture("ui\\progresstree.png",			true,	true,				EBlendMode.Blend,	false), // EUITexture.ProgressTree
-				new SUITexture("ui\\acornfill.png",				true,	false,				EBlendMode.Blend,	true), // EUITexture.OutlineFog
-				new SUITexture("ui\\sadfamily.png",				true,	false,				EBlendMode.Blend,	true), // EUITexture.SadFamily
-				new SUITexture("ui\\achievementpopup.png",		true,	false,				EBlendMode.Blend,	false), // EUITexture.AchievementPopup
-				new SUITexture("ui\\ray.png",						true,	true,				EBlendMode.Additive,false), // EUITexture.Ray
-				new SUITexture("ui\\sparkle.png",				true,	true,				EBlendMode.Additive,false), // EUITexture.Sparkle
-				new SUITexture("ui\\minirays.png",				true,	false,				EBlendMode.Additive,false), // EUITexture.MiniRay
-				new SUITexture("ui\\iapswirl.png",				true,	false,				EBlendMode.Glow,	false), // EUITexture.IapSwirl
-				new SUITexture("ui\\skipvid.png",				true,	false,				EBlendMode.Blend,	false), // EUITexture.SkipVideo
-				new SUITexture("ui\\help.png",					true,	false,				EBlendMode.Blend,	false), // EUITexture.Help
-				new SUITexture("ui\\shop.png",					true,	false,				EBlendMode.Blend,	false), // EUITexture.Shop
-				new SUITexture("ui\\tap_me.png",					true,	false,				EBlendMode.Blend,	false), // EUITexture.TapMe
-				new SUITexture("entities\\signpostghost.png",	true,	true,				EBlendMode.Blend,	false), // EUITexture.Signpost
-				new SUITexture("entities\\babysquirrel.png",		true,	true,				EBlendMode.Blend,	false), // EUITexture.BabySquirrel
-				new SUITexture("ui\\achievements.png",			true,	true,				EBlendMode.Blend,	false), // EUITexture.Achievements
-				new SUITexture("ui\\xbltitlebar.png",			true,	true,				EBlendMode.Blend,	false), // EUITexture.XboxBar
-				new SUITexture("ui\\upgradeNowWP7.png",			true,	true,				EBlendMode.Blend,	false), // EUITexture.UpgradeYourDevice
-				new SUITexture("ui\\leaderboardWorld.png",		true,	true,				EBlendMode.Blend,	false), // EUITexture.LeaderboardWorldwide
-				new SUITexture("ui\\leaderboardSolo.png",		true,	true,				EBlendMode.Blend,	false), // EUITexture.LeaderboardInPlay
-				new SUITexture("ui\\leaderboardFriends.png",		true,	true,				EBlendMode.Blend,	false), // EUITexture.LeaderboardFriends
-				new SUITexture("ui\\ChestyMorgan.png",			true,	true,				EBlendMode.Blend,	false), // EUITexture.ChestyMorgan
+				new SUITexture("ui\\buttonrect.png",				true,	false,				EBlendMode.Standard,	false), // EUITexture.BackdropRays
+				new SUITexture("ui\\buttonrect_lit.png",			true,	false,				EBlendMode.Standard,	false), // EUITexture.BackdropRaysLit
+				new SUITexture("ui\\levelselectbuttons.png",		true,	false,				EBlendMode.Standard,	false), // EUITexture.LevelButtons
+				new SUITexture("ui\\logo.png",					true,	false,				EBlendMode.Standard,	false), // EUITexture.Logo
+				new SUITexture("ui\\uistars.png",					true,	true,				EBlendMode.Standard,	false), // EUITexture.OverallStars
+				new SUITexture("ui\\progresstree.png",			true,	true,				EBlendMode.Standard,	false), // EUITexture.ProgressTree
+				new SUITexture("ui\\acornfill.png",				true,	false,				EBlendMode.Standard,	true), // EUITexture.OutlineFog
+				new SUITexture("ui\\sadfamily.png",				true,	false,				EBlendMode.Standard,	true), // EUITexture.SadFamily
+				new SUITexture("ui\\achievementpopup.png",		true,	false,				EBlendMode.Standard,	false), // EUITexture.AchievementPopup
+				new SUITexture("ui\\ray.png",						true,	true,				EBlendMode.Add,false), // EUITexture.Ray
+				new SUITexture("ui\\sparkle.png",				true,	true,				EBlendMode.Add,false), // EUITexture.Sparkle
+				new SUITexture("ui\\minirays.png",				true,	false,				EBlendMode.Add,false), // EUITexture.MiniRay
+				new SUITexture("ui\\iapswirl.png",				true,	false,				EBlendMode.Add,	false), // EUITexture.IapSwirl
+				new SUITexture("ui\\skipvid.png",				true,	false,				EBlendMode.Standard,	false), // EUITexture.SkipVideo
+				new SUITexture("ui\\help.png",					true,	false,				EBlendMode.Standard,	false), // EUITexture.Help
+				new SUITexture("ui\\shop.png",					true,	false,				EBlendMode.Standard,	false), // EUITexture.Shop
+				new SUITexture("ui\\tap_me.png",					true,	false,				EBlendMode.Standard,	false), // EUITexture.TapMe
+				new SUITexture("entities\\signpostghost.png",	true,	true,				EBlendMode.Standard,	false), // EUITexture.Signpost
+				new SUITexture("entities\\babysquirrel.png",		true,	true,				EBlendMode.Standard,	false), // EUITexture.BabySquirrel
+				new SUITexture("ui\\achievements.png",			true,	true,				EBlendMode.Standard,	false), // EUITexture.Achievements
+				new SUITexture("ui\\xbltitlebar.png",			true,	true,				EBlendMode.Standard,	false), // EUITexture.XboxBar
+				new SUITexture("ui\\upgradeNowWP7.png",			true,	true,				EBlendMode.Standard,	false), // EUITexture.UpgradeYourDevice
+				new SUITexture("ui\\leaderboardWorld.png",		true,	true,				EBlendMode.Standard,	false), // EUITexture.LeaderboardWorldwide
+				new SUITexture("ui\\leaderboardSolo.png",		true,	true,				EBlendMode.Standard,	false), // EUITexture.LeaderboardInPlay
+				new SUITexture("ui\\leaderboardFriends.png",		true,	true,				EBlendMode.Standard,	false), // EUITexture.LeaderboardFriends
+				new SUITexture("ui\\ChestyMorgan.png",			true,	true,				EBlendMode.Standard,	false), // EUITexture.ChestyMorgan
 			};
 			
 			s_avColours = new SVector[]
@@ -625,23 +627,23 @@ namespace MiraFen
                 
                 bool bPressed = false;
                 
-                if (CInput.KeyPressed(EKeys.LEFT))
+                if (CInput.KeyPressed(EKeys.Left))
                 {
                     bPressed = true;
                     moveDir.fX = -1;
                 }
-                else if (CInput.KeyPressed(EKeys.RIGHT))
+                else if (CInput.KeyPressed(EKeys.Right))
                 {
                     bPressed = true;
                     moveDir.fX = 1;   
                 }
 
-                if (CInput.KeyPressed(EKeys.UP))
+                if (CInput.KeyPressed(EKeys.Up))
                 {
                     bPressed = true;
                     moveDir.fY = -1;
                 }
-                else if (CInput.KeyPressed(EKeys.DOWN))
+                else if (CInput.KeyPressed(EKeys.Down))
                 {
                     bPressed = true;
                     moveDir.fY = 1;   
@@ -771,11 +773,11 @@ namespace MiraFen
 
                 uint col = CRender.RGBA(1.0f, 1.0f, 1.0f, 0.15f);
 
-                buf.DrawSprite(xform, GetIcon((int)EIcon.IapSwirl), col);
+                buf.DrawSprite(xform, GetIcon((int)EUIIcon.IAPSwirl), col);
 
 				// The press result is only updated while the icon is visible. Once it fades out,
 				// the last value stays.
-				m_bIAPButtonPressed = ArrowButton(m_IAPButton, x, y, false, false, (int)EIcon.Shop);
+				m_bIAPButtonPressed = ArrowButton(m_IAPButton, x, y, false, false, (int)EUIIcon.ShopButton);
 			}
 		}
 
@@ -790,7 +792,8 @@ namespace MiraFen
 		
 		public void ActivateScreen(EUIScreen eScreen, EUIActivateType eType)
 		{
-			if (eType != EUIActivateType.Anim)
+			// Exit keeps the code the screen has just set, for CGame to read.
+			if (eType != EUIActivateType.Anim && eType != EUIActivateType.Exit)
 			{
 				SetExitCode(EUIExitCode.None);
 			}
@@ -835,9 +838,9 @@ namespace MiraFen
 		{
 			if (m_bBackdropChanged)
 			{
-				// Each backdrop slot has its own asset group, counted from LevelLo, so flushing
+				// Each backdrop slot has its own asset group, counted from FrontEndBackdropOne, so flushing
 				// one slot leaves the other slot's texture loaded.
-				int bufferIndex = (int)EAssetGroup.LevelLo + m_iCurrentBackdropBuffer;
+				int bufferIndex = (int)EAssetGroup.FrontEndBackdropOne + m_iCurrentBackdropBuffer;
 				CAssetManager.FlushGroup((EAssetGroup)bufferIndex);
 				string backgroundFile = string.Format("levels\\{0}\\background.png", m_pGameData.GetStyleName(m_iDestStyle));
 				m_apBackgrounds[m_iCurrentBackdropBuffer] = CTexture.LoadTexture((EAssetGroup)bufferIndex, backgroundFile, true);
@@ -1094,7 +1097,7 @@ namespace MiraFen
 			CRenderBuffer buf = CRender.Get2DRenderBuffer();
 			// The batch is reserved for the nine quads of the box (three rows by three columns); a
 			// return of -1 means nothing is drawn.
-			int iBatch = buf.BeginBatch(pMat, EPrimitiveType.PrimitiveStrip, 10.0f, 3*4);
+			int iBatch = buf.BeginBatch(pMat, EPrimitiveType.QuadList, 10.0f, 3*4);
 			int[] ix = new int[] { 0, 1, 0, 1};
 			int[] iy = new int[] { 0, 0, 1, 1};
 
@@ -1115,11 +1118,11 @@ namespace MiraFen
 							// using the row layout m00/m10/m20 for X and m01/m11/m21 for Y.
 							if (!wo.IsEmpty())
 							{
-								buf.s_aVerts[k] = new SVertex(x*wo.m00+y*wo.m10+wo.m20, x*wo.m01+y*wo.m11+wo.m21, 0.0f, fTU: fTexU[i+ix[k]], fTV: fTexV[j+iy[k]], uCol: uCol);
+								buf.s_aVerts[k] = new SVertex(x*wo.m00+y*wo.m10+wo.m20, x*wo.m01+y*wo.m11+wo.m21, 0.0f, fU: fTexU[i+ix[k]], fV: fTexV[j+iy[k]], uCol: uCol);
 							}
 							else
 							{
-								buf.s_aVerts[k] = new SVertex(x, y, 0.0f, fTU: fTexU[i+ix[k]], fTV: fTexV[j+iy[k]], uCol: uCol);
+								buf.s_aVerts[k] = new SVertex(x, y, 0.0f, fU: fTexU[i+ix[k]], fV: fTexV[j+iy[k]], uCol: uCol);
 							}
 						}
 						// Each quad is sent as two triangles, 0-1-3 and 0-3-2, using the corner
@@ -1211,8 +1214,8 @@ namespace MiraFen
 
 		public bool Button(CButtonState pState, string szText, float fX, float fY, float fW, float fH, float fA, uint uButtonFlags = 0)
 		{
-			bool bForceLeftJustify  = (uButtonFlags & ((uint)EUIButtonFlags.ForceLeftJustify)) > 0;
-			bool bUseTitleTextSize  = (uButtonFlags & ((uint)EUIButtonFlags.UseTitleTextSize)) > 0;
+			bool bForceLeftJustify  = (uButtonFlags & ((uint)EUIButtonFlags.SmallText)) > 0;
+			bool bUseTitleTextSize  = (uButtonFlags & ((uint)EUIButtonFlags.YellowText)) > 0;
 			bool bActivated = false;
 
             CUIScreen pScr = (CUIScreen)m_pUISystem.GetCurrentScreen();
@@ -1252,7 +1255,7 @@ namespace MiraFen
 						
 			float fStringLength = m_pMainFont.GetStringLength(szText, fFontSize);
 			float fWidthMargin = 1000;
-			if ((uButtonFlags & ((uint)(EUIButtonFlags.ShowCross|EUIButtonFlags.ShowTick|EUIButtonFlags.ShowStar))) != 0)
+			if ((uButtonFlags & ((uint)(EUIButtonFlags.GCIconLeft|EUIButtonFlags.GCIconRight|EUIButtonFlags.AcornIcon))) != 0)
 			{
 				fWidthMargin = fW - 110;
 			}
@@ -1284,17 +1287,17 @@ namespace MiraFen
 					pState.fPressAnim = 0;
 					pState.bPressed = false;
 					
-					if ( (uButtonFlags & ((uint)EUIButtonFlags.PressOnLetGo)) != 0 )
+					if ( (uButtonFlags & ((uint)EUIButtonFlags.AnimBeforePress)) != 0 )
 					{
 						bActivated = true;
 					}
 				}
 			}
 			
-			float fAdditionalMarginR = (uButtonFlags & ((uint)EUIButtonFlags.UseAdditionalMarginRight)) > 0 ? 40.0f : 0.0f;
-			float fAdditionalMarginL = (uButtonFlags & ((uint)EUIButtonFlags.UseAdditionalMarginLeft)) > 0 ? 40.0f : 0.0f;
-			float fAdditionalMarginT = (uButtonFlags & ((uint)EUIButtonFlags.UseAdditionalMarginTop)) > 0 ? 40.0f : 0.0f;
-			float fAdditionalMarginB = (uButtonFlags & ((uint)EUIButtonFlags.UseAdditionalMarginBottom)) > 0 ? 40.0f : 0.0f;
+			float fAdditionalMarginR = (uButtonFlags & ((uint)EUIButtonFlags.ExtendRight)) > 0 ? 40.0f : 0.0f;
+			float fAdditionalMarginL = (uButtonFlags & ((uint)EUIButtonFlags.ExtendLeft)) > 0 ? 40.0f : 0.0f;
+			float fAdditionalMarginT = (uButtonFlags & ((uint)EUIButtonFlags.ExtendUp)) > 0 ? 40.0f : 0.0f;
+			float fAdditionalMarginB = (uButtonFlags & ((uint)EUIButtonFlags.ExtendDown)) > 0 ? 40.0f : 0.0f;
 			
 
 			// Index -1 is a dummy touch, so key presses are checked once even if no touch exists.
@@ -1312,16 +1315,16 @@ namespace MiraFen
 				}
 				
 				bool bPressed = false;
-				if ((uButtonFlags & ((uint)EUIButtonFlags.AllowBackKey)) != 0)
+				if ((uButtonFlags & ((uint)EUIButtonFlags.BackButton)) != 0)
 				{
-					bPressed = CInput.KeyPressed(EKeys.BACK);
+					bPressed = CInput.KeyPressed(EKeys.ActionBack);
 				}
                 
 				if (m_bUseButtonMaps)
 				{
 					if (m_CurrentButton == pState)
 					{
-						bPressed = CInput.KeyPressed(EKeys.ACCEPT);
+						bPressed = CInput.KeyPressed(EKeys.ActionA);
 					}
 				}
                 
@@ -1351,7 +1354,7 @@ namespace MiraFen
 					if (bHoldingThis)
 					{
 						bool bSetButton = true;
-						if ((uButtonFlags & ((uint)EUIButtonFlags.PressOnLetGo)) == 0)
+						if ((uButtonFlags & ((uint)EUIButtonFlags.AnimBeforePress)) == 0)
 						{
 							bActivated = true;
 						}
@@ -1380,7 +1383,7 @@ namespace MiraFen
 							}
 							else
 							{
-								if ( bForceLeftJustify || (uButtonFlags&((uint)EUIButtonFlags.NavigateSound)) > 0 || bBackSound)
+								if ( bForceLeftJustify || (uButtonFlags&((uint)EUIButtonFlags.NavigateSFX)) > 0 || bBackSound)
 									CGameSounds.Play( EGameSound.Navigate );
 								else
 									CGameSounds.Play( EGameSound.Select );
@@ -1423,13 +1426,13 @@ namespace MiraFen
 			pX.Set(0, fS2+fFlashOff*0.5f, fS+fFlashOff, fX, fY, 0);
 
 			CRender.Set2DXForm(pX);			
-			DrawBox(bFlash ? EUITexture.BackdropRaysLit : EUITexture.BackdropRays, -(fW+fBorderSize)*0.5f, -(fH+fBorderSize)*0.5f, fW+fBorderSize, fH+fBorderSize, 32, CRender.ReplaceAlpha(uCornerCol, fA));
+			DrawBox(bFlash ? EUITexture.ButtonRectLit : EUITexture.ButtonRect, -(fW+fBorderSize)*0.5f, -(fH+fBorderSize)*0.5f, fW+fBorderSize, fH+fBorderSize, 32, CRender.ReplaceAlpha(uCornerCol, fA));
 			pX.Set(0, fS2, fS, fX, fY, 0);
 			CRender.Set2DXForm(pX);
-			if ((uButtonFlags & (((uint)(EUIButtonFlags.ShowTick|EUIButtonFlags.ShowCross)))) != 0)
+			if ((uButtonFlags & (((uint)(EUIButtonFlags.GCIconRight|EUIButtonFlags.GCIconLeft)))) != 0)
 			{
 				float fDir = -1.0f;
-				if ((uButtonFlags & ((uint)EUIButtonFlags.ShowTick)) != 0)
+				if ((uButtonFlags & ((uint)EUIButtonFlags.GCIconRight)) != 0)
 				{
 					fDir = 1.0f;
 				}
@@ -1443,14 +1446,14 @@ namespace MiraFen
 				
 				pX.Set(0, fS2, fS, fX+fDir*(fW*0.5f-48), fY, 0);
 				
-				buf.DrawSprite(pX, GetIcon((int)EIcon.Scissors), CRender.ReplaceAlpha(iconCol, fAlpha));
+				buf.DrawSprite(pX, GetIcon((int)EUIIcon.Arrow), CRender.ReplaceAlpha(iconCol, fAlpha));
 				
 				pX.Set(0, fS2, fS, fX-fDir*36, fY, 0);
 				CRender.Set2DXForm(pX);
 				
 			}
 			
-			if ((uButtonFlags & ((uint)EUIButtonFlags.ShowStar)) != 0)
+			if ((uButtonFlags & ((uint)EUIButtonFlags.AcornIcon)) != 0)
 			{
 				float fDir = -fS2;
 				
@@ -1465,26 +1468,26 @@ namespace MiraFen
 
 				pX.Set(0, fS2, fS, fX-fS2*(fStarW*0.5f+fStarBuffer-fStarOffset), fY, 0);
 				
-				buf.DrawSprite(pX, GetIcon((int)EIcon.Bolt), CRender.ReplaceAlpha(iconCol, fAlpha));
+				buf.DrawSprite(pX, GetIcon((int)EUIIcon.BigAcorn), CRender.ReplaceAlpha(iconCol, fAlpha));
 				
 				pX.Set(0, fS2, fS, fX-fDir*fStarBuffer+fStarOffset, fY, 0);
 				CRender.Set2DXForm(pX);
 			}
 
-			m_pMainFont.RenderString(szText, 0, 0, fFontSize, (int)EStringAlign.Centre, ref vCol);
+			m_pMainFont.RenderString(szText, 0, 0, fFontSize, (int)ETextAlign.Centre, ref vCol);
 			
 			CRender.Set2DXForm(null);
 			
 			return bActivated;
 		}
 		
-		public bool ArrowButton(CButtonState pState, float fX, float fY, bool bFlip, bool bGreyed, int iIcon = (int)(EIcon.CashRegister))
+		public bool ArrowButton(CButtonState pState, float fX, float fY, bool bFlip, bool bGreyed, int iIcon = (int)(EUIIcon.GameCtr))
 		{
 			float fXOffset = 0;
 			bool bPressed = false;
 			// For these icons the press is reported only after the press animation ends, so the
 			// feedback is seen before anything acts on it.
-			bool bAllowNonPress = iIcon == (int)EIcon.SkipVideo || iIcon == (int)EIcon.Help || iIcon == (int)EIcon.Shop || iIcon == (int)EIcon.ChestyMorgan;
+			bool bAllowNonPress = iIcon == (int)EUIIcon.SkipVideo || iIcon == (int)EUIIcon.HelpButton || iIcon == (int)EUIIcon.ShopButton || iIcon == (int)EUIIcon.BuyButton;
             CUIScreen pScr = (CUIScreen)m_pUISystem.GetCurrentScreen();
             bool bCanTouch = false;
             if ( pScr != null )
@@ -1527,9 +1530,9 @@ namespace MiraFen
 					
 					bool bClikyTik = false;
 					
-					if (i<0 && iIcon == (int)EIcon.SkipVideo)
+					if (i<0 && iIcon == (int)EUIIcon.SkipVideo)
 					{
-						bClikyTik = CInput.KeyPressed(EKeys.ACCEPT);
+						bClikyTik = CInput.KeyPressed(EKeys.ActionA);
 					}
 
 					if ((bClikyTik || pTap.bTap) && bCanTouch && !bGreyed)
@@ -1538,7 +1541,7 @@ namespace MiraFen
 						// skip-video. For skip-video only, the accept key counts as a tap at
 						// distance 0.
 						float tapDist = 67.0f;
-						if (iIcon == (int)EIcon.SkipVideo)
+						if (iIcon == (int)EUIIcon.SkipVideo)
 						{
 							tapDist = 120.0f;
 						}
@@ -1578,13 +1581,13 @@ namespace MiraFen
 			float fS = 1.0f;
 			fS += CMath.Sin(pState.fPressAnim*3.141579f)*0.1f;
 			vCol = vCol.Lerp(vSel, pState.fPressAnim);
-			if (iIcon == (int)EIcon.Shop)
+			if (iIcon == (int)EUIIcon.ShopButton)
 			{
 				fS -= (CMath.Sin(m_fBGScroll*75.0f)*0.5f+0.5f)*0.15f;
 
 				fXOffset = 10.0f * CMath.Sin(m_fBGScroll*25.0f);
 			}
-			if ( iIcon == (int)EIcon.ChestyMorgan )
+			if ( iIcon == (int)EUIIcon.BuyButton )
 			{
 				fS = 0.9f;
 				fS -= ( CMath.Sin( m_fBGScroll*75.0f ) * 0.5f + 0.5f ) * 0.15f;
@@ -1617,7 +1620,7 @@ namespace MiraFen
 
 			float fCentreX = CRender.Get2DCentreX();
 
-			m_pTitleFont.RenderString(szText, fCentreX, fY, GetFontSize(EUIFontSize.Large), (int)EStringAlign.Centre, ref vCol);
+			m_pTitleFont.RenderString(szText, fCentreX, fY, GetFontSize(EUIFontSize.Large), (int)ETextAlign.Centre, ref vCol);
 		}
 		
 		public void TitleEx(string szText, float fX, float fY, int eAlign)
@@ -1652,7 +1655,7 @@ namespace MiraFen
 			CXForm2D X = new CXForm2D();
 			X.Set(fTimer*45.0f, 1.5f, 1.5f, vPosB.fX, vPosB.fY, 0);
 			uint uBlinkCol = CRender.RGBA(1.0f, 0.5f, 0.0f, 0.3f);
-			buf.DrawSprite(X, GetIcon((int)EIcon.MiniRay), uBlinkCol, 12.0f);
+			buf.DrawSprite(X, GetIcon((int)EUIIcon.MiniRays), uBlinkCol, 12.0f);
 			
 			SVector2D[] aKP = new SVector2D[16];
 			float fKPJump = 10.0f;
@@ -1687,7 +1690,7 @@ namespace MiraFen
 				{
 					uint uA = CRender.RGBA(fTapMeAlpha, fTapMeAlpha, fTapMeAlpha, fTapMeAlpha);
 					X.Set(0.0f, 1.0f, 1.0f, Squirrel.vRenderPos.fX+8, Squirrel.vRenderPos.fY-70, 0);
-					buf.DrawSprite(X, GetIcon((int)EIcon.TapMe), uA);
+					buf.DrawSprite(X, GetIcon((int)EUIIcon.TapMe), uA);
 				}
 			}
 

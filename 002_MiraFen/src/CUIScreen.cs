@@ -81,7 +81,7 @@ namespace MiraFen
 		/// </summary>
 		public bool CanAcceptInput ()
 		{
-			return GetState () == EUIScreenState.Displaying || GetState () == EUIScreenState.Entering;
+			return GetState () == EUIScreenState.Active || GetState () == EUIScreenState.Entering;
 		}
 
 		public virtual bool ShowIAPIcon()

@@ -73,11 +73,11 @@ namespace MiraFen{
 			m_AlphaMtl = new CMaterial();
             m_AlphaMtl.m_bUWrap = true;
             m_AlphaMtl.m_bVWrap = false;
-            m_AlphaMtl.m_eBlendMode = EBlendMode.Alpha;
+            m_AlphaMtl.m_eBlendMode = EBlendMode.Standard;
 			m_AlphaMtl.m_Texture = m_Manager.GetEntityMaterial(EEntityTexture.Water).m_Texture;
             m_OpaqueMtl = m_AlphaMtl.Clone();
-            m_OpaqueMtl.m_eBlendMode = EBlendMode.Opaque;	
-            m_OpaqueMtl.m_eShader = EShader.UnlitAlpha;
+            m_OpaqueMtl.m_eBlendMode = EBlendMode.Off;	
+            m_OpaqueMtl.m_eShader = EShader.EShader_Default;
 
             m_vInitialPos = m_vPos;
 
@@ -175,7 +175,7 @@ namespace MiraFen{
 		}
 
 		public override void Render(){
-			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer();
+			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer(0);
 
             int VERTS_PER_COLUMN = (m_iColumns+1)*2;
             float Z_DEPTH = 3.0f;
@@ -242,7 +242,7 @@ namespace MiraFen{
 
                 // Two extra vertices are reserved for the repeated first and last vertices. These
                 // zero-area triangles stitch this strip to neighbours in the same buffer.
-                int iStart2 = rb.BeginBatch( m_AlphaMtl, EPrimitiveType.TriangleStrip, Z_DEPTH+0.1f, iNumColumnVerts+2 );
+                int iStart2 = rb.BeginBatch( m_AlphaMtl, EPrimitiveType.TriStrip, Z_DEPTH+0.1f, iNumColumnVerts+2 );
                 if( iStart2!=-1 ){
                     rb.SetVertex( ref m_pSrcVerts[iInd] ); //degenerate leading edge
                     
@@ -269,7 +269,7 @@ namespace MiraFen{
                 iInd = iIndBase;
 
 
-                iStart2 = rb.BeginBatch( m_AlphaMtl, EPrimitiveType.TriangleStrip, Z_DEPTH+0.0f, iNumColumnVerts+2 );
+                iStart2 = rb.BeginBatch( m_AlphaMtl, EPrimitiveType.TriStrip, Z_DEPTH+0.0f, iNumColumnVerts+2 );
                 if( iStart2!=-1 ){
                     rb.SetVertex( ref m_pSrcVerts[iInd] ); //degenerate leading edge
 
@@ -291,7 +291,7 @@ namespace MiraFen{
                 iInd = iIndBase;
 
 
-                iStart2 = rb.BeginBatch( m_OpaqueMtl, EPrimitiveType.TriangleStrip, Z_DEPTH+0.0f, iNumColumnVerts+2 );
+                iStart2 = rb.BeginBatch( m_OpaqueMtl, EPrimitiveType.TriStrip, Z_DEPTH+0.0f, iNumColumnVerts+2 );
                 if( iStart2!=-1 ){
                     //pass in fully faded vert for leading edge degenerate point
                     rb.SetVertex( 0.0f,0.0f,0.0f,0.0f,0.0f,0 ); //degenerate leading edge

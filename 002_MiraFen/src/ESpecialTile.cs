@@ -8,6 +8,7 @@ public enum ESpecialTile
     DissolvingPlatform = 5,
     DissolvingPlatformInvis = 4,
     DestructableBlock = 3,
+    SecretBlock = 2,
 
     ToggleblockOff = 18,
     ToggleblockOn = 19,

@@ -32,5 +32,6 @@ namespace MiraFen
         BackButton = 1 << 11,
         DefaultButton = 1 << 12,
         BuyButton = 1 << 13,
+        YesNoFont = 1 << 14,
     }
 }

@@ -24,6 +24,7 @@ namespace MiraFen
     /// </summary>
     public class CLeaderboards
     {
+        public const int NumLeaderboards = (int)ELeaderboard.NUM_LEADERBOARDS;
         protected static CGameData s_pGameData = null;
         protected static ELeaderboard s_eCurrentLeaderboard = ELeaderboard.NUM_LEADERBOARDS;
         protected static bool s_bPosting = false;

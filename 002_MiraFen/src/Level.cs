@@ -22,8 +22,8 @@ namespace MiraFen
         {
             m_Game = parent;
 
-            // The file name is given without folder or extension; both are added here.
-            m_SceneData = SceneData.Import("Application\\Content\\levels\\" + szLevelFile + ".2ds");
+            // The file name comes with its levels folder but without extension; the rest is added here.
+            m_SceneData = SceneData.Import("Application\\Content\\" + szLevelFile + ".2ds");
 
             // The scene data is loaded first so the tile map and backdrop can read it through this
             // level.
@@ -228,7 +228,7 @@ namespace MiraFen
 
             const float fZ = CLevelDef.TILE_ZBIAS; // little higher then the game mask above (its alpha's out the bg dudes)
 
-            int iResult = RB.BeginBatch(map.GetAlphaMtl(), EPrimitiveType.TriangleList, fZ, 4);
+            int iResult = RB.BeginBatch(map.GetAlphaMtl(), EPrimitiveType.QuadList, fZ, 4);
             if (-1 == iResult)
             {
                 return;

@@ -16,7 +16,7 @@ namespace MiraFen
 		/// One slot per purchase ID; filled from index 0 in the order the store returns products,
 		/// so a slot index is not necessarily its EPeskyPurchase value.
 		/// </summary>
-		private CPurchaseInfo[] m_aPurchases = new CPurchaseInfo[(int)EPeskyPurchase.NumPurchaseIDs];
+		private CPurchaseInfo[] m_aPurchases = new CPurchaseInfo[(int)EPeskyPurchase.Count];
 
 		private CButtonState m_xBackButton;
 		private CButtonState m_xBuyButton;
@@ -29,8 +29,8 @@ namespace MiraFen
 		private EPurchaseScreenState m_ePurchaseState;
 		private float m_fTimer;
 
-		private CMaterial[] m_aBannerMaterials = new CMaterial[(int)EPeskyPurchase.NumPurchaseIDs];
-		private CSpriteDef[] m_aBannerSprites = new CSpriteDef[(int)EPeskyPurchase.NumPurchaseIDs];
+		private CMaterial[] m_aBannerMaterials = new CMaterial[(int)EPeskyPurchase.Count];
+		private CSpriteDef[] m_aBannerSprites = new CSpriteDef[(int)EPeskyPurchase.Count];
 
 		private static readonly string[] s_aszPurchaseBanners = new string[]{"ui/purchases/bigfatcheat.png", "ui/purchases/costumes.png"};
 
@@ -53,7 +53,7 @@ namespace MiraFen
 			// UpdateStates only runs if this is set false.
 			m_bBillingAvailable = true;
 
-			for(int i=0;i<(int)EPeskyPurchase.NumPurchaseIDs;++i)
+			for(int i=0;i<(int)EPeskyPurchase.Count;++i)
 			{
 				m_aPurchases[i] = new CPurchaseInfo();
 			}
@@ -75,11 +75,11 @@ namespace MiraFen
 			m_iCurrentPurchase = 0;
 
 			// Banners are reloaded on every Enter because Exit flushes the whole UI asset group.
-			for(int i=0;i<(int)EPeskyPurchase.NumPurchaseIDs;++i)
+			for(int i=0;i<(int)EPeskyPurchase.Count;++i)
 			{
 				m_aBannerMaterials[i] = new CMaterial();
-				m_aBannerMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.UI, s_aszPurchaseBanners[i], true);
-				m_aBannerMaterials[i].m_eBlendMode = EBlendMode.Alpha;
+				m_aBannerMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.FrontEndTemp, s_aszPurchaseBanners[i], true);
+				m_aBannerMaterials[i].m_eBlendMode = EBlendMode.Standard;
 
 				// Each banner uses a 256x128 region with its pivot at the centre (128,64).
 				SSpriteFrame xFrame = new SSpriteFrame(0,0,256,128,128,64);
@@ -91,7 +91,7 @@ namespace MiraFen
 
 		public override void Exit()
 		{
-			CAssetManager.FlushGroup(EAssetGroup.UI);
+			CAssetManager.FlushGroup(EAssetGroup.FrontEndTemp);
 		}
 
 		public override void UpdateAndRender(float fTimeStep)
@@ -234,7 +234,7 @@ namespace MiraFen
 				// title colour as the leading dot.
 				for(int i=0;i<7;++i)
 				{
-					float fT = m_fTimer * -3.5f + i * (CMath.PI/4.0f);
+					float fT = m_fTimer * -3.5f + i * (CMath.Pi/4.0f);
 					float fSpinX = CMath.Sin(fT) * 24.0f;
 					float fSpinY = CMath.Cos(fT) * 24.0f;
 					SVector vDotColour = i == 0 ? vTitleColour : vMainColour;
@@ -275,7 +275,7 @@ namespace MiraFen
 					{
 						// Activate is greyed once the add-on is already active in the game data.
 						m_xBuyButton.bGreyed = bAlreadyPurchased;
-						m_xBuyButton.iOverrideSFX = (int)EGameSound.MenuYep;
+						m_xBuyButton.iOverrideSFX = (int)EGameSound.Select;
 						bool bActivate = m_pUI.Button(m_xBuyButton, CLocaliser.GetString("UI_IAP_ACTIVATE"), fX + (fButtonSpacing * 0.5f), fButtonY + fY, fButtonW, fButtonH, fFade, STextStyle.k_uDefaultStyle);
 						if(bActivate)
 						{	
@@ -298,7 +298,7 @@ namespace MiraFen
 			bool bBack = m_pUI.Button(m_xBackButton, CLocaliser.GetString("UI_GENERAL_BACK"), bBuy ? fX - (fButtonSpacing * 0.5f) : fX, fButtonY + fY, fButtonW, fButtonH, fFade, STextStyle.k_uMenuNoButton);
 			if(bBack)
 			{
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
 			}
 		}
 
@@ -429,7 +429,7 @@ namespace MiraFen
 				string[] descIDs = new string[2]{"IAP_CHEAT_DESC","IAP_COSTUMES_DESC"};
 
 				//find
-				for(int i=0;i<(int)EPeskyPurchase.NumPurchaseIDs;++i)
+				for(int i=0;i<(int)EPeskyPurchase.Count;++i)
 				{
 					// An unknown label leaves iIndex at -1 and the product is skipped.
 					if(offer.Label == PurchaseIDs[i])
@@ -505,9 +505,9 @@ namespace MiraFen
 				// The screen stack is rebuilt so the player returns through the screen where the
 				// unlock shows, with the shop surrounding it.
 				m_pUI.FlushScreenStack();
-				m_pUI.ActivateScreen(EUIScreen.Title, EUIActivateType.Forwards);
-				m_pUI.ActivateScreen(EUIScreen.LevelSelect, EUIActivateType.Forwards);
-				m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.Surround);
+				m_pUI.ActivateScreen(EUIScreen.Title, EUIActivateType.PushWithoutActivate);
+				m_pUI.ActivateScreen(EUIScreen.LevelSelect, EUIActivateType.PushWithoutActivate);
+				m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PopFrom);
 			}
 			if(ePurchase == EPeskyPurchase.Costumes)
 			{
@@ -515,9 +515,9 @@ namespace MiraFen
 				m_pUI.GetGameData().Save();
 
 				m_pUI.FlushScreenStack();
-				m_pUI.ActivateScreen(EUIScreen.Title, EUIActivateType.Forwards);
-				m_pUI.ActivateScreen(EUIScreen.Customization, EUIActivateType.Forwards);
-				m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.Surround);
+				m_pUI.ActivateScreen(EUIScreen.Title, EUIActivateType.PushWithoutActivate);
+				m_pUI.ActivateScreen(EUIScreen.Customization, EUIActivateType.PushWithoutActivate);
+				m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PopFrom);
 			}
 		}
 	}
@@ -624,10 +624,10 @@ namespace MiraFen
 			// Picture file comes from the UI and is matched by name against s_aLocStrings below.
 			szFilePath = string.Format("ui\\tutorials\\{0}", m_strFile);
 			
-			m_pIconTexture = CTexture.LoadTexture(EAssetGroup.UI, szFilePath, true);
+			m_pIconTexture = CTexture.LoadTexture(EAssetGroup.FrontEndTemp, szFilePath, true);
 			m_IconMaterial = new CMaterial();
 			m_IconMaterial.m_bUWrap = m_IconMaterial.m_bVWrap = false;
-			m_IconMaterial.m_eBlendMode = EBlendMode.Alpha;
+			m_IconMaterial.m_eBlendMode = EBlendMode.Standard;
 			m_IconMaterial.m_Texture = m_pIconTexture;
 			// Uses a 512x380 region starting at y 132 with its pivot at (256,282).
 			m_IconSprite.Init(m_IconMaterial, 0.0f, 132.0f, 512.0f, 380.0f, 256.0f, 282.0f);
@@ -638,7 +638,7 @@ namespace MiraFen
 		/// </summary>
 		public override void Exit()
 		{
-			CAssetManager.FlushGroup(EAssetGroup.UI);
+			CAssetManager.FlushGroup(EAssetGroup.FrontEndTemp);
 		}
 
 		/// <summary>
@@ -758,7 +758,7 @@ namespace MiraFen
 				// "Return to Game" screen
 				m_pUI.SetExitCode(EUIExitCode.Resume);
 				// Resumes play through a paused forward transition rather than a back step.
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.ForwardPause);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 			}
 		}
 
