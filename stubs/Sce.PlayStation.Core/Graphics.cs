@@ -25,11 +25,19 @@ namespace Sce.PlayStation.Core.Graphics
 		ShaderProgram m_shader;
 		Texture2D[] m_textures = new Texture2D[8];
 		ColorMask m_colorMask;
-		int m_frames, m_enabled;
+		int m_enabled;
+		double m_nextFrameMs;
+		static readonly System.Diagnostics.Stopwatch s_clock = System.Diagnostics.Stopwatch.StartNew();
 
 		public FrameBuffer Screen { get { return m_screen; } }
 
-		public void SwapBuffers() { ++m_frames; }
+		// The display shows 60 frames a second: a swap waits for the next one, as the device's vsync does.
+		public void SwapBuffers()
+		{
+			double now = s_clock.Elapsed.TotalMilliseconds;
+			m_nextFrameMs = Math.Max(m_nextFrameMs + 1000.0 / 60, now);
+			System.Threading.Thread.Sleep((int)Math.Ceiling(m_nextFrameMs - now));
+		}
 		public void SetClearColor(float r, float g, float b, float a) { }
 		public void SetClearStencil(int s) { }
 		public void Clear() { }
