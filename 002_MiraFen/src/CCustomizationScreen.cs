@@ -99,6 +99,12 @@ namespace MiraFen
 
         //--------------------------------------------------------------------------------------------------
 
+        // The shop icon shows in the full version while some accessory is still locked.
+        public override bool ShowIAPIcon()
+        {
+            return m_pUI.GetGameData().IsFullVersion() && !m_pUI.GetGameData().AllCostumesUnlocked();
+        }
+
         public override void Enter()
 		{
             m_xOKButton.Reset();

@@ -52,5 +52,7 @@ namespace Sce.PlayStation.Core.Services
 
 		// For tests only: marks a product as paid for. Nothing in the program calls it.
 		public static void MarkPaidForTest(string label) { s_products[label].IsTicketValid = true; }
+		// For tests only: marks every product unpaid again, as the store starts.
+		public static void ResetForTest() { foreach (InAppPurchaseProduct p in s_products) p.IsTicketValid = false; }
 	}
 }
