@@ -98,5 +98,35 @@ namespace MiraFen.Tests
 				InAppPurchaseDialog.ResetForTest();
 			}
 		}
+
+		[Fact]
+		public void TrialModePollsTheStoreAndTheBuyScreenHandsBuyToItAndBackReturns()
+		{
+			Main app = GameDriver.Start("");
+			GameDriver.RunUntil(app, () => app.m_AcornsGame.GetUI() != null, 600, "UI");
+			CUI ui = app.m_AcornsGame.GetUI();
+			Await(app, ui, EUIScreen.Title);
+			// The query is answered and TrialMode idles, full as it starts.
+			Assert.Equal("Finished", F(Main.TrialMode, "m_eState").ToString());
+			Assert.True(Main.TrialMode.IsFullVersion() && !Main.TrialMode.IsBusy);
+
+			// Opened as the title's Buy button opens it; it saves on entry.
+			Assert.False(File.Exists("Documents/savegame.dat"));
+			ui.ActivateScreen(EUIScreen.Buy, EUIActivateType.PushScreen);
+			Await(app, ui, EUIScreen.Buy);
+			Assert.True(File.Exists("Documents/savegame.dat"));
+			Feed(app, "tap 480 391");
+			Assert.True((bool)F(F(Screen(ui, EUIScreen.Buy), "m_xBuyButton"), "bPressed"));
+			Await(app, ui, EUIScreen.Title);
+			// TrialMode took the purchase and, being full, asked the store for nothing.
+			Assert.Equal(CommonDialogResult.OK, Main.TrialMode.Dialog.Result);
+			Assert.True(Main.TrialMode.IsFullVersion() && !Main.TrialMode.IsBusy);
+
+			ui.ActivateScreen(EUIScreen.Buy, EUIActivateType.PushScreen);
+			Await(app, ui, EUIScreen.Buy);
+			Feed(app, "tap 480 480");
+			Assert.True((bool)F(F(Screen(ui, EUIScreen.Buy), "m_xBackButton"), "bPressed"));
+			Await(app, ui, EUIScreen.Title);
+		}
 	}
 }
