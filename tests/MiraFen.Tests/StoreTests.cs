@@ -12,8 +12,15 @@ namespace MiraFen.Tests
 	// The shop and the buy screen against the store stand-in, which answers unpaid unless a test
 	// marks a product paid.
 	[Collection("WorkingFolder")]
-	public class StoreTests
+	public class StoreTests : IDisposable
 	{
+		// Each test leaves the store unpaid and the music stopped, as a fresh start finds them.
+		public void Dispose()
+		{
+			InAppPurchaseDialog.ResetForTest();
+			typeof(CGame).Assembly.GetType("MiraFen.CGameSounds").GetMethod("StopMusic").Invoke(null, null);
+		}
+
 		static object F(object o, string n)
 		{
 			return o.GetType().GetField(n, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -52,51 +59,44 @@ namespace MiraFen.Tests
 		[Fact]
 		public void ShopListsTheAddOnsRefusesAnUnpaidBuyAndActivatesPaidOnesIntoTheSave()
 		{
-			try
-			{
-				Main app = GameDriver.Start("");
-				GameDriver.RunUntil(app, () => app.m_AcornsGame.GetUI() != null, 600, "UI");
-				CUI ui = app.m_AcornsGame.GetUI();
-				CGameData gd = ui.GetGameData();
-				Assert.Equal("Unlock All Levels $0.99 False|Costumes $0.99 False", OpenShop(app, ui));
+			Main app = GameDriver.Start("");
+			GameDriver.RunUntil(app, () => app.m_AcornsGame.GetUI() != null, 600, "UI");
+			CUI ui = app.m_AcornsGame.GetUI();
+			CGameData gd = ui.GetGameData();
+			Assert.Equal("Unlock All Levels $0.99 False|Costumes $0.99 False", OpenShop(app, ui));
 
-				// Buy: the store cancels, the shop asks again and nothing unlocks.
-				Feed(app, "tap 595 467");
-				Assert.Equal(CommonDialogResult.Canceled, Main.TrialMode.Dialog.Result);
-				GameDriver.Run(app, 30);
-				Assert.True(ui.ScreenIsActive(EUIScreen.Shop));
-				Assert.Equal("DisplayPurchases", F(Screen(ui, EUIScreen.Shop), "m_ePurchaseState").ToString());
-				Assert.False(gd.LevelUnlocked(59) || gd.BigFatCheatActive() || gd.AllCostumesUnlocked());
+			// Buy: the store cancels, the shop asks again and nothing unlocks.
+			Feed(app, "tap 595 467");
+			Assert.Equal(CommonDialogResult.Canceled, Main.TrialMode.Dialog.Result);
+			GameDriver.Run(app, 30);
+			Assert.True(ui.ScreenIsActive(EUIScreen.Shop));
+			Assert.Equal("DisplayPurchases", F(Screen(ui, EUIScreen.Shop), "m_ePurchaseState").ToString());
+			Assert.False(gd.LevelUnlocked(59) || gd.BigFatCheatActive() || gd.AllCostumesUnlocked());
 
-				InAppPurchaseDialog.MarkPaidForTest("LA0001");
-				InAppPurchaseDialog.MarkPaidForTest("LA0002");
-				Feed(app, "Back");
-				Await(app, ui, EUIScreen.Title);
-				Assert.Equal("Unlock All Levels $0.99 True|Costumes $0.99 True", OpenShop(app, ui));
+			InAppPurchaseDialog.MarkPaidForTest("LA0001");
+			InAppPurchaseDialog.MarkPaidForTest("LA0002");
+			Feed(app, "Back");
+			Await(app, ui, EUIScreen.Title);
+			Assert.Equal("Unlock All Levels $0.99 True|Costumes $0.99 True", OpenShop(app, ui));
 
-				// Activate LA0001: every level, then the level select under the shop.
-				Feed(app, "tap 595 467");
-				Await(app, ui, EUIScreen.LevelSelect);
-				Assert.True(Enumerable.Range(0, CGameData.NumLevels).All(gd.LevelUnlocked));
-				Assert.False(gd.AllCostumesUnlocked());
+			// Activate LA0001: every level, then the level select under the shop.
+			Feed(app, "tap 595 467");
+			Await(app, ui, EUIScreen.LevelSelect);
+			Assert.True(Enumerable.Range(0, CGameData.NumLevels).All(gd.LevelUnlocked));
+			Assert.False(gd.AllCostumesUnlocked());
 
-				// Activate LA0002 (right arrow): every accessory, then the customization screen.
-				Feed(app, "Back");
-				Await(app, ui, EUIScreen.Title);
-				OpenShop(app, ui);
-				Feed(app, "tap 782 140", 30);
-				Feed(app, "tap 595 467");
-				Await(app, ui, EUIScreen.Customization);
-				Assert.True(gd.AllCostumesUnlocked());
+			// Activate LA0002 (right arrow): every accessory, then the customization screen.
+			Feed(app, "Back");
+			Await(app, ui, EUIScreen.Title);
+			OpenShop(app, ui);
+			Feed(app, "tap 782 140", 30);
+			Feed(app, "tap 595 467");
+			Await(app, ui, EUIScreen.Customization);
+			Assert.True(gd.AllCostumesUnlocked());
 
-				CGameData xSaved = new CGameData();
-				xSaved.Load();
-				Assert.True(xSaved.BigFatCheatActive() && xSaved.AllCostumesUnlocked() && xSaved.LevelUnlocked(59));
-			}
-			finally
-			{
-				InAppPurchaseDialog.ResetForTest();
-			}
+			CGameData xSaved = new CGameData();
+			xSaved.Load();
+			Assert.True(xSaved.BigFatCheatActive() && xSaved.AllCostumesUnlocked() && xSaved.LevelUnlocked(59));
 		}
 
 		[Fact]
