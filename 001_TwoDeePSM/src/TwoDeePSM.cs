@@ -193,10 +193,10 @@ namespace TwoDeePSM
 			return 0.0f;
 		}
 
-		// No browser yet, so the address goes to standard error.
+		// Hands the address to the device's browser.
 		public static void OpenUrl(string szUrl)
 		{
-			Console.Error.WriteLine(szUrl);
+			CBrowser.Open(szUrl);
 		}
 
 		public static void RequestQuit()

@@ -1,6 +1,6 @@
 // Stands in for the PlayStation Mobile SDK input and system events: standard input plays the game pad and touch screen.
 // Each line is one step: button names held together and an optional frame count last ("Left Enter 3"),
-// "tap X Y" (screen pixels; down for one frame, released the next) or "wait N". Blank lines and # lines are skipped.
+// "tap X Y [N]" (screen pixels; down for N frames, default one, released the next) or "wait N". Blank lines and # lines are skipped.
 using System;
 using System.Collections.Generic;
 using Sce.PlayStation.Core.Input;
@@ -78,7 +78,7 @@ namespace Sce.PlayStation.Core.Environment
 			{
 				// Pixel centres, normalised to -0.5..+0.5 about the screen centre.
 				f.Touch = new TouchData { Status = TouchStatus.Down, X = (int.Parse(w[1]) + 0.5f) / 960 - 0.5f, Y = (int.Parse(w[2]) + 0.5f) / 544 - 0.5f };
-				s_steps.Enqueue(f);
+				for (n = w.Length > 3 ? int.Parse(w[3]) : 1; n > 0; --n) s_steps.Enqueue(f);
 				f.Touch.Status = TouchStatus.Up;
 				s_steps.Enqueue(f);
 				return;
