@@ -22,6 +22,9 @@ namespace MiraFen.Tests
 			// The input never runs out inside a test, so the stand-in never closes the process.
 			Console.SetIn(new StringReader(szInput + "\nwait 1000000\n"));
 			SystemEvents.ResetInput();
+			// The song the last run left playing ends with it, as it would with the process.
+			if (TwoDeePSM.CSoundSystem.GetMusicPlayer() != null)
+				typeof(Main).Assembly.GetType("MiraFen.CGameSounds").GetMethod("StopMusic").Invoke(null, null);
 			s_Log = new StringWriter();
 			Console.SetError(s_Log);
 			Main app = new Main();

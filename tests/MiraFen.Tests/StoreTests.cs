@@ -14,11 +14,10 @@ namespace MiraFen.Tests
 	[Collection("WorkingFolder")]
 	public class StoreTests : IDisposable
 	{
-		// Each test leaves the store unpaid and the music stopped, as a fresh start finds them.
+		// Each test leaves the store unpaid, as a fresh start finds it.
 		public void Dispose()
 		{
 			InAppPurchaseDialog.ResetForTest();
-			typeof(CGame).Assembly.GetType("MiraFen.CGameSounds").GetMethod("StopMusic").Invoke(null, null);
 		}
 
 		static object F(object o, string n)
