@@ -62,8 +62,10 @@ namespace TwoDeePSM
 			s_bIsBusy = false;
 			s_bLastOpSucceeded = false;			
 		}
+		// The stats are kept on the device, so the player is signed in from the start.
 		public static void Initialize()
 		{
+			SetAuth(true);
 		}
 		
 		public static void Shutdown()
@@ -98,20 +100,17 @@ namespace TwoDeePSM
 
 		public static bool ReportAchievementProgress(string szID, int iPercent)
 		{
+			// The device takes the report at once when the player is signed in.
 			s_bIsBusy = false;
-			// This always returns false, because s_bIsBusy was just set to false.
-			s_bLastOpSucceeded = false;
+			s_bLastOpSucceeded = IsAuthenticated();
 			
-			return s_bIsBusy;
+			return s_bLastOpSucceeded;
 		}
 		
 		public static bool ReportLeaderboardScore(string szID, int iScore)
 		{
 			s_bIsBusy = false;
-			s_bLastOpSucceeded = false;
-			if (IsAuthenticated())
-			{
-			}
+			s_bLastOpSucceeded = IsAuthenticated();
 			// Returns true whether or not the user is authenticated.
 			return true;
 		}
@@ -119,10 +118,7 @@ namespace TwoDeePSM
 		public static void RequestLeaderboardEntries(string szLeaderboardID, int index, int count)
 		{
 			s_bIsBusy = false;
-			s_bLastOpSucceeded = false;
-			if (IsAuthenticated())
-			{
-			}
+			s_bLastOpSucceeded = IsAuthenticated();
 		}
 
 		/// <summary>

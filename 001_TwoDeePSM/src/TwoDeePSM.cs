@@ -170,12 +170,12 @@ namespace TwoDeePSM
 		}
 
 		/// <summary>
-		/// A PS Vita with the PSM store: purchases and the intro video are there, but there is no
-		/// stats or analytics service and no 30 fps cap.
+		/// A PS Vita with the PSM store: purchases, the intro video and the engine's own CStats
+		/// are there, but there is no analytics service and no 30 fps cap.
 		/// </summary>
 		public static bool FeatureSupported(EDeviceFeature eFeature)
 		{
-			return eFeature == EDeviceFeature.IAPs || eFeature == EDeviceFeature.Video;
+			return eFeature == EDeviceFeature.IAPs || eFeature == EDeviceFeature.Video || eFeature == EDeviceFeature.Stats;
 		}
 
 		public static bool IsFocused()

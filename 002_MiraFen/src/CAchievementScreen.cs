@@ -138,6 +138,7 @@ namespace MiraFen
 					{					
 						Achievement.AchievementDef = AchievementDef;
 						Achievement.State = AchievementState;
+						Achievement.bEarned = AchievementState.iLocalProgress >= AchievementDef.iTargetProgress;
 
 						m_AchievementList.Add ( Achievement );
 					}
@@ -149,7 +150,7 @@ namespace MiraFen
 			// gives -560, so m_fScroll 1.0 moves the list up 560 pixels. Six or fewer rows give
 			// zero or a positive value, which changes the division in UpdateAndRender.
 			m_fScrollDist = -1.0f * m_fAchiOffset * ( m_AchievementList.Count - 6 );
-			m_GamerScore = 0;
+			m_GamerScore = CAchievements.GetAwardedPoints();
 			m_ScreenState = EAchievementScreenState.Init;
 		}
 
@@ -242,11 +243,11 @@ namespace MiraFen
 			{
 				case EAchievementScreenState.Init:
 				{
-					// Init leaves only when stats are idle and authenticated, and it goes straight
-					// to Error. WaitingForLive and Display are not entered anywhere in this file.
+					// Init leaves only when stats are idle and authenticated; the list is kept on
+					// the device, so it shows at once. WaitingForLive is not entered.
 					if( !CStats.IsBusy() && CStats.IsAuthenticated() )
 					{
-						m_ScreenState = EAchievementScreenState.Error;
+						m_ScreenState = EAchievementScreenState.Display;
 					}
 					break;
 				}

@@ -75,8 +75,8 @@ namespace MiraFen
 						// Update our data to nortify that we've sent the latest to the server.
 						CAchievementState pState = s_pGameData.GetAchievementState( s_eCurrentAchievement );
 						pState.bInSync = true;
-						// Flags that the in-sync change should be written to save data.
-						s_bNeedsToSave = true;
+						// Writes the in-sync change to save data.
+						s_pGameData.Save();
 					}
 					else
 					{

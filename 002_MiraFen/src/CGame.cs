@@ -449,6 +449,7 @@ namespace MiraFen
 			if( m_UI != null && !CRender.RenderingToTexture() )
 			{
 				m_UI.UpdateAndRender( CBase.GetTimeStep() );
+				CAchievements.RenderPopups();
 				
 				if( m_eGameState == EGameState.ProgressTree )
 				{
