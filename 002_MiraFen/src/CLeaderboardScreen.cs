@@ -146,7 +146,7 @@ namespace MiraFen
 			float fButtonSize=230.0f;
 			float fTitleHalfWidth=90.0f;
 
-			fTransition=-fButtonSize*TransitionAnim(0,1,(GetState()==EUIScreenState.Entering)?(-10.0f):(+10.0f),false,out fAlpha);
+			fTransition=-fButtonSize*TransitionAnim(0,1,0.0f,false,out fAlpha);
 
 			pRB.DrawSpriteRect(m_TitleSprite,CRender.Get2DLeftX(),CRender.Get2DTopY()+fTransition,CRender.Get2DRightX(),600.0f,uint.MaxValue,0.0f);
 
@@ -168,8 +168,8 @@ namespace MiraFen
 			bool bBackPressed=m_pUI.ArrowButton(m_xOKButton,CRender.Get2DRightX()-fBackButtonSize-50.0f,fTransition+CRender.Get2DTopY()+fBackButtonSize+5,false,false,(int)(ETextAlign.Middle | ETextAlign.Left));
 			// Paging is enabled only in Display. A request that is in flight can never be
 			// abandoned part-way by switching boards.
-			bool bPrev=m_pUI.ArrowButton(m_xPrevButton,CRender.Get2DCentreX()-400.0f,fTransition+50.0f,true,((m_iCurrentBoardIndex>0)&&(m_BoardState==BoardState.Display)),(int)(ETextAlign.Middle | ETextAlign.Left));
-			bool bNext=m_pUI.ArrowButton(m_xNextButton,CRender.Get2DCentreX()+220.0f,fTransition+50.0f,false,((m_iCurrentBoardIndex<(m_iBoardCount-1))&&(m_BoardState==BoardState.Display)),(int)(ETextAlign.Middle | ETextAlign.Left));
+			bool bPrev=m_pUI.ArrowButton(m_xPrevButton,CRender.Get2DCentreX()-400.0f,fTransition+50.0f,true,!((m_iCurrentBoardIndex>0)&&(m_BoardState==BoardState.Display)),(int)(ETextAlign.Middle | ETextAlign.Left));
+			bool bNext=m_pUI.ArrowButton(m_xNextButton,CRender.Get2DCentreX()+220.0f,fTransition+50.0f,false,!((m_iCurrentBoardIndex<(m_iBoardCount-1))&&(m_BoardState==BoardState.Display)),(int)(ETextAlign.Middle | ETextAlign.Left));
 
 			if (bPrev)
 			{
