@@ -1,0 +1,66 @@
+using Xunit;
+
+namespace MiraFen.Tests
+{
+	[Collection("WorkingFolder")]
+	public class CustomizationTests
+	{
+		// Completes the current level with fruit cleared, after iOthers more fruit-cleared levels.
+		static CGameData FruitCleared(Main app, int iOthers)
+		{
+			CGameData gd = app.m_AcornsGame.GetGameData();
+			SLevelState[] aStates = (SLevelState[])FrontEnd.Get(gd, "m_aLevelState");
+			for (int i = 1; i <= iOthers; ++i)
+			{
+				aStates[i].bFruitCleared = true;
+			}
+			gd.OnLevelCompleted(app.m_AcornsGame.GetLevelData());
+			return gd;
+		}
+
+		// The title reads the unlock as it is entered: through Options and back by Cancel.
+		static void ReenterTitle(Main app)
+		{
+			FrontEnd.Input(app, "Down", "Enter");
+			FrontEnd.Input(app, "Enter");
+		}
+
+		[Fact]
+		public void TheTitleSquirrelOpensItAndOkSavesTheChoice()
+		{
+			Main app = FrontEnd.ToTitle();
+			FruitCleared(app, 0);
+			ReenterTitle(app);
+			FrontEnd.Input(app, FrontEnd.Tap(1009, 160));
+			Assert.True(FrontEnd.On(app, EUIScreen.Customization));
+			Assert.Contains("CustomizeSquirrel", GameDriver.s_Log.ToString());
+			// OK has the focus; the head ">" is left and up of it.
+			FrontEnd.Input(app, "Left", "Up", "Enter");
+			FrontEnd.Input(app, "Down", "Right", "Enter");
+			Assert.True(FrontEnd.On(app, EUIScreen.Title));
+			app = FrontEnd.ToTitle(false);
+			Assert.Equal(ECustomizeElement.Fez, app.m_AcornsGame.GetGameData().GetCustomizeElement(ECustomizeSlot.Head));
+		}
+
+		[Fact]
+		public void OnlyAccessoriesUnlockedByFruitClearedLevelsCanBeChosen()
+		{
+			Main app = FrontEnd.ToTitle();
+			FrontEnd.Input(app, FrontEnd.Tap(1009, 160));
+			Assert.True(FrontEnd.On(app, EUIScreen.Title));
+			CGameData gd = FruitCleared(app, 4);
+			Assert.Equal(5, gd.GetNumAccessoriesUnlocked());
+			Assert.True(gd.CustomizationElementUnlocked(ECustomizeElement.Bowler));
+			Assert.False(gd.CustomizationElementUnlocked(ECustomizeElement.SantaHat));
+			ReenterTitle(app);
+			FrontEnd.Input(app, FrontEnd.Tap(1009, 160));
+			// Fez, Bowler, then the locked Santa hat: shown, but the squirrel wears nothing.
+			FrontEnd.Input(app, "Left", "Up", "Enter", "Enter", "Enter");
+			int[] aSel = (int[])FrontEnd.Get(FrontEnd.Screen(app, EUIScreen.Customization), "m_aSelections");
+			Assert.Equal((int)ECustomizeElement.SantaHat, aSel[(int)ECustomizeSlot.Head]);
+			Assert.Equal(ECustomizeElement.None, gd.GetCustomizeElement(ECustomizeSlot.Head));
+			FrontEnd.Input(app, "Left", "Enter");
+			Assert.Equal(ECustomizeElement.Bowler, gd.GetCustomizeElement(ECustomizeSlot.Head));
+		}
+	}
+}
