@@ -16,34 +16,34 @@ namespace MiraFen.Tests
 
 		static int Popups()
 		{
-			return (int)FrontEnd.Get(typeof(CAchievements), "s_iNumQueuedPopups");
+			return (int)Menus.Get(typeof(CAchievements), "s_iNumQueuedPopups");
 		}
 
 		[Fact]
 		public void AnHourPlayedIsEarnedShownListedAndSaved()
 		{
-			Main app = FrontEnd.ToTitle();
+			Main app = Menus.ToTitle();
 			NearlyAnHour(app.m_AcornsGame.GetGameData());
 			GameDriver.RunUntil(app, () => Popups() == 1, 60, "popup");
 			GameDriver.RunUntil(app, () => File.Exists("Documents/savegame.dat"), 30, "save");
 			GameDriver.RunUntil(app, () => Popups() == 0, 300, "popup shown");
-			FrontEnd.Input(app, FrontEnd.Tap(672, 460));
-			Assert.True(FrontEnd.On(app, EUIScreen.Achievements));
+			Menus.Input(app, Menus.Tap(672, 460));
+			Assert.True(Menus.On(app, EUIScreen.Achievements));
 			Assert.Contains("ViewAchievements", GameDriver.s_Log.ToString());
-			object screen = FrontEnd.Screen(app, EUIScreen.Achievements);
-			Assert.Equal(10, (int)FrontEnd.Get(screen, "m_GamerScore"));
-			List<SAchievement> list = (List<SAchievement>)FrontEnd.Get(screen, "m_AchievementList");
+			object screen = Menus.Screen(app, EUIScreen.Achievements);
+			Assert.Equal(10, (int)Menus.Get(screen, "m_GamerScore"));
+			List<SAchievement> list = (List<SAchievement>)Menus.Get(screen, "m_AchievementList");
 			Assert.Equal("HourPlayed", Assert.Single(list, a => a.bEarned).AchievementDef.szID);
 			Assert.Equal(19, list.Count);
 
-			app = FrontEnd.ToTitle(false);
+			app = Menus.ToTitle(false);
 			Assert.Equal(3600, app.m_AcornsGame.GetGameData().GetAchievementState(EAchievement.EAchi_HourPlayed).iLocalProgress);
 		}
 
 		[Fact]
 		public void InTheTrialNothingCounts()
 		{
-			Main app = FrontEnd.ToTitle();
+			Main app = Menus.ToTitle();
 			typeof(TrialMode).GetField("m_bIsFullVersion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Main.TrialMode, false);
 			NearlyAnHour(app.m_AcornsGame.GetGameData());
 			GameDriver.Run(app, 60);

@@ -8,7 +8,7 @@ using Xunit;
 namespace MiraFen.Tests
 {
 	// Front-end steps shared by the options, customization, achievement and leaderboard tests.
-	static class FrontEnd
+	static class Menus
 	{
 		// Starts the program and runs it to the title screen, faded in.
 		public static Main ToTitle(bool bFresh = true)
@@ -64,18 +64,18 @@ namespace MiraFen.Tests
 		[Fact]
 		public void VolumesChangeAndOkKeepsAndSavesThem()
 		{
-			Main app = FrontEnd.ToTitle();
+			Main app = Menus.ToTitle();
 			CGameData gd = app.m_AcornsGame.GetGameData();
-			FrontEnd.Input(app, "Down", "Enter");
-			Assert.True(FrontEnd.On(app, EUIScreen.Options));
+			Menus.Input(app, "Down", "Enter");
+			Assert.True(Menus.On(app, EUIScreen.Options));
 			// Cancel has the focus: up to the music "<" twice, then the effects ">" once.
-			FrontEnd.Input(app, "Up", "Up", "Up", "Enter", "Enter", "Down", "Right", "Enter");
+			Menus.Input(app, "Up", "Up", "Up", "Enter", "Enter", "Down", "Right", "Enter");
 			Assert.Equal(0.3f, CSoundSystem.GetMasterMusicVol(), 3);
 			Assert.Equal(0.6f, CSoundSystem.GetMasterSFXVol(), 3);
 			Assert.Equal(5, gd.GetMusicVolume());
 			// Down from the reset row lands on Cancel; OK is to its right.
-			FrontEnd.Input(app, "Down", "Down", "Right", "Enter");
-			Assert.True(FrontEnd.On(app, EUIScreen.Title));
+			Menus.Input(app, "Down", "Down", "Right", "Enter");
+			Assert.True(Menus.On(app, EUIScreen.Title));
 			Assert.Equal(3, gd.GetMusicVolume());
 			byte[] ab = File.ReadAllBytes("Documents/savegame.dat");
 			Assert.Equal(3, BitConverter.ToInt32(ab, 8));
@@ -85,12 +85,12 @@ namespace MiraFen.Tests
 		[Fact]
 		public void CancelAfterChangingAVolumeRestoresIt()
 		{
-			Main app = FrontEnd.ToTitle();
-			FrontEnd.Input(app, "Down", "Enter");
-			FrontEnd.Input(app, "Up", "Up", "Up", "Right", "Enter");
+			Main app = Menus.ToTitle();
+			Menus.Input(app, "Down", "Enter");
+			Menus.Input(app, "Up", "Up", "Up", "Right", "Enter");
 			Assert.Equal(0.6f, CSoundSystem.GetMasterMusicVol(), 3);
-			FrontEnd.Input(app, "Down", "Down", "Down", "Enter");
-			Assert.True(FrontEnd.On(app, EUIScreen.Title));
+			Menus.Input(app, "Down", "Down", "Down", "Enter");
+			Assert.True(Menus.On(app, EUIScreen.Title));
 			Assert.Equal(5, app.m_AcornsGame.GetGameData().GetMusicVolume());
 			Assert.Equal(0.5f, CSoundSystem.GetMasterMusicVol(), 3);
 			Assert.False(File.Exists("Documents/savegame.dat"));
@@ -99,20 +99,20 @@ namespace MiraFen.Tests
 		[Fact]
 		public void ResetAsksFirstThenClearsProgressAndSaves()
 		{
-			Main app = FrontEnd.ToTitle();
+			Main app = Menus.ToTitle();
 			CGameData gd = app.m_AcornsGame.GetGameData();
 			gd.UnlockAll();
-			FrontEnd.Input(app, "Down", "Enter");
-			FrontEnd.Input(app, "Up", "Enter");
-			Assert.True(FrontEnd.On(app, EUIScreen.ConfirmationDialog));
+			Menus.Input(app, "Down", "Enter");
+			Menus.Input(app, "Up", "Enter");
+			Assert.True(Menus.On(app, EUIScreen.ConfirmationDialog));
 			// Cancel has the focus in the dialog.
-			FrontEnd.Input(app, "Enter");
-			Assert.True(FrontEnd.On(app, EUIScreen.Options));
+			Menus.Input(app, "Enter");
+			Assert.True(Menus.On(app, EUIScreen.Options));
 			Assert.True(gd.LevelUnlocked(1));
 			Assert.False(File.Exists("Documents/savegame.dat"));
-			FrontEnd.Input(app, "Up", "Enter");
-			FrontEnd.Input(app, "Right", "Enter");
-			Assert.True(FrontEnd.On(app, EUIScreen.Options));
+			Menus.Input(app, "Up", "Enter");
+			Menus.Input(app, "Right", "Enter");
+			Assert.True(Menus.On(app, EUIScreen.Options));
 			Assert.False(gd.LevelUnlocked(1));
 			Assert.Contains("Game Data Reset", GameDriver.s_Log.ToString());
 			Assert.True(File.Exists("Documents/savegame.dat"));
