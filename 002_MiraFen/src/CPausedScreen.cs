@@ -59,6 +59,7 @@ namespace MiraFen
 				{
 					m_pUI.SetExitCode( EUIExitCode.QuitToLevelSelect );
 					m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
+					CAnalytics.LogEventWithParam("PauseQuit", "Level", m_pUI.GetGameData().GetCurrentLevelInfoString());
 				}
 			}
 			
@@ -139,7 +140,6 @@ namespace MiraFen
 			{
 				m_iButtonPressed = 1;
 				m_pUI.PopupDialog(CLocaliser.GetString("UI_GENERAL_EXIT").ToUpper(), CLocaliser.GetString("UI_OPTIONS_POPUP_MESSAGE"), CLocaliser.GetString("UI_PAUSE_POPUP_DETAIL"), EButtonType.OkCancel);
-				CAnalytics.LogEventWithParam("PauseQuit", "Level", m_pUI.GetGameData().GetCurrentLevelInfoString());
 			}
 		}
 	}
