@@ -42,6 +42,29 @@ namespace MiraFen.Tests
 			GameDriver.RunUntil(app, () => Count("StartLevel") >= iStarts && !game.InFrontEnd() && !game.IsFading(), 900, "level start");
 			GameDriver.Run(app, 30);
 		}
+
+		static byte[] s_Cleared;
+
+		// Starts with 01-01-01 cleared, as the game saved it after a run holding Right through it.
+		public static Main Cleared()
+		{
+			if (s_Cleared == null)
+			{
+				Main app = GameDriver.Start("wait 1000000");
+				To(app, EUIScreen.Title);
+				Keys(app, "Enter");
+				To(app, EUIScreen.IntroControls);
+				Keys(app, "Enter");
+				InLevel(app);
+				Feed("Right 5000");
+				GameDriver.RunUntil(app, () => Count("LevelCompleted") > 0, 5000, "01-01-01 cleared");
+				s_Cleared = File.ReadAllBytes("Documents/savegame.dat");
+			}
+			Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+			Directory.CreateDirectory("Documents");
+			File.WriteAllBytes("Documents/savegame.dat", s_Cleared);
+			return GameDriver.Start("wait 1000000", false);
+		}
 	}
 
 	[Collection("WorkingFolder")]
