@@ -1324,7 +1324,7 @@ namespace MiraFen
 				{
 					if (m_CurrentButton == pState)
 					{
-						bPressed = CInput.KeyPressed(EKeys.ActionA);
+						bPressed |= CInput.KeyPressed(EKeys.ActionA);
 					}
 				}
                 
