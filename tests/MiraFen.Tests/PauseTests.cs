@@ -59,7 +59,6 @@ namespace MiraFen.Tests
 		public void BackCancelsTheConfirmationAndLeavesTheLevelPaused()
 		{
 			Main app = InFirstLevel();
-			CGame game = app.m_AcornsGame;
 			Play.Keys(app, "Start");
 			Play.To(app, EUIScreen.Paused);
 			Play.Keys(app, "Left\nwait 3\nLeft\nwait 3\nEnter");
