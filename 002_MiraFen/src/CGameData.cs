@@ -1097,6 +1097,7 @@ namespace MiraFen
 			if ( bFruitCleared )
 			{
 				m_aLevelState[ m_iCurrentLevel ].bFruitCleared = true;
+				bSave = true;
 				CAnalytics.LogEventWithParam( "FruityFinish", "Level", GetCurrentLevelInfoString() );
 			}
 
@@ -1177,8 +1178,8 @@ namespace MiraFen
 			UpdateProgressionAchievements();
 			CLeaderboards.UpdateScores();
 		
-			// Only a new acorn clear, time record or level unlock triggers a save; a fruit clear
-			// or costume unlock alone does not.
+			// An acorn or fruit clear, time record or level unlock triggers a save; a costume
+			// unlock alone does not.
 			if ( bSave )
 			{
 				Save();
@@ -1257,15 +1258,14 @@ namespace MiraFen
 			}
 			else
 			{
-				int iWholeSeconds = (int)fSeconds;
+				// Rounds up to the hundredth first, so 61.234 gives 1:01.24 and 12.999 gives 0:13.00.
+				int iHundredths = (int)CMath.Ceil( fSeconds * 100 );
+				int iWholeSeconds = iHundredths / 100;
 				int iMinutes = iWholeSeconds / 60;
 				int iSeconds = iWholeSeconds % 60;
-				// Hundredths round up separately from the truncated seconds. Example: 61.234 gives
-				// 1:01.24.
-				int iHundredths = (int)CMath.Ceil( fSeconds * 100 ) % 100;
             
 				// I liked my Java formatter here for some reason
-				szBuffer = string.Format( "{0}:{1:D2}.{2:D2}", iMinutes, iSeconds, iHundredths );
+				szBuffer = string.Format( "{0}:{1:D2}.{2:D2}", iMinutes, iSeconds, iHundredths % 100 );
 
 			}
          }
