@@ -23,7 +23,7 @@ namespace MiraFen
 
             m_xSprites = new CSpriteSet();
             // Uses the bee texture; five frames are requested though only one is defined here.
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBee), g_aFrogFrames, 5);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBee), g_aFrogFrames, 1);
             m_fDirection = m_InstanceData.GetXForm().m_fXScale < 0.0f ? -1.0f : 1.0f;
         }
 

@@ -22,8 +22,8 @@ namespace MiraFen
             m_Enemy.Init(this);
 
             m_xSprites = new CSpriteSet();
-            // Uses the bee texture; five frames are requested though only one is defined here.
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBee), g_aGhostFrames, 5);
+            // Uses the bee texture.
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBee), g_aGhostFrames, 1);
             m_fDirection = m_InstanceData.GetXForm().m_fXScale < 0.0f ? -1.0f : 1.0f;
         }
 
