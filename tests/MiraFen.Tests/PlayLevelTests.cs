@@ -23,6 +23,13 @@ namespace MiraFen.Tests
 		}
 
 		// Every shipped level starts (as a restart does) and runs and draws a few frames.
+		// Feeds more input from the next frame on.
+		public static void Feed(string szInput)
+		{
+			Console.SetIn(new StringReader(szInput + "\nwait 1000000\n"));
+			SystemEvents.ResetInput();
+		}
+
 		[Fact]
 		public void EveryLevelBuildsUpdatesAndDrawsItsEntities()
 		{
