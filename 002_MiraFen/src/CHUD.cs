@@ -312,6 +312,7 @@ namespace MiraFen
 		public void Render()
 		{
 			RenderScore();
+			RenderButtons();
             RenderPopups();
             RenderLevelInfo();
 

@@ -1623,6 +1623,14 @@ namespace MiraFen
 				m_CurrentGrapplePoint = null;
 				SpawnPoisonParticles();
 				
+				// The third hit in a level poisons the player to death.
+				m_Manager.GetLevelData().DecHitPoints();
+				if ( m_Manager.GetLevelData().GetHitPoints() <= 0 )
+				{
+					m_eState		= EPlayerState.Dying;
+					m_fStateTimer	= 1.0f;
+				}
+				
 				CRumble.Start( 250 );
 			}
 		}

@@ -22,7 +22,6 @@ namespace MiraFen.Tests
 			return game;
 		}
 
-		// Every shipped level starts (as a restart does) and runs and draws a few frames.
 		// Feeds more input from the next frame on.
 		public static void Feed(string szInput)
 		{
@@ -30,6 +29,39 @@ namespace MiraFen.Tests
 			SystemEvents.ResetInput();
 		}
 
+		// Runs right a frame at a time until fnDone, jumping (if bJump) before a block or a gap
+		// and pressing OK on a tutorial screen.
+		public static void RunRight(Main app, Func<bool> fnDone, int iMaxFrames, bool bJump = true)
+		{
+			CGame game = app.m_AcornsGame;
+			CEntityManager em = game.GetEntityManager();
+			for (int i = 0; !fnDone(); ++i)
+			{
+				Assert.True(i < iMaxFrames, "not done in " + iMaxFrames + " frames at x " + game.GetPlayerPosition().fX);
+				SVector2D v = game.GetPlayerPosition();
+				bool bGap = em.IsTileSolidAt(new SVector2D(v.fX + 70, 650)) || !em.IsTileSolidAt(new SVector2D(v.fX + 60, 690));
+				Feed(game.GetUI().ScreenIsActive(EUIScreen.Signpost) ? (i % 2 == 0 ? "wait 1" : "Enter") : bJump && bGap && i % 30 < 20 ? "Right Enter" : "Right");
+				GameDriver.Run(app, 1);
+			}
+		}
+
+		[Fact]
+		public void HoldingRightCollectsEveryAcornAndCompletesTheLevel()
+		{
+			Main app = GameDriver.Start("wait 300\nRight 100000");
+			CGame game = Play(app, 0);
+			CLevelData ld = game.GetLevelData();
+			GameDriver.RunUntil(app, () => ld.GetCollectedAcorns() == 12, 600, "half the acorns");
+			Assert.True(ld.GetTimer() < 59.0f);
+			Assert.False(game.GetEntityManager().GetExit().IsOpen());
+			GameDriver.RunUntil(app, () => game.GetUI().ScreenIsActive(EUIScreen.Results), 600, "results");
+			Assert.Equal(24, ld.GetTotalAcorns());
+			Assert.Equal(24, ld.GetCollectedAcorns());
+			Assert.Contains("LevelCompleted", GameDriver.s_Log.ToString());
+			Assert.True(game.GetGameData().LevelCleared(0));
+		}
+
+		// Every shipped level starts (as a restart does) and runs and draws a few frames.
 		[Fact]
 		public void EveryLevelBuildsUpdatesAndDrawsItsEntities()
 		{
@@ -44,15 +76,32 @@ namespace MiraFen.Tests
 			}
 		}
 
+		// A jump from the start skips acorns: at the exit it stays shut and the player stays out.
 		[Fact]
-		public void HoldingRightCollectsEveryAcornAndCompletesTheLevel()
+		public void ExitStaysShutWhileAnAcornRemains()
 		{
-			Main app = GameDriver.Start("wait 400\nRight 100000");
+			Main app = GameDriver.Start("wait 300\nRight Enter 100000");
 			CGame game = Play(app, 0);
-			CLevelData ld = game.GetLevelData();
-			GameDriver.RunUntil(app, () => game.GetUI().ScreenIsActive(EUIScreen.Results), 900, "results " + ld.GetCollectedAcorns() + " " + game.GetPlayerPosition().fX);
-			Assert.Equal(24, ld.GetCollectedAcorns());
-			Assert.Contains("LevelCompleted", GameDriver.s_Log.ToString());
+			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fX > 2000.0f, 600, "exit");
+			GameDriver.Run(app, 60);
+			Assert.InRange(game.GetLevelData().GetCollectedAcorns(), 1, 23);
+			Assert.False(game.GetEntityManager().GetExit().IsOpen());
+			Assert.False(game.GetEntityManager().GetPlayer().IsExiting());
+		}
+
+		// Running into the first pool drowns the player (01-01-03); in 01-01-05 (past its
+		// tutorial sign) the frog hurts twice and the ghost a third time, which poisons: each ends
+		// on the failed screen.
+		[Theory]
+		[InlineData(2, false, EFailure.Drowned)]
+		[InlineData(4, true, EFailure.Dead)]
+		public void WaterAndEnemiesHurt(int iLevel, bool bJump, EFailure eFailure)
+		{
+			Main app = GameDriver.Start("wait 300");
+			CGame game = Play(app, iLevel);
+			RunRight(app, () => game.GetUI().ScreenIsActive(EUIScreen.Failed), 1200, bJump);
+			Assert.Equal(eFailure, game.GetGameData().GetFailureType());
+			Assert.Equal(bJump ? 0 : 3, game.GetLevelData().GetHitPoints());
 		}
 	}
 }
