@@ -103,5 +103,38 @@ namespace MiraFen.Tests
 			Assert.Equal(eFailure, game.GetGameData().GetFailureType());
 			Assert.Equal(bJump ? 0 : 3, game.GetLevelData().GetHitPoints());
 		}
+
+		// 02-01-03: a jump at the start bumps the switch block above, which flips the toggle
+		// blocks; running on, the signpost opens its tutorial and OK resumes the level.
+		[Fact]
+		public void SwitchFlipsToggleBlocksAndSignpostOkResumes()
+		{
+			Main app = GameDriver.Start("wait 300");
+			CGame game = Play(app, 22);
+			CTileMap map = game.GetEntityManager().GetMap();
+			GameDriver.RunUntil(app, () => game.GetEntityManager().GetPlayer().IsActive(), 300, "active");
+			Assert.Equal(19, map.GetTile(11, 10));
+			Assert.Equal(18, map.GetTile(13, 10));
+			Feed("Enter 15");
+			GameDriver.RunUntil(app, () => map.GetTile(13, 10) == 19, 60, "toggle");
+			Assert.Equal(18, map.GetTile(11, 10));
+			RunRight(app, () => game.GetUI().ScreenIsActive(EUIScreen.Signpost), 300, false);
+			Feed("wait 30\nEnter\nRight 300");
+			GameDriver.RunUntil(app, () => !game.GetUI().IsActive() && game.GetPlayerPosition().fX > 500.0f, 300, "resumed");
+		}
+
+		// Taps on the HUD's right-arrow area move the player right; a tap on the jump area jumps.
+		[Fact]
+		public void TouchOnHudButtonsMovesAndJumps()
+		{
+			Main app = GameDriver.Start("wait 300");
+			CGame game = Play(app, 0);
+			GameDriver.RunUntil(app, () => game.GetEntityManager().GetPlayer().IsActive(), 300, "active");
+			Feed(string.Concat(System.Linq.Enumerable.Repeat("tap 300 500\n", 30)));
+			GameDriver.Run(app, 60);
+			Assert.InRange(game.GetPlayerPosition().fX, 165.0f, 400.0f);
+			Feed("tap 800 500");
+			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fY < 660.0f, 20, "jump");
+		}
 	}
 }
