@@ -136,5 +136,20 @@ namespace MiraFen.Tests
 			Feed("tap 800 500");
 			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fY < 660.0f, 20, "jump");
 		}
+
+		// A hop onto the spring (01-02-02) or into the cannon (02-01-01), or a run into the
+		// portal (02-01-02), lifts the player far above any jump.
+		[Theory]
+		[InlineData(6, 400.0f)]
+		[InlineData(20, 340.0f)]
+		[InlineData(21, 1000.0f)]
+		public void SpringCannonAndPortalLiftThePlayer(int iLevel, float fJumpX)
+		{
+			Main app = GameDriver.Start("wait 300");
+			CGame game = Play(app, iLevel);
+			RunRight(app, () => game.GetPlayerPosition().fX > fJumpX || game.GetPlayerPosition().fY < 420.0f, 400, false);
+			Feed("Right Enter 3\nRight 300");
+			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fY < 420.0f, 300, "lifted");
+		}
 	}
 }
