@@ -151,5 +151,21 @@ namespace MiraFen.Tests
 			Feed("Right Enter 3\nRight 300");
 			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fY < 420.0f, 300, "lifted");
 		}
+
+		// Running and jumping on: the first baby squirrel of 01-02-04 is counted, the clock of
+		// 01-01-03 adds 10 s and the star of 01-02-05 makes the player invincible.
+		[Theory]
+		[InlineData(8)]
+		[InlineData(2)]
+		[InlineData(9)]
+		public void BabiesClocksAndPowerUpsArePickedUp(int iLevel)
+		{
+			Main app = GameDriver.Start("wait 300");
+			CGame game = Play(app, iLevel);
+			CLevelData ld = game.GetLevelData();
+			RunRight(app, () => ld.GetCollectedBabySquirrels() + ld.GetAddedTime() > 0.0f || game.GetEntityManager().GetPlayer().IsInvincible(), 900);
+			Assert.Equal(iLevel == 8 ? 1 : 0, ld.GetCollectedBabySquirrels());
+			Assert.Equal(iLevel == 2 ? 10.0f : 0.0f, ld.GetAddedTime());
+		}
 	}
 }
