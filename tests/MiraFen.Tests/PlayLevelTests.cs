@@ -138,18 +138,21 @@ namespace MiraFen.Tests
 		}
 
 		// A hop onto the spring (01-02-02) or into the cannon (02-01-01), or a run into the
-		// portal (02-01-02), lifts the player far above any jump.
+		// portal (02-01-02), lifts the player far above any jump; a second jump press in the air
+		// near a grapple point (01-02-03) swings from it.
 		[Theory]
-		[InlineData(6, 400.0f)]
-		[InlineData(20, 340.0f)]
-		[InlineData(21, 1000.0f)]
-		public void SpringCannonAndPortalLiftThePlayer(int iLevel, float fJumpX)
+		[InlineData(6, 400.0f, "Right Enter 3")]
+		[InlineData(20, 340.0f, "Right Enter 3")]
+		[InlineData(21, 1000.0f, "Right Enter 3")]
+		[InlineData(7, 600.0f, "Right Enter 10\nRight 10\nRight Enter 80")]
+		public void SpringCannonPortalAndGrapplePointAct(int iLevel, float fJumpX, string szJump)
 		{
 			Main app = GameDriver.Start("wait 300");
 			CGame game = Play(app, iLevel);
+			CPlayerEntity player = game.GetEntityManager().GetPlayer();
 			RunRight(app, () => game.GetPlayerPosition().fX > fJumpX || game.GetPlayerPosition().fY < 420.0f, 400, false);
-			Feed("Right Enter 3\nRight 300");
-			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fY < 420.0f, 300, "lifted");
+			Feed(szJump + "\nRight 300");
+			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fY < 420.0f || player.IsSwinging(), 300, "lifted");
 		}
 
 		// Running and jumping on: the first baby squirrel of 01-02-04 is counted, the clock of
