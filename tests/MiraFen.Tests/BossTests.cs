@@ -15,11 +15,11 @@ namespace MiraFen.Tests
 		public void BossRacesAndIsBeatenToTheExit(int iLevel)
 		{
 			Main app = GameDriver.Start("wait 300");
-			CGame game = PlayLevelTests.Play(app, iLevel);
+			CGame game = GameDriver.Play(app, iLevel);
 			CEntityManager em = game.GetEntityManager();
 			Assert.True(game.GetGameData().CurrentLevelIsBoss());
 			float fBossX = em.GetBoss().GetPosition().fX;
-			PlayLevelTests.RunRight(app, () => em.GetPlayer().IsExiting(), 1200);
+			GameDriver.RunRight(app, () => em.GetPlayer().IsExiting(), 1200);
 			Assert.True(em.GetBoss().GetPosition().fX > fBossX + 1000.0f);
 			Assert.True(em.CalcBossRaceProgress(em.GetBoss().GetPosition()) < 1.0f);
 			GameDriver.RunUntil(app, () => game.GetUI().ScreenIsActive(EUIScreen.Results), 300, "results");

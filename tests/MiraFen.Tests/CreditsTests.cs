@@ -9,8 +9,8 @@ namespace MiraFen.Tests
 	{
 		static Main ToCredits()
 		{
-			Main app = FrontEnd.ToTitle();
-			FrontEnd.Feed("Down\nwait 5\nRight\nwait 5\nEnter");
+			Main app = GameDriver.ToTitle();
+			GameDriver.Feed("Down\nwait 5\nRight\nwait 5\nEnter");
 			GameDriver.RunUntil(app, () => app.m_AcornsGame.GetUI().ScreenIsActive(EUIScreen.Credits), 200, "credits");
 			Assert.Contains("analytics: ViewCredits", GameDriver.s_Log.ToString());
 			return app;
@@ -21,7 +21,7 @@ namespace MiraFen.Tests
 		{
 			Main app = ToCredits();
 			GameDriver.Run(app, 30);
-			FrontEnd.Feed(FrontEnd.Tap(CRender.Get2DCentreX(), CRender.Get2DMiddleY(), 2000));
+			GameDriver.Feed(GameDriver.Tap(CRender.Get2DCentreX(), CRender.Get2DMiddleY(), 2000));
 			Stopwatch sw = Stopwatch.StartNew();
 			GameDriver.RunUntil(app, () => app.m_AcornsGame.IsTitleScreen(), 1200, "title after credits");
 			// credits.txt's 7 items start 3.6 s apart and the last ends 10 s after its start: 31.6 s,
@@ -35,7 +35,7 @@ namespace MiraFen.Tests
 			Main app = ToCredits();
 			GameDriver.Run(app, 30);
 			float fSize = (CRender.Get2DBottomY() / 1024.0f) * 75.0f;
-			FrontEnd.Feed(FrontEnd.Tap(CRender.Get2DRightX() - fSize, CRender.Get2DBottomY() - fSize));
+			GameDriver.Feed(GameDriver.Tap(CRender.Get2DRightX() - fSize, CRender.Get2DBottomY() - fSize));
 			GameDriver.RunUntil(app, () => app.m_AcornsGame.IsTitleScreen(), 150, "title after skip");
 		}
 	}

@@ -9,7 +9,7 @@ namespace MiraFen.Tests
 		static CGameData FruitCleared(Main app, int iOthers)
 		{
 			CGameData gd = app.m_AcornsGame.GetGameData();
-			SLevelState[] aStates = (SLevelState[])Menus.Get(gd, "m_aLevelState");
+			SLevelState[] aStates = (SLevelState[])GameDriver.Get(gd, "m_aLevelState");
 			for (int i = 1; i <= iOthers; ++i)
 			{
 				aStates[i].bFruitCleared = true;
@@ -21,45 +21,45 @@ namespace MiraFen.Tests
 		// The title reads the unlock as it is entered: through Options and back by Cancel.
 		static void ReenterTitle(Main app)
 		{
-			Menus.Input(app, "Down", "Enter");
-			Menus.Input(app, "Enter");
+			GameDriver.Input(app, "Down", "Enter");
+			GameDriver.Input(app, "Enter");
 		}
 
 		[Fact]
 		public void TheTitleSquirrelOpensItAndOkSavesTheChoice()
 		{
-			Main app = Menus.ToTitle();
+			Main app = GameDriver.ToTitle();
 			FruitCleared(app, 0);
 			ReenterTitle(app);
-			Menus.Input(app, Menus.Tap(1009, 160));
-			Assert.True(Menus.On(app, EUIScreen.Customization));
+			GameDriver.Input(app, GameDriver.Tap(1009, 160));
+			Assert.True(GameDriver.On(app, EUIScreen.Customization));
 			Assert.Contains("CustomizeSquirrel", GameDriver.s_Log.ToString());
 			// OK has the focus; the head ">" is left and up of it.
-			Menus.Input(app, "Left", "Up", "Enter");
-			Menus.Input(app, "Down", "Right", "Enter");
-			Assert.True(Menus.On(app, EUIScreen.Title));
-			app = Menus.ToTitle(false);
+			GameDriver.Input(app, "Left", "Up", "Enter");
+			GameDriver.Input(app, "Down", "Right", "Enter");
+			Assert.True(GameDriver.On(app, EUIScreen.Title));
+			app = GameDriver.ToTitle(false);
 			Assert.Equal(ECustomizeElement.Fez, app.m_AcornsGame.GetGameData().GetCustomizeElement(ECustomizeSlot.Head));
 		}
 
 		[Fact]
 		public void OnlyAccessoriesUnlockedByFruitClearedLevelsCanBeChosen()
 		{
-			Main app = Menus.ToTitle();
-			Menus.Input(app, Menus.Tap(1009, 160));
-			Assert.True(Menus.On(app, EUIScreen.Title));
+			Main app = GameDriver.ToTitle();
+			GameDriver.Input(app, GameDriver.Tap(1009, 160));
+			Assert.True(GameDriver.On(app, EUIScreen.Title));
 			CGameData gd = FruitCleared(app, 4);
 			Assert.Equal(5, gd.GetNumAccessoriesUnlocked());
 			Assert.True(gd.CustomizationElementUnlocked(ECustomizeElement.Bowler));
 			Assert.False(gd.CustomizationElementUnlocked(ECustomizeElement.SantaHat));
 			ReenterTitle(app);
-			Menus.Input(app, Menus.Tap(1009, 160));
+			GameDriver.Input(app, GameDriver.Tap(1009, 160));
 			// Fez, Bowler, then the locked Santa hat: shown, but the squirrel wears nothing.
-			Menus.Input(app, "Left", "Up", "Enter", "Enter", "Enter");
-			int[] aSel = (int[])Menus.Get(Menus.Screen(app, EUIScreen.Customization), "m_aSelections");
+			GameDriver.Input(app, "Left", "Up", "Enter", "Enter", "Enter");
+			int[] aSel = (int[])GameDriver.Get(GameDriver.Screen(app, EUIScreen.Customization), "m_aSelections");
 			Assert.Equal((int)ECustomizeElement.SantaHat, aSel[(int)ECustomizeSlot.Head]);
 			Assert.Equal(ECustomizeElement.None, gd.GetCustomizeElement(ECustomizeSlot.Head));
-			Menus.Input(app, "Left", "Enter");
+			GameDriver.Input(app, "Left", "Enter");
 			Assert.Equal(ECustomizeElement.Bowler, gd.GetCustomizeElement(ECustomizeSlot.Head));
 		}
 	}

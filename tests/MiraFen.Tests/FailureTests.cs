@@ -10,24 +10,24 @@ namespace MiraFen.Tests
 		{
 			GameDriver.RunUntil(app, () => game.GetLevelData().GetTimer() > 0.0f && game.GetLevelData().GetTimer() < 60.0f, 400, "level running");
 			game.GetLevelData().DecTimer(game.GetLevelData().GetTimer() - 1.0f);
-			GameDriver.RunUntil(app, () => LevelPlay.On(game, EUIScreen.Failed), 300, "failed");
+			GameDriver.RunUntil(app, () => GameDriver.On(app, EUIScreen.Failed), 300, "failed");
 			GameDriver.Run(app, 30);
 		}
 
 		[Fact]
 		public void RunningOutOfTimeFailsRetryRestartsAndExitGoesToLevelSelect()
 		{
-			Main app = LevelPlay.Start(out CGame game, "wait 200\nRight 30");
+			Main app = GameDriver.StartLevel(out CGame game, "wait 200\nRight 30");
 			TimeOut(app, game);
 			Assert.Equal(EFailure.TimeUp, game.GetGameData().GetFailureType());
 
-			LevelPlay.Feed("Enter");
-			GameDriver.RunUntil(app, () => !LevelPlay.On(game, EUIScreen.Failed) && game.GetLevelData().GetTimer() == 60.0f, 200, "retry");
+			GameDriver.Feed("Enter");
+			GameDriver.RunUntil(app, () => !GameDriver.On(app, EUIScreen.Failed) && game.GetLevelData().GetTimer() == 60.0f, 200, "retry");
 			Assert.Equal(160.0f, game.GetPlayerPosition().fX);
 
 			TimeOut(app, game);
-			LevelPlay.Feed("Left\nwait 5\nEnter");
-			GameDriver.RunUntil(app, () => LevelPlay.On(game, EUIScreen.LevelSelect), 200, "level select");
+			GameDriver.Feed("Left\nwait 5\nEnter");
+			GameDriver.RunUntil(app, () => GameDriver.On(app, EUIScreen.LevelSelect), 200, "level select");
 			CGameData gd = game.GetGameData();
 			Assert.False(gd.LevelCleared(0) || gd.LevelUnlocked(1));
 			Assert.True(gd.GetLevelState(0).fBestTime < 0.0f);
@@ -36,8 +36,8 @@ namespace MiraFen.Tests
 		[Fact]
 		public void FallingInWaterDrowns()
 		{
-			Main app = LevelPlay.Start(out CGame game, "wait 200\nRight 300", 2);
-			GameDriver.RunUntil(app, () => LevelPlay.On(game, EUIScreen.Failed), 800, "failed");
+			Main app = GameDriver.StartLevel(out CGame game, "wait 200\nRight 300", 2);
+			GameDriver.RunUntil(app, () => GameDriver.On(app, EUIScreen.Failed), 800, "failed");
 			Assert.Equal(EFailure.Drowned, game.GetGameData().GetFailureType());
 		}
 	}

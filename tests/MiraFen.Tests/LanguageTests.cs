@@ -14,7 +14,7 @@ namespace MiraFen.Tests
 			CultureInfo.CurrentUICulture = new CultureInfo(szLang);
 			try
 			{
-				return bToTitle ? FrontEnd.ToTitle() : GameDriver.Start("");
+				return bToTitle ? GameDriver.ToTitle() : GameDriver.Start("");
 			}
 			finally
 			{

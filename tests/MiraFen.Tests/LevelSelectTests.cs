@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 namespace MiraFen.Tests
@@ -5,59 +7,77 @@ namespace MiraFen.Tests
 	[Collection("WorkingFolder")]
 	public class LevelSelectTests
 	{
+		static byte[] s_Cleared;
+
+		// Starts with 01-01-01 cleared, as the game saved it after a run holding Right through it.
+		static Main Cleared()
+		{
+			if (s_Cleared == null)
+			{
+				Main app = GameDriver.NewGame();
+				GameDriver.Feed("Right 5000");
+				GameDriver.RunUntil(app, () => GameDriver.Count("LevelCompleted") > 0, 5000, "01-01-01 cleared");
+				s_Cleared = File.ReadAllBytes("Documents/savegame.dat");
+			}
+			Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+			Directory.CreateDirectory("Documents");
+			File.WriteAllBytes("Documents/savegame.dat", s_Cleared);
+			return GameDriver.Start("wait 1000000", false);
+		}
+
 		[Fact]
 		public void ContinueOpensTheGridWhereTheArrowsPickAnUnlockedLevelToStart()
 		{
-			Main app = Play.Cleared();
-			Play.To(app, EUIScreen.Title);
+			Main app = Cleared();
+			GameDriver.To(app, EUIScreen.Title);
 			CGameData data = app.m_AcornsGame.GetGameData();
-			Play.Keys(app, "Enter");
-			Play.To(app, EUIScreen.LevelSelect);
+			GameDriver.Feed(app, "Enter");
+			GameDriver.To(app, EUIScreen.LevelSelect);
 			Assert.Equal(1, data.GetCurrentLevel());
-			Play.Keys(app, "Left");
+			GameDriver.Feed(app, "Left");
 			Assert.Equal(0, data.GetCurrentLevel());
-			Play.Keys(app, "Right");
-			Play.Keys(app, "Enter");
-			Play.InLevel(app);
+			GameDriver.Feed(app, "Right");
+			GameDriver.Feed(app, "Enter");
+			GameDriver.InLevel(app);
 			Assert.Contains("StartLevel Level=Year 1, Spring, Stage 2", GameDriver.s_Log.ToString());
 		}
 
 		[Fact]
 		public void LockedLevelsAndALockedChapterCantBePickedAndBackReturnsToTheTitle()
 		{
-			Main app = Play.Cleared();
-			Play.To(app, EUIScreen.Title);
+			Main app = Cleared();
+			GameDriver.To(app, EUIScreen.Title);
 			CGameData data = app.m_AcornsGame.GetGameData();
-			Play.Keys(app, "Enter");
-			Play.To(app, EUIScreen.LevelSelect);
+			GameDriver.Feed(app, "Enter");
+			GameDriver.To(app, EUIScreen.LevelSelect);
 			// 01-01-03 to the right and 01-02-02 below are locked, as is the whole of chapter 2.
-			Play.Keys(app, "Right");
-			Play.Keys(app, "Down");
-			Play.Keys(app, "R", 60);
+			GameDriver.Feed(app, "Right");
+			GameDriver.Feed(app, "Down");
+			GameDriver.Feed(app, "R", 60);
 			Assert.Equal(1, data.GetCurrentLevel());
-			Play.Keys(app, "Back");
-			Play.To(app, EUIScreen.Title);
-			Assert.Equal(0, Play.Count("StartLevel"));
+			GameDriver.Feed(app, "Back");
+			GameDriver.To(app, EUIScreen.Title);
+			Assert.Equal(0, GameDriver.Count("StartLevel"));
 		}
 
 		[Fact]
 		public void RAndLChangeChapterAndTakeTheSelectionAlong()
 		{
 			Main app = GameDriver.Start("wait 1000000");
-			Play.To(app, EUIScreen.Title);
+			GameDriver.To(app, EUIScreen.Title);
 			CGameData data = app.m_AcornsGame.GetGameData();
 			data.UnlockAll();
-			Play.Keys(app, "Enter");
-			Play.To(app, EUIScreen.LevelSelect);
-			Play.Keys(app, "R", 60);
+			GameDriver.Feed(app, "Enter");
+			GameDriver.To(app, EUIScreen.LevelSelect);
+			GameDriver.Feed(app, "R", 60);
 			Assert.Equal(20, data.GetCurrentLevel());
-			Play.Keys(app, "R", 60);
+			GameDriver.Feed(app, "R", 60);
 			Assert.Equal(40, data.GetCurrentLevel());
-			Play.Keys(app, "L", 60);
+			GameDriver.Feed(app, "L", 60);
 			Assert.Equal(20, data.GetCurrentLevel());
-			Play.Keys(app, "Down");
-			Play.Keys(app, "Enter");
-			Play.InLevel(app);
+			GameDriver.Feed(app, "Down");
+			GameDriver.Feed(app, "Enter");
+			GameDriver.InLevel(app);
 			Assert.Contains("StartLevel Level=Year 2, Summer, Stage 1", GameDriver.s_Log.ToString());
 		}
 	}

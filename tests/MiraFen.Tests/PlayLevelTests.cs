@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using Sce.PlayStation.Core.Environment;
 using TwoDeePSM;
 using Xunit;
 
@@ -9,47 +6,11 @@ namespace MiraFen.Tests
 	[Collection("WorkingFolder")]
 	public class PlayLevelTests
 	{
-		// Starts level iLevel as the level select screen does, once the title is up.
-		public static CGame Play(Main app, int iLevel)
-		{
-			CGame game = app.m_AcornsGame;
-			GameDriver.RunUntil(app, () => game.GetUI() != null && game.IsTitleScreen() && !game.IsFading(), 900, "title");
-			CUI ui = game.GetUI();
-			ui.GetGameData().SetCurrentLevel(iLevel);
-			ui.SetExitCode(EUIExitCode.StartLevel);
-			ui.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
-			GameDriver.RunUntil(app, () => game.GetEntityManager().GetPlayer() != null && !game.IsFading(), 300, "level");
-			return game;
-		}
-
-		// Feeds more input from the next frame on.
-		public static void Feed(string szInput)
-		{
-			Console.SetIn(new StringReader(szInput + "\nwait 1000000\n"));
-			SystemEvents.ResetInput();
-		}
-
-		// Runs right a frame at a time until fnDone, jumping (if bJump) before a block or a gap
-		// and pressing OK on a tutorial screen.
-		public static void RunRight(Main app, Func<bool> fnDone, int iMaxFrames, bool bJump = true)
-		{
-			CGame game = app.m_AcornsGame;
-			CEntityManager em = game.GetEntityManager();
-			for (int i = 0; !fnDone(); ++i)
-			{
-				Assert.True(i < iMaxFrames, "not done in " + iMaxFrames + " frames at x " + game.GetPlayerPosition().fX);
-				SVector2D v = game.GetPlayerPosition();
-				bool bGap = em.IsTileSolidAt(new SVector2D(v.fX + 70, 650)) || !em.IsTileSolidAt(new SVector2D(v.fX + 60, 690));
-				Feed(game.GetUI().ScreenIsActive(EUIScreen.Signpost) ? (i % 2 == 0 ? "wait 1" : "Enter") : bJump && bGap && i % 30 < 20 ? "Right Enter" : "Right");
-				GameDriver.Run(app, 1);
-			}
-		}
-
 		[Fact]
 		public void HoldingRightCollectsEveryAcornAndCompletesTheLevel()
 		{
 			Main app = GameDriver.Start("wait 300\nRight 100000");
-			CGame game = Play(app, 0);
+			CGame game = GameDriver.Play(app, 0);
 			CLevelData ld = game.GetLevelData();
 			GameDriver.RunUntil(app, () => ld.GetCollectedAcorns() == 12, 600, "half the acorns");
 			Assert.True(ld.GetTimer() < 59.0f);
@@ -66,7 +27,7 @@ namespace MiraFen.Tests
 		public void EveryLevelBuildsUpdatesAndDrawsItsEntities()
 		{
 			Main app = GameDriver.Start("Right 100000");
-			CGame game = Play(app, 0);
+			CGame game = GameDriver.Play(app, 0);
 			var start = typeof(CGame).GetMethod("StartLevel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			for (int i = 0; i < 60; ++i)
 			{
@@ -81,7 +42,7 @@ namespace MiraFen.Tests
 		public void ExitStaysShutWhileAnAcornRemains()
 		{
 			Main app = GameDriver.Start("wait 300\nRight Enter 100000");
-			CGame game = Play(app, 0);
+			CGame game = GameDriver.Play(app, 0);
 			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fX > 2000.0f, 600, "exit");
 			GameDriver.Run(app, 60);
 			Assert.InRange(game.GetLevelData().GetCollectedAcorns(), 1, 23);
@@ -98,8 +59,8 @@ namespace MiraFen.Tests
 		public void WaterAndEnemiesHurt(int iLevel, bool bJump, EFailure eFailure)
 		{
 			Main app = GameDriver.Start("wait 300");
-			CGame game = Play(app, iLevel);
-			RunRight(app, () => game.GetUI().ScreenIsActive(EUIScreen.Failed), 1200, bJump);
+			CGame game = GameDriver.Play(app, iLevel);
+			GameDriver.RunRight(app, () => game.GetUI().ScreenIsActive(EUIScreen.Failed), 1200, bJump);
 			Assert.Equal(eFailure, game.GetGameData().GetFailureType());
 			Assert.Equal(bJump ? 0 : 3, game.GetLevelData().GetHitPoints());
 		}
@@ -110,16 +71,16 @@ namespace MiraFen.Tests
 		public void SwitchFlipsToggleBlocksAndSignpostOkResumes()
 		{
 			Main app = GameDriver.Start("wait 300");
-			CGame game = Play(app, 22);
+			CGame game = GameDriver.Play(app, 22);
 			CTileMap map = game.GetEntityManager().GetMap();
 			GameDriver.RunUntil(app, () => game.GetEntityManager().GetPlayer().IsActive(), 300, "active");
 			Assert.Equal(19, map.GetTile(11, 10));
 			Assert.Equal(18, map.GetTile(13, 10));
-			Feed("Enter 15");
+			GameDriver.Feed("Enter 15");
 			GameDriver.RunUntil(app, () => map.GetTile(13, 10) == 19, 60, "toggle");
 			Assert.Equal(18, map.GetTile(11, 10));
-			RunRight(app, () => game.GetUI().ScreenIsActive(EUIScreen.Signpost), 300, false);
-			Feed("wait 30\nEnter\nRight 300");
+			GameDriver.RunRight(app, () => game.GetUI().ScreenIsActive(EUIScreen.Signpost), 300, false);
+			GameDriver.Feed("wait 30\nEnter\nRight 300");
 			GameDriver.RunUntil(app, () => !game.GetUI().IsActive() && game.GetPlayerPosition().fX > 500.0f, 300, "resumed");
 		}
 
@@ -128,12 +89,12 @@ namespace MiraFen.Tests
 		public void TouchOnHudButtonsMovesAndJumps()
 		{
 			Main app = GameDriver.Start("wait 300");
-			CGame game = Play(app, 0);
+			CGame game = GameDriver.Play(app, 0);
 			GameDriver.RunUntil(app, () => game.GetEntityManager().GetPlayer().IsActive(), 300, "active");
-			Feed(string.Concat(System.Linq.Enumerable.Repeat("tap 300 500\n", 30)));
+			GameDriver.Feed(string.Concat(System.Linq.Enumerable.Repeat("tap 300 500\n", 30)));
 			GameDriver.Run(app, 60);
 			Assert.InRange(game.GetPlayerPosition().fX, 165.0f, 400.0f);
-			Feed("tap 800 500");
+			GameDriver.Feed("tap 800 500");
 			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fY < 660.0f, 20, "jump");
 		}
 
@@ -148,10 +109,10 @@ namespace MiraFen.Tests
 		public void SpringCannonPortalAndGrapplePointAct(int iLevel, float fJumpX, string szJump)
 		{
 			Main app = GameDriver.Start("wait 300");
-			CGame game = Play(app, iLevel);
+			CGame game = GameDriver.Play(app, iLevel);
 			CPlayerEntity player = game.GetEntityManager().GetPlayer();
-			RunRight(app, () => game.GetPlayerPosition().fX > fJumpX || game.GetPlayerPosition().fY < 420.0f, 400, false);
-			Feed(szJump + "\nRight 300");
+			GameDriver.RunRight(app, () => game.GetPlayerPosition().fX > fJumpX || game.GetPlayerPosition().fY < 420.0f, 400, false);
+			GameDriver.Feed(szJump + "\nRight 300");
 			GameDriver.RunUntil(app, () => game.GetPlayerPosition().fY < 420.0f || player.IsSwinging(), 300, "lifted");
 		}
 
@@ -164,9 +125,9 @@ namespace MiraFen.Tests
 		public void BabiesClocksAndPowerUpsArePickedUp(int iLevel)
 		{
 			Main app = GameDriver.Start("wait 300");
-			CGame game = Play(app, iLevel);
+			CGame game = GameDriver.Play(app, iLevel);
 			CLevelData ld = game.GetLevelData();
-			RunRight(app, () => ld.GetCollectedBabySquirrels() + ld.GetAddedTime() > 0.0f || game.GetEntityManager().GetPlayer().IsInvincible(), 900);
+			GameDriver.RunRight(app, () => ld.GetCollectedBabySquirrels() + ld.GetAddedTime() > 0.0f || game.GetEntityManager().GetPlayer().IsInvincible(), 900);
 			Assert.Equal(iLevel == 8 ? 1 : 0, ld.GetCollectedBabySquirrels());
 			Assert.Equal(iLevel == 2 ? 10.0f : 0.0f, ld.GetAddedTime());
 		}

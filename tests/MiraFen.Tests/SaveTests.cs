@@ -18,8 +18,8 @@ namespace MiraFen.Tests
 		{
 			// Start with no level cleared goes through the controls screen into 01-01-01; holding
 			// Right collects its acorns and reaches the exit.
-			Main app = FrontEnd.ToTitle();
-			FrontEnd.Feed("Enter\nwait 200\nEnter\nwait 200\nRight 2000");
+			Main app = GameDriver.ToTitle();
+			GameDriver.Feed("Enter\nwait 200\nEnter\nwait 200\nRight 2000");
 			CGameData gd = app.m_AcornsGame.GetGameData();
 			GameDriver.RunUntil(app, () => gd.LevelCleared(0), 2400, "01-01-01 cleared");
 			Assert.True(File.Exists("Documents/savegame.dat"));
