@@ -65,7 +65,7 @@ namespace Sce.PlayStation.Core.Audio
 		internal BgmPlayer() { }
 
 		public float Volume { get; set; }
-		public bool Loop { set { } }
+		public bool Loop { get; set; }
 		public BgmStatus Status { get { return m_status; } }
 
 		public void Play() { m_status = BgmStatus.Playing; }
