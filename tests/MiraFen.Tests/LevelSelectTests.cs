@@ -9,30 +9,32 @@ namespace MiraFen.Tests
 	{
 		static byte[] s_Cleared;
 
-		// Starts with 01-01-01 cleared, as the game saved it after a run holding Right through it.
+		// Starts with 01-01-01 cleared, as the game saved it after a run holding Right through it,
+		// and opens the level grid from the title.
 		static Main Cleared()
 		{
 			if (s_Cleared == null)
 			{
-				Main app = GameDriver.NewGame();
+				Main first = GameDriver.NewGame();
 				GameDriver.Feed("Right 5000");
-				GameDriver.RunUntil(app, () => GameDriver.Count("LevelCompleted") > 0, 5000, "01-01-01 cleared");
+				GameDriver.RunUntil(first, () => GameDriver.Count("LevelCompleted") > 0, 5000, "01-01-01 cleared");
 				s_Cleared = File.ReadAllBytes("Documents/savegame.dat");
 			}
 			Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 			Directory.CreateDirectory("Documents");
 			File.WriteAllBytes("Documents/savegame.dat", s_Cleared);
-			return GameDriver.Start("wait 1000000", false);
+			Main app = GameDriver.Start("wait 1000000", false);
+			GameDriver.To(app, EUIScreen.Title);
+			GameDriver.Feed(app, "Enter");
+			GameDriver.To(app, EUIScreen.LevelSelect);
+			return app;
 		}
 
 		[Fact]
 		public void ContinueOpensTheGridWhereTheArrowsPickAnUnlockedLevelToStart()
 		{
 			Main app = Cleared();
-			GameDriver.To(app, EUIScreen.Title);
 			CGameData data = app.m_AcornsGame.GetGameData();
-			GameDriver.Feed(app, "Enter");
-			GameDriver.To(app, EUIScreen.LevelSelect);
 			Assert.Equal(1, data.GetCurrentLevel());
 			GameDriver.Feed(app, "Left");
 			Assert.Equal(0, data.GetCurrentLevel());
@@ -46,10 +48,7 @@ namespace MiraFen.Tests
 		public void LockedLevelsAndALockedChapterCantBePickedAndBackReturnsToTheTitle()
 		{
 			Main app = Cleared();
-			GameDriver.To(app, EUIScreen.Title);
 			CGameData data = app.m_AcornsGame.GetGameData();
-			GameDriver.Feed(app, "Enter");
-			GameDriver.To(app, EUIScreen.LevelSelect);
 			// 01-01-03 to the right and 01-02-02 below are locked, as is the whole of chapter 2.
 			GameDriver.Feed(app, "Right");
 			GameDriver.Feed(app, "Down");
