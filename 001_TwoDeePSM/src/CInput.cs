@@ -210,16 +210,16 @@ namespace TwoDeePSM
 					//Get 2D Pos
 					x = CMath.Lerp(CRender.Get2DLeftX(), CRender.Get2DRightX(), normalX);
 					y = CMath.Lerp(CRender.Get2DTopY(), CRender.Get2DBottomY(), normalY);
+					// LastPos keeps the previous frame's position, or the current one on the tap
+					// frame.
+					s_aTouches[iTouch].vLastPos = bJustPressed ? new SVector2D(x, y) : s_aTouches[iTouch].vCurrPos;
 					s_aTouches[iTouch].vCurrPos = new SVector2D(x, y);
-					// LastPos is set to the same value as CurrPos here, so it holds the current
-					// frame's position rather than the previous one.
-					s_aTouches[iTouch].vLastPos = new SVector2D(x, y);
 					
 					//Get Game Pos
 					x = CMath.Lerp(CRender.GetTwoDeeMin().fX, CRender.GetTwoDeeMax().fX, normalX);
 					y = CMath.Lerp(CRender.GetTwoDeeMin().fY, CRender.GetTwoDeeMax().fY, normalY);
+					s_aTouches[iTouch].vLastPosWorld = bJustPressed ? new SVector2D(x, y) : s_aTouches[iTouch].vCurrPosWorld;
 					s_aTouches[iTouch].vCurrPosWorld = new SVector2D(x, y);
-					s_aTouches[iTouch].vLastPosWorld = new SVector2D(x, y);
 					
 					//Update Down Pos
 					if (s_aTouches[iTouch].bTap)
