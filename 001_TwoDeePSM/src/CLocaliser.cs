@@ -136,6 +136,7 @@ namespace TwoDeePSM
 			{
 				i = 0;
 			}
+			LoadLocalisation(s_AvailableLanguages[i]);
 		}
 		
 		/** Finds the index of a language string (e.g. en-US) in the AvailableLanguages Arrays */
