@@ -560,9 +560,10 @@ public class CMatrix
      SVector xView = xAt - xFrom; 
      xView.Normalize();
 
-     // The right vector is not normalised here, so a non-unit xUp or one not perpendicular to the
-     // view scales the rows.
+     // The right vector is normalised here, so a non-unit xUp or one not perpendicular to the
+     // view does not scale the rows.
      SVector xRight = xUp.CrossProduct(xView);
+     xRight.Normalize();
      SVector xUpVect = xView.CrossProduct(xRight);
 
      // The axes are written as columns, which transposes the camera basis into a view matrix for v
@@ -582,6 +583,7 @@ public class CMatrix
      xView.Normalize();
 
      SVector xRight = xUp.CrossProduct(xView);
+     xRight.Normalize();
      SVector xUpVect = xView.CrossProduct(xRight);
 
      this[0] = new SVector( xRight.fX , xUpVect.fX, xView.fX,0f);
