@@ -114,11 +114,13 @@ namespace TwoDeePSM
             {
                 gameHasControlTimer = 0;
 
-                // Starts a song that was requested before control arrived.
-                if ( !gameHasControl ) PlaySongSafe( );
-
                 // Once set, this flag is never cleared anywhere in this class.
-                gameHasControl = true;
+                // Starts a song that was requested before control arrived.
+                if ( !gameHasControl )
+                {
+                    gameHasControl = true;
+                    PlaySongSafe( );
+                }
 
                 if ( 
                     currentSong != null && 
