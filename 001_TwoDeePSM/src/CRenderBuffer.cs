@@ -257,7 +257,7 @@ namespace TwoDeePSM
 							break;
 
 						case EPrimitiveType.LineList:
-							device.DrawArrays(DrawMode.Lines, pBatch.m_iFirstVert, pBatch.m_iNumVerts / 2);
+							device.DrawArrays(DrawMode.Lines, pBatch.m_iFirstVert, pBatch.m_iNumVerts);
 							break;
 
 						default:
@@ -478,7 +478,7 @@ namespace TwoDeePSM
 		public void DrawSprite(CXForm2D pXF, CSpriteDef pSpriteDef, uint uCol = 0xffffffff, float fZBias = 0.0f)
 		{
 			float fZ = pXF.m_fWorldZ;
-			int iV0 = BeginBatch(pSpriteDef.pMaterial, EPrimitiveType.QuadList, fZ + fZBias, 4);
+			int iV0 = BeginBatch(pSpriteDef.pMaterial, EPrimitiveType.QuadList, fZ + fZBias, 6);
 
 			if (iV0 != -1)
 			{
@@ -509,7 +509,7 @@ namespace TwoDeePSM
 		public void DrawSprite(CXForm2D xf, CSpriteSheet spriteSheet, int iSpriteIdx, uint uCol = 0xffffffff, float fZBias = 0.0f)
 		{
 			float fZ = xf.m_fWorldZ;
-			int iV0 = BeginBatch(spriteSheet.pMtl, EPrimitiveType.QuadList, fZBias, 4);
+			int iV0 = BeginBatch(spriteSheet.pMtl, EPrimitiveType.QuadList, fZ + fZBias, 6);
 			// Frame column and row on the sheet. With 4 frames per row, index 6 is column 2, row
 			// 1.
 			int u = iSpriteIdx % spriteSheet.iXCount;
@@ -542,7 +542,7 @@ namespace TwoDeePSM
 
 		public void DrawRect(CMaterial pMaterial, float fX, float fY, float fW, float fH, uint uCol = 0xffffffff, float fZBias = 0.0f)
 		{
-			int iV0 = BeginBatch(pMaterial, EPrimitiveType.QuadList, fZBias, 4);
+			int iV0 = BeginBatch(pMaterial, EPrimitiveType.QuadList, fZBias, 6);
 
 			if (iV0 != -1)
 			{
@@ -568,7 +568,7 @@ namespace TwoDeePSM
 		public void DrawSpriteRect(CSpriteDef pSpriteDef, float fX, float fY, float fW, float fH, uint uCol = 0xffffffff, float fZBias = 0.0f)
 		{
 			float fZ = 0.0f;
-			int iV0 = BeginBatch(pSpriteDef.pMaterial, EPrimitiveType.QuadList, fZ + fZBias, 4);
+			int iV0 = BeginBatch(pSpriteDef.pMaterial, EPrimitiveType.QuadList, fZ + fZBias, 6);
 
 			if (iV0 != -1)
 			{
@@ -679,6 +679,9 @@ namespace TwoDeePSM
 					SetVertex(vPos.fX - s_avThickLineNormals[i].fX, vPos.fY - s_avThickLineNormals[i].fY, 0f, fU0, fV, uCol);
 					SetVertex(vPos.fX + s_avThickLineNormals[i].fX, vPos.fY + s_avThickLineNormals[i].fY, 0f, fU1, fV, uCol);
 				}
+
+				SVertex pLastVert = GetVertexAtIndex(m_iCurrentVtx - 1);
+				SetVertex(ref pLastVert);
 
 				SVertex pPrevVert = GetVertexAtIndex(iVert + 1);
 				SetVertexAtIndex(iVert, pPrevVert.position.X, pPrevVert.position.Y, pPrevVert.position.Z,

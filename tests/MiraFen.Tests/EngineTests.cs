@@ -98,6 +98,19 @@ namespace MiraFen.Tests
 		}
 
 		[Fact]
+		public void QuadThatWouldRunPastTheBufferEndIsSkipped()
+		{
+			CRender.Initialize(new GraphicsContext());
+			// Room for one quad of six vertices and five more, so a second quad must not start.
+			CRenderBuffer rb = new CRenderBuffer(11, 4, 0.0f, 100.0f, 2);
+			rb.BeginScene();
+			rb.DrawRect(rb.GetUntexturedMaterial(), 0, 0, 10, 10);
+			rb.DrawRect(rb.GetUntexturedMaterial(), 20, 0, 10, 10);
+			rb.EndScene();
+			Assert.Equal(6, (int)GameDriver.Get(rb, "m_iNumVerts"));
+		}
+
+		[Fact]
 		public void SaveRoundTripsThroughCFileWithItsChecksum()
 		{
 			string szDir = MakeTempDir();
