@@ -112,6 +112,7 @@ namespace TwoDeePSM
 			if(m_Instance != null)
 			{
 				m_Instance.Stop();
+				m_Instance.Dispose();
 				m_Instance = null;
 			}
 			
