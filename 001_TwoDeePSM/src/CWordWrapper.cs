@@ -70,6 +70,7 @@ public class CWordWrapper
 		int iLength = szText.Length;
 		int iStart = 0;
 		int iLastSpace = 0;
+		bool bSeenBreak = false;
 		m_iNumParagraphs = 0;
 		m_iNumLines = 0;
 		
@@ -107,7 +108,7 @@ public class CWordWrapper
 					//  is a new paragraph?
 					bool bParagraph = m_szText[iLastSpace]=='#' || m_szText[iLastSpace]=='\n';
 					
-					if (bTooBig || bParagraph)
+					if ((bTooBig && bSeenBreak) || bParagraph)
 					{
 						m_szText[iLastSpace] = '\0';
 						szString = new string(m_szText, iStart, m_szText.Length-iStart);
@@ -138,6 +139,7 @@ public class CWordWrapper
 						}
 					}
 					iLastSpace = i;
+					bSeenBreak = true;
 					break;
 				}
 			}
