@@ -115,9 +115,9 @@ namespace MiraFen
 								iProgress = 99;
 							}
 
-							// Only completed achievements are reported; partial progress stays
-							// unsynced and is re-examined every frame.
-							if( iProgress == 100 )
+							// Any non-negative percentage is reported; partial progress is capped
+							// at 99 above until the target is reached.
+							if( iProgress >= 0 )
 							{
 								if( CStats.ReportAchievementProgress( s_aAchiDefs[ i ].szID, iProgress ) )
 								{
