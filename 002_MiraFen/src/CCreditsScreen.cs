@@ -99,7 +99,7 @@ namespace MiraFen
                     {
 						// Guards against out-of-range reads.
                     }
-					if (c == '\n' || c == '\r')
+					if (c == '\n' || c == '\r' || i == iLen)
 					{
                         m_pszCreditsData[ i ] = 0;
 
@@ -190,6 +190,10 @@ namespace MiraFen
                     }
 				}
 
+            }
+            if (m_aGroups[m_iNumGroups].iNumItems > 0)
+            {
+                m_iNumGroups++;
             }
             m_xSkipButton = new CButtonState();
         }
