@@ -357,12 +357,11 @@ namespace MiraFen
 
 					const float	fStep = 3.0f;
 					float		fEnd = 7.0f + fStep;	// loading screens + 2 * init steps
-					// fA is the load bar fill fraction. With fStep 3 and fEnd 10, step 7 (HUD)
-					// gives -1, step 10 (Music) gives 0 and step 13 clamps to 1. Values below zero
-					// are not clamped, so the Lerp on fSplit extrapolates for early steps.
-					float		fA = CMath.Min( ( (int)m_eInitialLoadStep - (int)fEnd ) / fStep, 1.0f );
-					bool		bPublisher = (int)m_eInitialLoadStep < (int)EInitialLoad.LoadingScreens;
-					bool		bDeveloper = (int)m_eInitialLoadStep < (int)EInitialLoad.StandardFont;
+					// fA is the load bar fill fraction. With fEnd 10, step 7 (HUD) gives 0.7
+					// and step 10 (Done) gives 1. Later steps clamp to 1.
+					float		fA = CMath.Min( (int)m_eInitialLoadStep / fEnd, 1.0f );
+					bool		bPublisher = (int)m_eInitialLoadStep < (int)EInitialLoad.StartDeveloperScreen;
+					bool		bDeveloper = (int)m_eInitialLoadStep < (int)EInitialLoad.StartLoadingScreen;
 					
 					// When resuming from the progress tree, skip the publisher and developer
 					// splashes and go straight to the loading screen with its bar.
