@@ -341,6 +341,8 @@ namespace MiraFen
 			// sits at the centre.
 			float		fSlideAmt = fOffset > 0.0f ? CMath.SmoothStep( fOffset ) : -CMath.SmoothStep( -fOffset );
 			float		fChapterX = -fSlideAmt * ( CRender.Get2DRightX() );
+			// From here on the amount is used as a fade: full at the centre, zero one chapter away.
+			fSlideAmt = 1.0f - Math.Abs( fSlideAmt );
 			float		fButtonWidth = 133.0f, fButtonHeight = 72.0f;
 			float		fMinX = fChapterX + CRender.Get2DCentreX() - fButtonWidth * 1.5f;
 			float		fMinY = CRender.Get2DMiddleY() - 0.0f - fButtonHeight * 1.5f;
