@@ -56,7 +56,9 @@ namespace MiraFen
 
 			// Grid is indexed [column, row]. Columns 1 and 2 of a row share one button state, so
 			// directional navigation lands on the same control from either side.
-			m_ButtonGrid = new CButtonMap[3, 4];
+			bool bReplay = CBase.FeatureSupported( EDeviceFeature.Video );
+			int iResetRow = bReplay ? 3 : 2;
+			m_ButtonGrid = new CButtonMap[3, iResetRow + 2];
 			m_ButtonGrid[0, 0] = new CButtonMap();
 			m_ButtonGrid[0, 0].buttonState = m_axVolumeButtons[0];
 			m_ButtonGrid[0, 0].bEnabled = true;
@@ -83,30 +85,40 @@ namespace MiraFen
 			m_ButtonGrid[2, 1].buttonState = m_axVolumeButtons[3];
 			m_ButtonGrid[2, 1].bEnabled = true;
 
-			m_ButtonGrid[0, 2] = new CButtonMap();
-			m_ButtonGrid[0, 2].buttonState = m_xResetButton;
-			m_ButtonGrid[0, 2].bEnabled = true;
+			if( bReplay )
+			{
+				for( int c = 0 ; c < 3 ; c++ )
+				{
+					m_ButtonGrid[c, 2] = new CButtonMap();
+					m_ButtonGrid[c, 2].buttonState = m_xViewIntroButton;
+					m_ButtonGrid[c, 2].bEnabled = true;
+				}
+			}
+
+			m_ButtonGrid[0, iResetRow] = new CButtonMap();
+			m_ButtonGrid[0, iResetRow].buttonState = m_xResetButton;
+			m_ButtonGrid[0, iResetRow].bEnabled = true;
 			
-			m_ButtonGrid[1, 2] = new CButtonMap();
-			m_ButtonGrid[1, 2].buttonState = m_xResetButton;
-			m_ButtonGrid[1, 2].bEnabled = true;
+			m_ButtonGrid[1, iResetRow] = new CButtonMap();
+			m_ButtonGrid[1, iResetRow].buttonState = m_xResetButton;
+			m_ButtonGrid[1, iResetRow].bEnabled = true;
 			
-			m_ButtonGrid[2, 2] = new CButtonMap();
-			m_ButtonGrid[2, 2].buttonState = m_xResetButton;
-			m_ButtonGrid[2, 2].bEnabled = true;
+			m_ButtonGrid[2, iResetRow] = new CButtonMap();
+			m_ButtonGrid[2, iResetRow].buttonState = m_xResetButton;
+			m_ButtonGrid[2, iResetRow].bEnabled = true;
 
 			// Bottom Buttons
-			m_ButtonGrid[1, 3] = new CButtonMap();
-			m_ButtonGrid[1, 3].buttonState = m_xOKButton;
-			m_ButtonGrid[1, 3].bEnabled = true;
+			m_ButtonGrid[1, iResetRow + 1] = new CButtonMap();
+			m_ButtonGrid[1, iResetRow + 1].buttonState = m_xOKButton;
+			m_ButtonGrid[1, iResetRow + 1].bEnabled = true;
 			
-			m_ButtonGrid[2, 3] = new CButtonMap();
-			m_ButtonGrid[2, 3].buttonState = m_xOKButton;
-			m_ButtonGrid[2, 3].bEnabled = true;
+			m_ButtonGrid[2, iResetRow + 1] = new CButtonMap();
+			m_ButtonGrid[2, iResetRow + 1].buttonState = m_xOKButton;
+			m_ButtonGrid[2, iResetRow + 1].bEnabled = true;
 			
-			m_ButtonGrid[0, 3] = new CButtonMap();
-			m_ButtonGrid[0, 3].buttonState = m_xCancelButton;
-			m_ButtonGrid[0, 3].bEnabled = true;
+			m_ButtonGrid[0, iResetRow + 1] = new CButtonMap();
+			m_ButtonGrid[0, iResetRow + 1].buttonState = m_xCancelButton;
+			m_ButtonGrid[0, iResetRow + 1].bEnabled = true;
 		}
 		
 		public override void Enter( )

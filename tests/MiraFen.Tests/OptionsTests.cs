@@ -15,13 +15,14 @@ namespace MiraFen.Tests
 			CGameData gd = app.m_AcornsGame.GetGameData();
 			GameDriver.Input(app, "Down", "Enter");
 			Assert.True(GameDriver.On(app, EUIScreen.Options));
-			// Cancel has the focus: up to the music "<" twice, then the effects ">" once.
-			GameDriver.Input(app, "Up", "Up", "Up", "Enter", "Enter", "Down", "Right", "Enter");
+			// Cancel has the focus: up past reset and replay to the music "<" twice, then the
+			// effects ">" once.
+			GameDriver.Input(app, "Up", "Up", "Up", "Up", "Enter", "Enter", "Down", "Right", "Enter");
 			Assert.Equal(0.3f, CSoundSystem.GetMasterMusicVol(), 3);
 			Assert.Equal(0.6f, CSoundSystem.GetMasterSFXVol(), 3);
 			Assert.Equal(5, gd.GetMusicVolume());
 			// Down from the reset row lands on Cancel; OK is to its right.
-			GameDriver.Input(app, "Down", "Down", "Right", "Enter");
+			GameDriver.Input(app, "Down", "Down", "Down", "Right", "Enter");
 			Assert.True(GameDriver.On(app, EUIScreen.Title));
 			Assert.Equal(3, gd.GetMusicVolume());
 			byte[] ab = File.ReadAllBytes("Documents/savegame.dat");
@@ -34,13 +35,23 @@ namespace MiraFen.Tests
 		{
 			Main app = GameDriver.ToTitle();
 			GameDriver.Input(app, "Down", "Enter");
-			GameDriver.Input(app, "Up", "Up", "Up", "Right", "Enter");
+			GameDriver.Input(app, "Up", "Up", "Up", "Up", "Right", "Enter");
 			Assert.Equal(0.6f, CSoundSystem.GetMasterMusicVol(), 3);
-			GameDriver.Input(app, "Down", "Down", "Down", "Enter");
+			GameDriver.Input(app, "Down", "Down", "Down", "Down", "Enter");
 			Assert.True(GameDriver.On(app, EUIScreen.Title));
 			Assert.Equal(5, app.m_AcornsGame.GetGameData().GetMusicVolume());
 			Assert.Equal(0.5f, CSoundSystem.GetMasterMusicVol(), 3);
 			Assert.False(File.Exists("Documents/savegame.dat"));
+		}
+
+		[Fact]
+		public void ReplayRowIsReachedWithThePadAndStartsTheIntro()
+		{
+			Main app = GameDriver.ToTitle();
+			GameDriver.Input(app, "Down", "Enter");
+			// Cancel has the focus: up past the reset row to the replay row.
+			GameDriver.Input(app, "Up", "Up", "Enter");
+			GameDriver.To(app, EUIScreen.IntroControls);
 		}
 
 		[Fact]
