@@ -319,6 +319,9 @@ namespace MiraFen
 							pWR.fY1	+= 4.0f;
 
 						pWR.bCanBreak		= false;
+						pWR.iTile			= 0;
+						pWR.iTX				= 0;
+						pWR.iTY				= 0;
 						pWR.bJumpThrough	= true;
 						pWR.uFlags			= CollisionFlagMovingPlatform;
 						pWR.movingPlatform	= pMP;
