@@ -76,7 +76,7 @@ namespace MiraFen
 					int iTile = m_Map.GetTile( m_iX + iTX, m_iY + iTY );
 					// Each tile counted here reserves 6 vertices for its opaque rectangle plus 12
 					// for its alpha strip, the larger of the two alpha shapes.
-					if ( iTile > 2 )
+					if ( iTile > 1 )
 					{
 						// add rect for tile
 						iMaxVerts += 6;
