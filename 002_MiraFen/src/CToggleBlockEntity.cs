@@ -62,15 +62,15 @@ namespace MiraFen
                     m_fState = 1.0f;
                     m_Manager.GetMap().SetTile( m_iTileX, m_iTileY, 19, true );
 
-                    // Tile has finished becoming ON.  Check for enemies that were standing to
-                    // stay alive now.
+                    // Tile has finished becoming ON.  Check for enemies that were standing
+                    // inside it.
                     //
                     int num = CEnemy.GetNumActiveEnemies();
                     for (int i = 0; i < num; i++)
                     {
                         CEnemy enemy = CEnemy.GetActiveEnemy(i);
                         CEntity enemyEnt = enemy.GetEntity();
-                        // Enemies caught inside the block when it turns solid are revived.
+                        // Enemies caught inside the block when it turns solid are killed.
                         if (enemyEnt == this) continue;
 
                         if (CollisionTest(enemyEnt))
