@@ -71,7 +71,7 @@ namespace MiraFen
             m_Material.m_Texture = m_Level.GetGame().GetUI().GetCurrentBGTexture();
 
             // Nothing is drawn if the render buffer cannot start a batch.
-            int iResult = RB.BeginBatch(m_Material, EPrimitiveType.QuadList, fZ, 4);
+            int iResult = RB.BeginBatch(m_Material, EPrimitiveType.QuadList, fZ, 6);
             if (-1 == iResult)
             {
                 return;

@@ -118,7 +118,7 @@ namespace MiraFen
             Y[0] = fV0 / h;
             Y[1] = (fV0 + fH) / h;
 
-            int iIdx = rb.BeginBatch(m_Mtl, EPrimitiveType.QuadList, 0.0f, 4);
+            int iIdx = rb.BeginBatch(m_Mtl, EPrimitiveType.QuadList, 0.0f, 6);
 
             if (iIdx != -1)
             {

@@ -482,7 +482,7 @@ namespace MiraFen
                 angle += m_fTimer * -0.15f;
                 float angle2 = angle + fPinch;
                 
-                int base_idx = rb.BeginBatch( m_pUI.GetMaterial(EUITexture.Ray), EPrimitiveType.QuadList, 0.0f, 4 );
+                int base_idx = rb.BeginBatch( m_pUI.GetMaterial(EUITexture.Ray), EPrimitiveType.QuadList, 0.0f, 6 );
                 // BeginBatch returns -1 when no room is reserved; that ray is skipped for the
                 // frame.
                 if ( base_idx != (-1) )

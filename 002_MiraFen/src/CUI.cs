@@ -1097,7 +1097,7 @@ namespace MiraFen
 			CRenderBuffer buf = CRender.Get2DRenderBuffer();
 			// The batch is reserved for the nine quads of the box (three rows by three columns); a
 			// return of -1 means nothing is drawn.
-			int iBatch = buf.BeginBatch(pMat, EPrimitiveType.QuadList, 10.0f, 3*4);
+			int iBatch = buf.BeginBatch(pMat, EPrimitiveType.QuadList, 10.0f, 9*6);
 			int[] ix = new int[] { 0, 1, 0, 1};
 			int[] iy = new int[] { 0, 0, 1, 1};
 

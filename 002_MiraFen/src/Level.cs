@@ -228,7 +228,7 @@ namespace MiraFen
 
             const float fZ = CLevelDef.TILE_ZBIAS; // little higher then the game mask above (its alpha's out the bg dudes)
 
-            int iResult = RB.BeginBatch(map.GetAlphaMtl(), EPrimitiveType.QuadList, fZ, 4);
+            int iResult = RB.BeginBatch(map.GetAlphaMtl(), EPrimitiveType.QuadList, fZ, 6);
             if (-1 == iResult)
             {
                 return;

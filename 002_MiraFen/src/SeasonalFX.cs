@@ -180,9 +180,7 @@ namespace MiraFen
 
             if( !m_b2D )
             {
-                // The batch is sized at 4 vertices per particle, but 6 are submitted per particle
-                // below.
-                int iBatchNum = m_RB.BeginBatch( m_Sprites.pMtl, EPrimitiveType.QuadList, m_fDepth, m_iNumParticles * 4 );
+                int iBatchNum = m_RB.BeginBatch( m_Sprites.pMtl, EPrimitiveType.QuadList, m_fDepth, m_iNumParticles * 6 );
                 // If no batch space is left, this frame's weather is skipped entirely.
                 if( iBatchNum == -1 ) return;
 
