@@ -157,16 +157,16 @@ namespace TwoDeePSM
 				//	Now fill in the data 
 				for ( ii = 0 ; ii < Data.chars.Length; ++ii ) {
 					int iChar		= Data.chars[ii].id;
-					float iSrcX		= (float)Data.chars[ii].fX;
-					float iSrcY		= (float)Data.chars[ii].fY;
+					float iSrcX		= Data.chars[ii].fX;
+					float iSrcY		= Data.chars[ii].fY;
 					
-					m_aChars[iChar].fWidth		= (float)Data.chars[ii].fWidth;
-					m_aChars[iChar].fHeight		= (float)Data.chars[ii].fHeight;
-					m_aChars[iChar].fXOfs		= (float)Data.chars[ii].fXOfs;
-					m_aChars[iChar].fYOfs		= (float)Data.chars[ii].fYOfs;
+					m_aChars[iChar].fWidth		= Data.chars[ii].fWidth;
+					m_aChars[iChar].fHeight		= Data.chars[ii].fHeight;
+					m_aChars[iChar].fXOfs		= Data.chars[ii].fXOfs;
+					m_aChars[iChar].fYOfs		= Data.chars[ii].fYOfs;
 					// fSpacingAdjust is added to every glyph's advance, which widens or tightens
 					// all spacing evenly.
-					m_aChars[iChar].fXAdvance	= (float)Data.chars[ii].fXAdvance + fSpacingAdjust;
+					m_aChars[iChar].fXAdvance	= Data.chars[ii].fXAdvance + fSpacingAdjust;
 					m_aChars[iChar].iPage	= Data.chars[ii].iPage;
 					
 					m_aChars[iChar].afU[0] = iSrcX * afMult0;
@@ -185,7 +185,7 @@ namespace TwoDeePSM
 					for (int i = 0; i < Data.kernings.Length; i++) {
 						int first		= Data.kernings[i].iFirst;
 						int second		= Data.kernings[i].iSecond;
-						float amount	= (float)Data.kernings[i].fKern;
+						float amount	= Data.kernings[i].fKern;
 						
 						m_pKernPairs[i].iNextChar	= second;
 						m_pKernPairs[i].fKern		= amount;

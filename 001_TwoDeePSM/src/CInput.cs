@@ -184,8 +184,8 @@ namespace TwoDeePSM
 					s_aTouches[iTouch].bDown = (data.Status == Sce.PlayStation.Core.Input.TouchStatus.Down || data.Status == Sce.PlayStation.Core.Input.TouchStatus.Move);
 					// Touch X and Y look centred on zero, so adding 0.5 maps them to 0..1 before
 					// scaling to pixels. For example, -0.5 gives 0 and 0.5 gives the full width.
-					vScreenPos.fX = (int)((((float)data.X) + 0.5f) * CRender.GetDevice().Screen.Width);
-					vScreenPos.fY = (int)((((float)data.Y) + 0.5f) * CRender.GetDevice().Screen.Height);
+					vScreenPos.fX = (int)((data.X + 0.5f) * CRender.GetDevice().Screen.Width);
+					vScreenPos.fY = (int)((data.Y + 0.5f) * CRender.GetDevice().Screen.Height);
 				}
 				
 				// Tap is true only on the frame the touch goes down, matching how KeyPressed

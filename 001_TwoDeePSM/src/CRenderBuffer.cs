@@ -525,7 +525,7 @@ namespace TwoDeePSM
 					s_aVerts[i] = new SVertex(fDX * xf.m_mtxWorld.m00 + fDY * xf.m_mtxWorld.m10 + xf.m_mtxWorld.m20,
 						fDX * xf.m_mtxWorld.m01 + fDY * xf.m_mtxWorld.m11 + xf.m_mtxWorld.m21,
 						fZ,
-						(float)spriteSheet.fUW * (u + s_afCornerX[i]), (float)spriteSheet.fVH * (v + s_afCornerY[i]),
+						spriteSheet.fUW * (u + s_afCornerX[i]), spriteSheet.fVH * (v + s_afCornerY[i]),
 						uCol);
 				}
 

@@ -54,7 +54,7 @@ namespace MiraFen
 	    {
 		    CRenderBuffer buffer = m_Manager.GetSceneRenderBuffer(0);
 	
-		    UInt32 uColor = (UInt32)0xFFFFFFFF;
+		    UInt32 uColor = 0xFFFFFFFF;
 		
 		    buffer.DrawSprite(m_xfPole, m_xSprites.Get((int)EArrowSignSprite.Pole), uColor, EntityDepth.Exit);
 

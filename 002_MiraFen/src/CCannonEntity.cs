@@ -313,7 +313,7 @@ namespace MiraFen
 		    CXForm2D xf				= CXForm2D.GetTempInstance();
 		    CXForm2D xfRot			= CXForm2D.GetTempInstance();
 		
-		    UInt32 uColor			= (UInt32)0xFFFFFFFF;
+		    UInt32 uColor			= 0xFFFFFFFF;
 
 		    // Squash-and-stretch peaks at mid pull-in (suck timer 0.5) and is zero at both ends.
 		    float fShakeT			= CMath.Sin(m_fSuckTimer * 3.141579f );

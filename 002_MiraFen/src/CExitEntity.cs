@@ -219,7 +219,7 @@ namespace MiraFen
 					fEffectScale,fEffectScale,
 					m_vPos.fX,m_vPos.fY - 45.0f, 0.0f );
 
-                Buf2.DrawSprite(xForm, m_SwirlSprite, (uint)uCol, -4.0f);
+                Buf2.DrawSprite(xForm, m_SwirlSprite, uCol, -4.0f);
 				
 				CSpriteSheet Spr = m_Manager.GetParticleSprites();
 				for( int i=0; i<NumExitStars; ++i )

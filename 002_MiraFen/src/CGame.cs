@@ -467,10 +467,10 @@ namespace MiraFen
 				if( CBase.ShowDebugOutput() )
 				{
 					SVector	vWhite = new SVector( 1.0f, 1.0f, 1.0f, 1.0f );
-					string	szDebugOutput = String.Format( "Batches: {0}", (int)CRender.GetCounterValue( ERenderCount.Batches ) );
+					string	szDebugOutput = String.Format( "Batches: {0}", CRender.GetCounterValue( ERenderCount.Batches ) );
 					m_DebugFont.RenderString( szDebugOutput, 10, 120, 20, 0, ref vWhite );
 					
-					szDebugOutput = String.Format( "Verts: {0}", (int)CRender.GetCounterValue( ERenderCount.Verts ) );
+					szDebugOutput = String.Format( "Verts: {0}", CRender.GetCounterValue( ERenderCount.Verts ) );
 					m_DebugFont.RenderString( szDebugOutput, 10, 140, 20, 0, ref vWhite );
 					
 					szDebugOutput = String.Format( "Mem: {0}Kb", GC.GetTotalMemory(false)/1024 );
@@ -1162,7 +1162,7 @@ namespace MiraFen
 				float	fBlur = -1.65f * i;
 				if( i > 3 ) fBlur = 1.5f * i;
 				
-				rb.DrawRect( mtl, -fBlur, -fBlur, fW + 2.0f * fBlur, fH + 2.0f * fBlur, (uint)(i < 2 ? 0xFFFFFFFF : 0x80FFFFFF), 0.0f );
+				rb.DrawRect( mtl, -fBlur, -fBlur, fW + 2.0f * fBlur, fH + 2.0f * fBlur, i < 2 ? 0xFFFFFFFF : 0x80FFFFFF, 0.0f );
 				Tex1.EndFrame();
 				
 				CTexture	Tmp = Tex0;

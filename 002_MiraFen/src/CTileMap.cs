@@ -471,7 +471,7 @@ namespace MiraFen
 			if ( iTX < 0 || iTY < 0 ) return 0;
 			if ( iTX >= m_iWidth || iTY >= m_iHeight ) return 0;
 
-            return m_MapData[iTY * (int)m_iWidth + iTX];
+            return m_MapData[iTY * m_iWidth + iTX];
         }
 
         /// <summary>
@@ -491,7 +491,7 @@ namespace MiraFen
 			}
 
             // Stored as a byte, so only ids 0 to 255 keep their value.
-            m_MapData[iTY * (int)m_iWidth + iTX] = (byte)iTile;
+            m_MapData[iTY * m_iWidth + iTX] = (byte)iTile;
 
             if ( bMarkMeshAsDirty )
 			{

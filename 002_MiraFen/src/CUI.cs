@@ -1439,7 +1439,7 @@ namespace MiraFen
 				
 				fDir *= fS2;
 				
-				uint iconCol = (uint)(pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF);
+				uint iconCol = pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF;
 				float fAlpha = pState.bGreyed ? fA*0.25f : fA;
 				
 				CRenderBuffer buf = CRender.Get2DRenderBuffer();
@@ -1457,7 +1457,7 @@ namespace MiraFen
 			{
 				float fDir = -fS2;
 				
-				uint iconCol = (uint)(pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF);
+				uint iconCol = pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF;
 				float fAlpha = pState.bGreyed ? fA*0.25f : fA;
 				
 				CRenderBuffer buf = CRender.Get2DRenderBuffer();

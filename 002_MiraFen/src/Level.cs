@@ -148,7 +148,7 @@ namespace MiraFen
             Motion = ent.Motion;
 
             // The transform has no parent, so it uses the entity's own values in world space.
-            m_XForm.Set(Rotation, Scale.X, Scale.Y, Position.X, Position.Y, Position.Z, (CXForm2D)null);
+            m_XForm.Set(Rotation, Scale.X, Scale.Y, Position.X, Position.Y, Position.Z, null);
         }
     };
 
