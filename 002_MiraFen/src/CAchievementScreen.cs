@@ -18,7 +18,7 @@ namespace MiraFen
 
 		private const float m_fTimeoutDuration = 360.0f;
 
-		private const float PI = 3.141579f;
+		private const float PI = CMath.Pi;
 
 		private CButtonState m_xOKButton;
 		

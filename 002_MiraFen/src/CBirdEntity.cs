@@ -153,7 +153,7 @@ namespace MiraFen
                         // 0.4 seconds.
                         m_Enemy.m_fStateTimer += fTimeStep * 2.5f;
                         // Motion swings arms all crazy when start spitting
-                        m_fWingLobAngle = 90.0f * CMath.Sin(m_Enemy.m_fStateTimer * 3.141579f * 2);
+                        m_fWingLobAngle = 90.0f * CMath.Sin(m_Enemy.m_fStateTimer * CMath.Pi * 2);
 
                         // The check against the previous value fires exactly once per cycle, as
                         // the timer crosses 0.6.

@@ -108,7 +108,7 @@ namespace MiraFen
 			    // Starts at sin 0 and ends where sin equals the drop ratio, on the falling half.
 			    // Example: height 100 and target 50 higher gives ratio 0.5, so the span is 0 to pi
 			    // minus pi/6.
-			    m_fSin1 = 3.141579f - CMath.ASin(fRel);
+			    m_fSin1 = CMath.Pi - CMath.ASin(fRel);
 		    }
 		    else
 		    {
@@ -116,7 +116,7 @@ namespace MiraFen
 			    // Mirror case: starts partway up the rising half so the start height matches the
 			    // pivot, and ends at pi on the target height.
 			    m_fSin0 = CMath.ASin(fRel);
-			    m_fSin1 = 3.141579f;		
+			    m_fSin1 = CMath.Pi;		
 		    }	    
 
 		    //calculate how long the flight takes based on the distance
@@ -316,7 +316,7 @@ namespace MiraFen
 		    UInt32 uColor			= 0xFFFFFFFF;
 
 		    // Squash-and-stretch peaks at mid pull-in (suck timer 0.5) and is zero at both ends.
-		    float fShakeT			= CMath.Sin(m_fSuckTimer * 3.141579f );
+		    float fShakeT			= CMath.Sin(m_fSuckTimer * CMath.Pi );
 		    float fXScale			= 1.0f - fShakeT * 0.2f;
 		    float fYScale			= 1.0f + fShakeT * 0.6f;
 		

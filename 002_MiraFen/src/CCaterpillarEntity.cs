@@ -115,7 +115,7 @@ namespace MiraFen
 			// A full jump timer cycle turns the body through 360 degrees, signed by facing
 			// direction.
 			float fRollAng = -m_fDirection * fPitch * ( 360.0f );
-			float fSway = 6.0f * m_fWalkCycleBlend * CMath.Cos( m_fWalkCycle * 3.141579f * 6.0f );
+			float fSway = 6.0f * m_fWalkCycleBlend * CMath.Cos( m_fWalkCycle * CMath.Pi * 6.0f );
 
 			SVector2D vTargetDir = m_Manager.GetPlayer().GetPosition() - m_vPos; vTargetDir.Normalize(); vTargetDir *= 2.0f;
 			float fDirX = 3.0f * CMath.Clamp( vTargetDir.fX, -1.0f, 1.0f );
@@ -127,11 +127,11 @@ namespace MiraFen
 
 			// The back and fore leg spreads swing by plus or minus 4 around -20 and 20, with the
 			// fore cycle offset by a quarter.
-			float fLegSpreadBack = (1.0f - 0.3f*m_fBodyStretch) * (-20.0f + 4.0f * CMath.Cos( m_fWalkCycle * 3.141579f * 6.0f ));
-			float fLegSpreadFore = (1.0f - 0.3f*m_fBodyStretch) * ( 20.0f + 4.0f * CMath.Cos( ( m_fWalkCycle + 0.25f ) * 3.141579f * 6.0f ));
+			float fLegSpreadBack = (1.0f - 0.3f*m_fBodyStretch) * (-20.0f + 4.0f * CMath.Cos( m_fWalkCycle * CMath.Pi * 6.0f ));
+			float fLegSpreadFore = (1.0f - 0.3f*m_fBodyStretch) * ( 20.0f + 4.0f * CMath.Cos( ( m_fWalkCycle + 0.25f ) * CMath.Pi * 6.0f ));
 			float fLegSpreadAvg = (fLegSpreadBack + fLegSpreadFore) * 0.5f;
-			float fBackZ = -22.0f - 6.0f * CMath.Sin( m_fWalkCycle * 3.141579f * 6.0f );
-			float fForeZ = 38.0f + 6.0f * CMath.Cos( m_fWalkCycle * 3.141579f * 6.0f );
+			float fBackZ = -22.0f - 6.0f * CMath.Sin( m_fWalkCycle * CMath.Pi * 6.0f );
+			float fForeZ = 38.0f + 6.0f * CMath.Cos( m_fWalkCycle * CMath.Pi * 6.0f );
 			// Seven segments are drawn back to front; with fBackZ -22 and fForeZ 38 and no wave,
 			// segment 0 sits at 38 and segment 6 at about 46.6.
 			for( int i = 0 ; i <= 6 ; i++ )
@@ -141,13 +141,13 @@ namespace MiraFen
 
 				ECaterpillarSprite[] aSegments = new ECaterpillarSprite[] { ECaterpillarSprite.BodySeg4, ECaterpillarSprite.BodySeg4, ECaterpillarSprite.BodySeg3, ECaterpillarSprite.BodySeg3, ECaterpillarSprite.BodySeg2, ECaterpillarSprite.BodySeg2, ECaterpillarSprite.BodySeg1 };
 
-				float fWiggle = 0.06f * m_fWalkCycleBlend * CMath.Cos( (fAmt*0.225f + m_fWalkCycle) * 3.141579f * 6.0f );
+				float fWiggle = 0.06f * m_fWalkCycleBlend * CMath.Cos( (fAmt*0.225f + m_fWalkCycle) * CMath.Pi * 6.0f );
 				float fSx = 1.0f - m_fBodyStretch * 0.15f - fWiggle*0.5f, fSy = 1.0f + m_fBodyStretch*0.3f + fWiggle;
 				xSegment.Set( 0.0f, fSx, fSy, fZOfs, 0.0f, 0.0f, xBaseBody );
 				pSceneBuffer.DrawSprite( xSegment, m_xSprites.Get( (int)aSegments[ i ] ), m_Enemy.m_uCol, 10.0f );
 			}
 
-			float fWiggle1 = 0.06f * m_fWalkCycleBlend * CMath.Cos( (0.0f + m_fWalkCycle) * 3.141579f * 6.0f );
+			float fWiggle1 = 0.06f * m_fWalkCycleBlend * CMath.Cos( (0.0f + m_fWalkCycle) * CMath.Pi * 6.0f );
 			float fSx1 = 1.0f - m_fBodyStretch * 0.15f - fWiggle1*0.5f, fSy1 = 1.0f + m_fBodyStretch*0.3f + fWiggle1;
 			// The head sits 9 units past the back end of the body, and both antennae and the face
 			// hang off this offset.
@@ -187,7 +187,7 @@ namespace MiraFen
 		{
 			// Pickups carried by the caterpillar sway with the walk cycle and rise to 48 units
 			// above its position, plus the sway.
-			float fSway = 2.0f * m_fWalkCycleBlend * CMath.Cos( (0.05625f + m_fWalkCycle) * 3.141579f * 6.0f );
+			float fSway = 2.0f * m_fWalkCycleBlend * CMath.Cos( (0.05625f + m_fWalkCycle) * CMath.Pi * 6.0f );
 			rfRot = -m_fDirection * 10.0f;
 			rvPos = m_vPos;
 			rvPos.fX += fSway;

@@ -127,7 +127,7 @@ namespace MiraFen
 					m_fSpawnAnim = CMath.Max( 0.0f, m_fSpawnAnim - fTimeStep * 2.0f );
 					// Spawn curve: at 1 the conker is 42 below base, at 0.5 it is 56 above, and at
 					// 0 it rests on the base.
-					m_vPos.fY = m_vBasePos.fY + m_fSpawnAnim * 42.0f - CMath.Sin( m_fSpawnAnim*3.141579f ) * 56.0f;
+					m_vPos.fY = m_vBasePos.fY + m_fSpawnAnim * 42.0f - CMath.Sin( m_fSpawnAnim*CMath.Pi ) * 56.0f;
 				}
 
 

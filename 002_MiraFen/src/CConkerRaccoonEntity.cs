@@ -119,7 +119,7 @@ namespace MiraFen
 						{
 							// In the last half of the throw animation the shove rises from 0 to 1
 							// and back to 0 as a cosine pulse.
-							m_fShove = 1.0f - (CMath.Cos( (m_fShootAnim/0.5f)*2.0f*3.141579f )+1.0f)*0.5f;
+							m_fShove = 1.0f - (CMath.Cos( (m_fShootAnim/0.5f)*2.0f*CMath.Pi )+1.0f)*0.5f;
 						}
 						else m_fShove = 0.0f;
 

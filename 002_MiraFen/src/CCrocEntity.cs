@@ -236,7 +236,7 @@ namespace MiraFen
             {
                 // The bite eases the jaw open and snaps it shut as the timer falls from 1 to 0.
                 float bitePos = CMath.Clamp(2.0f - m_fStateTimer * 1.75f, 0.0f, 1.5f);
-                float bite = CMath.Sin(bitePos * 3.141579f);
+                float bite = CMath.Sin(bitePos * CMath.Pi);
                 lungeAngle = CMath.SmoothStep(CMath.Clamp((1 - m_fStateTimer) * 3, 0, 1)) * 50;
                 yOffs = CMath.SmoothStep(1 - m_fStateTimer) * m_fDescendAmount;
                 jawOpen = 0.3f + bite * 0.7f;
@@ -248,7 +248,7 @@ namespace MiraFen
 
             float lungeJiggle = CMath.Sin((m_Manager.GetAbsoluteTime() + m_fDeSync) * 3.0f);
             // The stun rattle shrinks as m_fStunTimer falls, ending still at zero.
-            float rattleJiggle = CMath.Sin(m_fStunTimer * 3.141579f * 3.0f) * m_fStunTimer * 1.5f;
+            float rattleJiggle = CMath.Sin(m_fStunTimer * CMath.Pi * 3.0f) * m_fStunTimer * 1.5f;
 
             xFormBase.Set(m_fDirection * lungeAngle + rattleJiggle, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY - 16.0f + yOffs);
             xFormBody.Set(jawOpen * 40, 1, 1, 46, 14, 0.0f, xFormBase);

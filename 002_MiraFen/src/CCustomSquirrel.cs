@@ -126,9 +126,9 @@ namespace MiraFen
 			// Walk cycle is in turns, so multiplying by 2*pi gives one full sine per cycle; the
 			// eye and tail phases lead the body by 0.025 and 0.125 of a cycle so parts move
 			// slightly out of step.
-			float fJumpTailOscillate = 0.035f * info.fWalkCycleBlend * CMath.Sin( info.fWalkCycle * 6.283185f );
-			float fJumpEyeOscillate = 0.05f * info.fWalkCycleBlend * CMath.Sin( (info.fWalkCycle + 0.025f) * 6.283185f );
-			float fTailWhip = info.fWalkCycleBlend * CMath.Sin( (info.fWalkCycle + 0.125f) * 6.283185f );
+			float fJumpTailOscillate = 0.035f * info.fWalkCycleBlend * CMath.Sin( info.fWalkCycle * CMath.TwoPi );
+			float fJumpEyeOscillate = 0.05f * info.fWalkCycleBlend * CMath.Sin( (info.fWalkCycle + 0.025f) * CMath.TwoPi );
+			float fTailWhip = info.fWalkCycleBlend * CMath.Sin( (info.fWalkCycle + 0.125f) * CMath.TwoPi );
 
 			fRunY += fJumpTailOscillate;
 
@@ -264,7 +264,7 @@ namespace MiraFen
 
 				// Sine of time * 6pi flips the X scale between -1 and 1 three times a second,
 				// which gives a spinning look to the second hat sprite.
-				float fOscillate = CMath.Sin( m_Manager.GetAbsoluteTime() * 3.141579f * 6.0f );
+				float fOscillate = CMath.Sin( m_Manager.GetAbsoluteTime() * CMath.Pi * 6.0f );
 
                 m_xfHat.Set( 0, fOscillate, 1, 0.0f, -61.0f - fOffset, 0, m_xfBody );
 				RB.DrawSprite( m_xfHat, m_Sprites.Get( 5 ), iCol, fZ - 0.15f );

@@ -136,7 +136,7 @@ namespace MiraFen
 
 			    if(m_eState == EDissolvingPlatformState.Shaking)
 			    {
-				    fRot		+= CMath.Cos(m_fStateTimer * 3.141579f * 5.0f ) * 3.5f;
+				    fRot		+= CMath.Cos(m_fStateTimer * CMath.Pi * 5.0f ) * 3.5f;
 
 			    }
 

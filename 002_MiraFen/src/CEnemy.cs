@@ -109,7 +109,7 @@ namespace MiraFen
                 float yscale = -0.4f;
                 // The enemy hops up and then falls: with f at 0 the offset is zero, it rises while
                 // f is small, then drops far below the death position as f nears 1.
-                curPos.fY = m_vDeathPos.fY - ( CMath.Cos ( f * 3.141579f + yscale ) - CMath.Cos ( yscale ) ) * height;
+                curPos.fY = m_vDeathPos.fY - ( CMath.Cos ( f * CMath.Pi + yscale ) - CMath.Cos ( yscale ) ) * height;
                 m_Entity.SetPosition ( curPos );
                 // Two full turns over the death, as the timer runs from 1 to 0.
                 m_fDeathSpin = ( 1.0f - m_fStateTimer ) * 720.0f;

@@ -74,8 +74,8 @@ namespace MiraFen
 				else
 				{
 					// Wraparound if we're facing backwards
-					float fPi		= 3.141579f;
-					float fTwoPi	= 6.283185f;
+					float fPi		= CMath.Pi;
+					float fTwoPi	= CMath.TwoPi;
 
 					float fDiffAng	= fAimAngle - m_fAngle;
 					if ( fDiffAng<0 ) fDiffAng	+= fTwoPi;

@@ -174,7 +174,7 @@ namespace MiraFen
 					// Radius shrinks from 128 at full life to 32, while the angle sweeps 1.25 pi
 					// across a star's life.
 					float dist = 32.0f + ( m_aStars[i].fLife * 96.0f * fStarSeparation );
-					float Angle = m_aStars[i].fOffset + ( m_aStars[i].fLife * 3.141579f * 1.25f );
+					float Angle = m_aStars[i].fOffset + ( m_aStars[i].fLife * CMath.Pi * 1.25f );
 					m_aStars[i].vPos.fX = m_vPos.fX + ( CMath.Sin(Angle) * dist );
 					m_aStars[i].vPos.fY = m_vPos.fY - 45.0f + ( CMath.Cos(Angle) * dist );
 					
@@ -182,7 +182,7 @@ namespace MiraFen
 					
 					// The sine of pi times life fades each star in and out, reaching zero at
 					// respawn.
-					float fAlpha = fStarSeparation * m_fExitEffectFade * CMath.Sin( m_aStars[i].fLife * 3.141579f );
+					float fAlpha = fStarSeparation * m_fExitEffectFade * CMath.Sin( m_aStars[i].fLife * CMath.Pi );
 					
 					m_aStars[i].uCol = CRender.RGBA( fAlpha, fAlpha, fAlpha, fAlpha * 0.8f );
 				}
@@ -236,7 +236,7 @@ namespace MiraFen
 			m_aStars[i].fLife = 1.0f;
 			// Decay of 0.15 to 0.25 per second gives a life of 4 to about 6.7 seconds.
 			m_aStars[i].fDecay = 0.25f - ( CMath.RandomFloat() * 0.1f );
-			m_aStars[i].fOffset = CMath.RandomFloat() * 6.283185f;
+			m_aStars[i].fOffset = CMath.RandomFloat() * CMath.TwoPi;
 			m_aStars[i].fRotVel = -40.0f + ( CMath.RandomFloat() * 40.0f );
 			m_aStars[i].fAngle = CMath.RandomFloat() * 360.0f;
 			

@@ -104,7 +104,7 @@ namespace MiraFen
                 {
                     float f = CMath.Clamp(1.0f - m_fJumpTimer, 0, 1);
                     m_fJumpFlip = m_fDirection * CMath.SmoothStep(f) * 180.0f;
-                    float h = CMath.Sin(m_fJumpTimer * 3.141579f);
+                    float h = CMath.Sin(m_fJumpTimer * CMath.Pi);
                     // Sine arc from water up to the placed height and back as the timer goes from
                     // 1 to 0.
                     m_vPos.fY = m_fWaterHeight - h * m_fJumpHeight;

@@ -332,7 +332,7 @@ namespace MiraFen
 
 				CXForm2D	xform = CXForm2D.GetTempInstance();
 
-				float	fRot = CMath.ATan2( m_vCompassDir.fX, -m_vCompassDir.fY ) * 180 / 3.141579f;
+				float	fRot = CMath.ATan2( m_vCompassDir.fX, -m_vCompassDir.fY ) * 180 / CMath.Pi;
 				xform.Set( fRot, 1, 1, fX + fRadX*m_vCompassDir.fX, fY + fRadY*m_vCompassDir.fY, 0, null );
 				rb.DrawSprite( xform, m_aElementSprites[12], uCol, 15 );
 
@@ -439,7 +439,7 @@ namespace MiraFen
 			float		fCurTime = ld.GetTimer() - m_fTimeCountUp;
 
 			// Adds a scale pulse of 0 to 0.1 once per second, used only in the last 10 seconds.
-			float		fAmt = (CMath.Sin( (fCurTime + 0.25f) * 6.283185f ) + 1) * 0.05f;
+			float		fAmt = (CMath.Sin( (fCurTime + 0.25f) * CMath.TwoPi ) + 1) * 0.05f;
 			float		fScale = 1 + fAmt;
 
 			int			iLevel = m_Game.GetGameData().GetCurrentLevel();
@@ -550,7 +550,7 @@ namespace MiraFen
 
 			// The pulse follows half a sine wave, so the numbers grow by up to 15% and then settle
 			// back to normal size.
-			fScale = 1.0f + CMath.Sin( m_fAcornPulse*3.141579f ) * 0.15f;
+			fScale = 1.0f + CMath.Sin( m_fAcornPulse*CMath.Pi ) * 0.15f;
 
 			// At or above the total, a tick badge is drawn beside the panel and the text turns to
 			// the success colour.
@@ -602,7 +602,7 @@ namespace MiraFen
 				xform.Set( 0,  1, 1, fRX, fY, 0, null );
 				rb.DrawSprite( xform, m_aElementSprites[4], col, 0 );
 
-				fScale = 1.0f + CMath.Sin( m_fBabySquirrelPulse*3.141579f ) * 0.15f;
+				fScale = 1.0f + CMath.Sin( m_fBabySquirrelPulse*CMath.Pi ) * 0.15f;
 
 				if( iCollected >= iTotal )
 				{

@@ -84,8 +84,8 @@ namespace MiraFen
             float spawnHeight = 40;
             // A full spin while jumping, turning opposite to the facing.
             float angle = -m_fDirection * CMath.SmoothStep(m_fJumpTimer) * 360.0f;
-            float cycleJiggle = 0.05f * m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle * 3.141579f * 4.0f);
-            float cycleBounce = 2.0f * m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle * 3.141579f * 4.0f);
+            float cycleJiggle = 0.05f * m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle * CMath.Pi * 4.0f);
+            float cycleBounce = 2.0f * m_fWalkCycleBlend * CMath.Sin(m_fWalkCycle * CMath.Pi * 4.0f);
 
             float bodyStretchX = 1.0f - m_fBodyStretch * 0.15f - cycleJiggle * 0.5f;
             float bodyStretchY = 1.0f + m_fBodyStretch * 0.3f + cycleJiggle;

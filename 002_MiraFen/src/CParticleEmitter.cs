@@ -283,7 +283,7 @@ namespace MiraFen
 				{
 					// Even spread puts particle i of iCount at an equal step around the ellipse
 					// edge, e.g. 4 particles at 0, 90, 180 and 270 degrees.
-					float fAngle	= ((float)i / (float)iCount) * 6.283185f;
+					float fAngle	= ((float)i / (float)iCount) * CMath.TwoPi;
 					vRand	= new SVector2D( 0.5f * CMath.Cos(fAngle), 0.5f * CMath.Sin(fAngle) );
 
 					m_Particles[iTrueID].vPos.fX						= m_vPos.fX + vRand.fX * m_Def.fEmitterWidth;
@@ -406,7 +406,7 @@ namespace MiraFen
 		protected SVector2D GetPointInUnitCircle()
 		{
 			float fT, fR;
-			fT	= CMath.RandomFloat() * 6.283185f;
+			fT	= CMath.RandomFloat() * CMath.TwoPi;
 			fR	= CMath.Sqrt( CMath.RandomFloat() );
 
 			SVector2D vRes;

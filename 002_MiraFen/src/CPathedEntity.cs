@@ -149,7 +149,7 @@ namespace MiraFen
                         {
                             // Cosine ease over a full cycle, so the entity slows to a stop at both
                             // ends instead of reversing sharply.
-                            ff = (float)(0.5f * (1.0f - CMath.Cos(fPhase * 6.283185f)));
+                            ff = (float)(0.5f * (1.0f - CMath.Cos(fPhase * CMath.TwoPi)));
                         }
 
                         m_vPos.fX = ff * m_vB.fX + (1.0f - ff) * m_vA.fX;
@@ -166,7 +166,7 @@ namespace MiraFen
 
                     if (m_eMotion == EEntityMotion.Orbit)
                     {
-                        float fAngle = m_fStartAngle + fPhase * 6.283185f;
+                        float fAngle = m_fStartAngle + fPhase * CMath.TwoPi;
 
                         m_vPos.fX = m_vB.fX + m_fDistance * CMath.Sin(fAngle);
                         m_vPos.fY = m_vB.fY + m_fDistance * -CMath.Cos(fAngle);
@@ -186,7 +186,7 @@ namespace MiraFen
 
                         // Swings about 0.39 radians each side of straight down, before the speed
                         // factor is applied.
-                        float fAngle = CMath.Sin(fPhase * 3.141579f * 2.0f) * 0.39275f;
+                        float fAngle = CMath.Sin(fPhase * CMath.Pi * 2.0f) * 0.39275f;
 
                         m_vPos.fX = m_vB.fX + m_fDistance * -CMath.Sin(fAngle * m_fSpeed);
                         m_vPos.fY = m_vB.fY + m_fDistance * CMath.Cos(fAngle * m_fSpeed);
@@ -338,7 +338,7 @@ namespace MiraFen
                 float fV1 = 0.875f;
                 float fU = 0.5f;
 
-                float fLen = 3.141579f * (inrad + inrad);
+                float fLen = CMath.Pi * (inrad + inrad);
                 float fNumTiles = (float)System.Math.Floor(fLen / 32.0f + 0.5f);
                 float fU0 = fNumTiles / iNumSegs;
 

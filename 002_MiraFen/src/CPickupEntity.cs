@@ -122,9 +122,9 @@ namespace MiraFen
 					// Bobbing and the player collision test only run while m_bVisCheck is set.
 					if (m_bVisCheck)
 					{
-						m_fAngle = CMath.Sin(m_fTimer * 6.283185f) * 8.0f;
+						m_fAngle = CMath.Sin(m_fTimer * CMath.TwoPi) * 8.0f;
 						// Vertical bob runs at twice the rotation frequency, amplitude 3 units.
-						float fOffset = -CMath.Sin(m_fTimer * 3.141579f * 4.0f) * 3.0f;
+						float fOffset = -CMath.Sin(m_fTimer * CMath.Pi * 4.0f) * 3.0f;
 						
 						m_vPos.fX = m_vOrigin.fX;
 						m_vPos.fY = m_vOrigin.fY + fOffset;
@@ -251,7 +251,7 @@ namespace MiraFen
 						else
 						{
 							m_vPos = m_vOrigin;
-							m_vPos.fY -= 85.0f * CMath.Sin(m_fStateTimer * 3.141579f);
+							m_vPos.fY -= 85.0f * CMath.Sin(m_fStateTimer * CMath.Pi);
 							m_fScale = m_fBaseScale*(1.0f-0.2f) + 0.2f*m_fStateTimer;
 							m_fAngle = (1.0f-m_fStateTimer)*360.0f;
 						}

@@ -1273,7 +1273,7 @@ namespace MiraFen
 			{
 				// The drop-in offset is 500 * sin(timer * pi/2). It starts 500 units above when
 				// the timer is 1 and lands at 0.
-				float fPhase				= m_fStateTimer * 1.570796f;
+				float fPhase				= m_fStateTimer * CMath.PiOver2;
 				float fDist					= 500.0f;
 				vRenderPos.fY				-= fDist * CMath.Sin( fPhase );
 			}

@@ -161,7 +161,7 @@ namespace MiraFen
                 float scale = CMath.FMod( time * 0.3f + split, 1.0f );
                 // Alpha follows sin over the 0..1 scale cycle. It is 0 at both ends, so the moment
                 // a layer wraps from scale 1 back to 0 cannot be seen.
-                float alpha = 0.85f * CMath.Sin( scale * 3.141579f );
+                float alpha = 0.85f * CMath.Sin( scale * CMath.Pi );
                 uint col = CRender.RGBA( alpha, alpha, alpha, alpha );
                 float posZ = 8.5f;
 

@@ -797,7 +797,7 @@ namespace MiraFen
 				vecThresholdCol = vecThresholdCol.Lerp(m_pUI.GetColour(EUIColour.TitleText), CMath.Min(1.0f, pThreshold.fReached * 4.0f));
 				
 				float fSize = m_pUI.GetFontSize(EUIFontSize.Normal);
-				float fBlob = CMath.Sin(pThreshold.fReached * 3.141579f) * 45.0f;
+				float fBlob = CMath.Sin(pThreshold.fReached * CMath.Pi) * 45.0f;
 				// Text swells by up to 45 at the midpoint, then shrinks to nothing at fReached 1,
 				// so reached thresholds show only their marker.
 				fSize = (fSize + fBlob) * (1.0f - pThreshold.fReached);
@@ -906,7 +906,7 @@ namespace MiraFen
 				}
 				
 				// Size peaks at +16 when the bounce is at 0.5 and returns to normal at 0 and 1.
-				float fSizeOffset = 16.0f * CMath.Sin(m_afStatLineBounce[i] * 3.141579f);
+				float fSizeOffset = 16.0f * CMath.Sin(m_afStatLineBounce[i] * CMath.Pi);
 				
 				m_pMainFont.RenderString(m_astrStatName[i], fLeft + fLineXOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Left, ref vecNormalCol, float.MaxValue);
 

@@ -159,7 +159,7 @@ namespace MiraFen
                         m_fWeaponScale = 0.6f + CMath.SmoothStep(fScale) * 0.4f;
                         // Before a shot, a sine bump of up to 0.25 makes the barrel swell just
                         // before it fires.
-                        m_fWeaponScale += CMath.Sin(fScale * 3.141579f) * 0.25f;
+                        m_fWeaponScale += CMath.Sin(fScale * CMath.Pi) * 0.25f;
                     }
 
                     // Create projectiles if we're creating a bullet:

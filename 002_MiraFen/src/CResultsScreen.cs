@@ -446,7 +446,7 @@ namespace MiraFen
           if (m_aStars[i].fLife <= 0.0f)
           {
             //figure out where we are in the circle
-            float fAngle = CMath.RandomFloat() * 3.141579f * 2.0f;
+            float fAngle = CMath.RandomFloat() * CMath.Pi * 2.0f;
             float fSinAngle = CMath.Sin(fAngle);
             float fCosAngle = CMath.Cos(fAngle);
 

@@ -156,7 +156,7 @@ namespace MiraFen
 
 				// Cosine easing gives 0 at the top, 1 at the bottom (phase 0.5) and 0 again at the
 				// end, with smooth stops at both ends.
-				float fTimeWarp = (float)(0.5f * (1.0f - CMath.Cos (fPhase * 3.141579f * 2.0f)));
+				float fTimeWarp = (float)(0.5f * (1.0f - CMath.Cos (fPhase * CMath.Pi * 2.0f)));
 
 				m_vPos = m_vPosA.Lerp (m_vPosB, fTimeWarp);
 
@@ -164,7 +164,7 @@ namespace MiraFen
 
 				// Damped oscillation: three cycles across the bounce window that fade as the
 				// bounce strength falls; at strength 1 the value is 0, at 0.5 it is about -1.
-				m_fBounce = CMath.Cos (fBounce * 3.141579f * 6) * fBounce - fBounce;
+				m_fBounce = CMath.Cos (fBounce * CMath.Pi * 6) * fBounce - fBounce;
 
 				m_vPos.fY += m_fBounce * fBlearghMagBackUp;
 

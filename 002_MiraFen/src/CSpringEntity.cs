@@ -68,7 +68,7 @@ namespace MiraFen
             m_vPos = m_vRestPos;
             // The offset is a decaying sine with two full cycles over the bounce. It peaks at 35
             // units and returns to rest when the timer is 0.
-            m_vPos.fY += m_fSpringTimer * 35.0f * CMath.Sin( (1.0f - m_fSpringTimer) * 4.0f * 3.141579f );
+            m_vPos.fY += m_fSpringTimer * 35.0f * CMath.Sin( (1.0f - m_fSpringTimer) * 4.0f * CMath.Pi );
         }
         public override bool Update( float fTimeStep )
         {

@@ -588,7 +588,7 @@ namespace MiraFen
                 
                     // Alpha and scale follow a sine of the timer, rising from 0 to 1 at the
                     // midpoint and back to 0.
-                    float fAlpha = CMath.Sin( fInter * 3.141579f );
+                    float fAlpha = CMath.Sin( fInter * CMath.Pi );
                     col = CRender.ReplaceAlpha( col, fAlpha );
 
                     fAlpha *= 1.0f;

@@ -1396,7 +1396,7 @@ namespace MiraFen
 			}
 
 			float fS = 1.0f;
-			fS += CMath.Sin(pState.fPressAnim*3.141579f)*0.1f;
+			fS += CMath.Sin(pState.fPressAnim*CMath.Pi)*0.1f;
 			
 			// fS2 mirrors fS around 1, so the box squashes in X while it stretches in Y during the
 			// press pulse.
@@ -1418,7 +1418,7 @@ namespace MiraFen
 				if (m_CurrentButton == pState)
 				{
 					bFlash = true;
-					fFlashOff = CMath.Sin(m_fAnimTimer*4*3.141579f)*0.015f;
+					fFlashOff = CMath.Sin(m_fAnimTimer*4*CMath.Pi)*0.015f;
 				}
 			}
 
@@ -1579,7 +1579,7 @@ namespace MiraFen
 			}
 
 			float fS = 1.0f;
-			fS += CMath.Sin(pState.fPressAnim*3.141579f)*0.1f;
+			fS += CMath.Sin(pState.fPressAnim*CMath.Pi)*0.1f;
 			vCol = vCol.Lerp(vSel, pState.fPressAnim);
 			if (iIcon == (int)EUIIcon.ShopButton)
 			{
@@ -1664,7 +1664,7 @@ namespace MiraFen
 			{
 				float f = i/15.0f;
 				aKP[i] = vPosA.Lerp(vPosB, f);
-				aKP[i].fY += fKPJump*CMath.Sin(f*3.141579f);
+				aKP[i].fY += fKPJump*CMath.Sin(f*CMath.Pi);
 			}
 			
 			CMaterial mat = CGame.GetInstance().GetEntityManager().GetRopeMaterial();

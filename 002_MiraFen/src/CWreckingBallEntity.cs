@@ -114,7 +114,7 @@ namespace MiraFen
 
 			// Converts the ball's angle from the pivot into degrees so the sprite turns with the
 			// swing.
-			float fAngle = 180.0f * (CMath.ATan2 (m_vPos.fX - m_vPivot.fX, m_vPos.fY - m_vPivot.fY) / 3.141579f);
+			float fAngle = 180.0f * (CMath.ATan2 (m_vPos.fX - m_vPivot.fX, m_vPos.fY - m_vPivot.fY) / CMath.Pi);
 			
 			m_xfBall.Set (-fAngle + m_Enemy.m_fDeathSpin, 1, 1, m_vPos.fX, m_vPos.fY, 0, null);
 
@@ -141,7 +141,7 @@ namespace MiraFen
 					float fFrac = (float)i / (float)(k_iNumPoints - 1);
 
 					m_avPoints [i] = vStart.Lerp (vEnd, fFrac);
-					m_avPoints [i].fY += fNatXAmp * CMath.Sin (fFrac * 3.141579f);
+					m_avPoints [i].fY += fNatXAmp * CMath.Sin (fFrac * CMath.Pi);
 				}
 
 				uCol = CRender.RGBA (fRopeFade, fRopeFade * 0.6f, fRopeFade * 0.5f, fRopeFade);

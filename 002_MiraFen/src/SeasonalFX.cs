@@ -77,7 +77,7 @@ namespace MiraFen
                 m_aParticles[i].vPos.fX = CMath.Lerp( topLeftPos.fX, bottomRightPos.fX, CMath.RandomFloat() );
                 m_aParticles[i].vPos.fY = CMath.Lerp( topLeftPos.fY, bottomRightPos.fY, CMath.RandomFloat() );
                 m_aParticles[i].fRot = CMath.RandomFloat() * 360.0f;
-                m_aParticles[i].fCircle = CMath.RandomFloat() * 2.0f * 3.141579f;
+                m_aParticles[i].fCircle = CMath.RandomFloat() * 2.0f * CMath.Pi;
                 m_aParticles[i].fCircleVel = 0.0f;
                 m_aParticles[i].fCircleXO = 0.0f;
                 m_aParticles[i].fCircleYO = 0.0f;
