@@ -313,7 +313,6 @@ namespace MiraFen
                 bool bFalling = !pMap.GetTileDef(pMap.GetTile(iFootCol, iFootRow)).m_bCollidable;
 
                 // Birds spawns on a slope running away?
-                // Bug #7594
                 // During retreat he can move back and forth over an 
                 // edge creating a feedback loop.  Skip during retreat.
                 if ((bFalling || fOldSide != m_fDirection) && !m_bUnSticking &&
