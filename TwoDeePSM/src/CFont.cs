@@ -72,8 +72,8 @@ namespace TwoDeePSM
 			int ii;
 			// 128 is used only if the font has no pages. Otherwise the size of the last loaded
 			// page is used for every page's UV maths.
-			float iTexWidth		= (float)128.0f;
-			float iTexHeight	= (float)128.0f;
+			float fTexWidth		= 128.0f;
+			float fTexHeight	= 128.0f;
 
 			for (ii=0; ii < MAX_PAGES; ++ii)
 			{
@@ -118,8 +118,8 @@ namespace TwoDeePSM
 					m_aMaterials[0, ii].m_fMipBias = -0.25f;
 				}				
 					
-                    iTexWidth = (float)m_apTextures[ii].GetWidth();
-                    iTexHeight = (float)m_apTextures[ii].GetHeight();
+                    fTexWidth = (float)m_apTextures[ii].GetWidth();
+                    fTexHeight = (float)m_apTextures[ii].GetHeight();
 					// There is a font layer (per texture).
 					++m_iNumLayers;
 				} // for ( ii = 0 ; ii < Data.pages.Length; ++ii )
@@ -151,14 +151,14 @@ namespace TwoDeePSM
 				//	to calculate some system-specific data beforehand, to coerce the raw font assets into
 				//	a form that will work for our scaling system, with different textures scaled vs
 				//	non-scaled sizes.
-				float afMult0 = 1.0f/ (float)iTexWidth;
-				float afMult1 = 1.0f/ (float)iTexHeight;
+				float fMult0 = 1.0f/ fTexWidth;
+				float fMult1 = 1.0f/ fTexHeight;
 
 				//	Now fill in the data 
 				for ( ii = 0 ; ii < Data.chars.Length; ++ii ) {
 					int iChar		= Data.chars[ii].id;
-					float iSrcX		= Data.chars[ii].fX;
-					float iSrcY		= Data.chars[ii].fY;
+					float fSrcX		= Data.chars[ii].fX;
+					float fSrcY		= Data.chars[ii].fY;
 					
 					m_aChars[iChar].fWidth		= Data.chars[ii].fWidth;
 					m_aChars[iChar].fHeight		= Data.chars[ii].fHeight;
@@ -169,10 +169,10 @@ namespace TwoDeePSM
 					m_aChars[iChar].fXAdvance	= Data.chars[ii].fXAdvance + fSpacingAdjust;
 					m_aChars[iChar].iPage	= Data.chars[ii].iPage;
 					
-					m_aChars[iChar].afU[0] = iSrcX * afMult0;
-					m_aChars[iChar].afU[1] = m_aChars[iChar].afU[0]+ m_aChars[iChar].fWidth * afMult0;
-					m_aChars[iChar].afV[0] = iSrcY * afMult1;
-					m_aChars[iChar].afV[1] = m_aChars[iChar].afV[0]+ m_aChars[iChar].fHeight * afMult1;
+					m_aChars[iChar].afU[0] = fSrcX * fMult0;
+					m_aChars[iChar].afU[1] = m_aChars[iChar].afU[0]+ m_aChars[iChar].fWidth * fMult0;
+					m_aChars[iChar].afV[0] = fSrcY * fMult1;
+					m_aChars[iChar].afV[1] = m_aChars[iChar].afV[0]+ m_aChars[iChar].fHeight * fMult1;
 					m_aChars[iChar].bExists = true;
 					
 					m_aChars[iChar].iFirstKernPair	= 0;
