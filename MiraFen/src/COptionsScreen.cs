@@ -200,8 +200,8 @@ namespace MiraFen
 			int iRows = 4;
 			// The replay row exists only when the feature is supported; otherwise there are 3
 			// rows: music, effects, reset.
-			bool bWorldMap = CBase.FeatureSupported( EDeviceFeature.Video );
-			if(!bWorldMap)
+			bool bReplay = CBase.FeatureSupported( EDeviceFeature.Video );
+			if(!bReplay)
 				iRows--;
 
 			float fRowH = 78.0f;
@@ -320,7 +320,7 @@ namespace MiraFen
 						m_pUI.PopupDialog(CLocaliser.GetString("UI_OPTIONS_POPUP_TITLE"), CLocaliser.GetString("UI_OPTIONS_POPUP_MESSAGE"), CLocaliser.GetString("UI_OPTIONS_POPUP_DETAIL"), EButtonType.OkCancel);
 					}
 				}
-				else if( ( i == iRows-2 ) && bWorldMap )
+				else if( ( i == iRows-2 ) && bReplay )
 				{
 					m_pMainFont.RenderString( CLocaliser.GetString("UI_OPTIONS_REPLAY"), fCX - fItemW - 125.0f, fButY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)ETextAlign.Middle, ref labelColour, float.MaxValue);
 					
