@@ -36,7 +36,7 @@ namespace TwoDeePSM
             m_strFilename = filename;
             
             // The path gets an Application prefix, so callers pass a path relative to it.
-            m_bgm = new Bgm( ("Application\\" + filename).Replace( '\\', '/' ) );
+            m_bgm = new Bgm( "Application\\" + filename );
             m_bgmInstance = m_bgm.CreatePlayer( );
            
         }

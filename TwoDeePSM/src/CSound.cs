@@ -41,7 +41,7 @@ namespace TwoDeePSM
 
             // The name excludes the extension; the file is loaded from Application\Content with
             // .wav appended.
-            m_PSMSound = new Sound( ("Application\\Content\\" + szName + ".wav").Replace( '\\', '/' ) );
+            m_PSMSound = new Sound( "Application\\Content\\" + szName + ".wav" );
 
         }
     }

@@ -152,7 +152,7 @@ namespace TwoDeePSM
 			{
 				// A load failure is logged and leaves m_PSMTexture null, so the asset keeps its
 				// 16x16 placeholder size and Bind does nothing.
-				m_PSMTexture = new Sce.PlayStation.Core.Graphics.Texture2D(("Application\\Content\\" + szName).Replace('\\', '/'), false);
+				m_PSMTexture = new Sce.PlayStation.Core.Graphics.Texture2D("Application\\Content\\" + szName, false);
 				m_iNumMipLevels = m_PSMTexture.LevelCount;
 			}
 			catch(System.Exception argh)

@@ -49,9 +49,10 @@ namespace Sce.PlayStation.Core
 
 	static class Host
 	{
-		// Opens an application file, relative to the working folder.
+		// Opens an application file, relative to the working folder; the device takes either separator.
 		public static byte[] Read(string path, int max)
 		{
+			path = path.Replace('\\', '/');
 			if (!File.Exists(path)) throw new FileNotFoundException("File not found: " + path, path);
 			using (FileStream f = File.OpenRead(path))
 			{
