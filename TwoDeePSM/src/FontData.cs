@@ -35,9 +35,8 @@ namespace TwoDeePSM
 		
 		static void ProcessChars(XmlNode parent, FontData output)
 		{
-	        // The index advances on every child node, not only "char" elements, so a comment or
-	        // whitespace node between chars shifts later entries and can run past the array sized
-	        // from "count".
+	        // The index advances only on "char" elements, so a comment or whitespace node between
+	        // chars takes no slot.
 	        XmlNode pNode = parent.FirstChild;
 			int i = 0;
 	        while (pNode != null)
@@ -53,17 +52,16 @@ namespace TwoDeePSM
 					output.chars[i].fYOfs = XmlHelper.GetAttributeFloatValue(pNode, "yoffset");
 					output.chars[i].fXAdvance = XmlHelper.GetAttributeFloatValue(pNode, "xadvance");
 					output.chars[i].iPage  = XmlHelper.GetAttributeIntValue(pNode, "page");
+					i++;
 				}
 				
 				pNode = pNode.NextSibling;
-				i++;
 	        }
 		}
 		
 		static void ProcessKernings(XmlNode parent, FontData output)
 		{
-	        // Like ProcessChars, the index counts every sibling, so non-"kerning" nodes consume
-	        // array slots.
+	        // Like ProcessChars, the index counts only "kerning" elements.
 	        XmlNode pNode = parent.FirstChild;
 			int i = 0;
 	        while (pNode != null)
@@ -73,10 +71,10 @@ namespace TwoDeePSM
 					output.kernings[i].iFirst  = XmlHelper.GetAttributeIntValue(pNode, "first");
  					output.kernings[i].iSecond = XmlHelper.GetAttributeIntValue(pNode, "second");
 					output.kernings[i].fKern = XmlHelper.GetAttributeFloatValue(pNode, "amount");
+					i++;
 				}
 				
 				pNode = pNode.NextSibling;
-				i++;
 	        }
 		}
 		

@@ -47,9 +47,9 @@ namespace TwoDeePSM
         }
 
         /// <summary>
-        /// The array is sized from the Count attribute, not from the number of EntityInstance
-        /// children. More children than Count overflows the array, and fewer leaves null slots at
-        /// the end. A missing or zero Count leaves levelEntities unset.
+        /// The array grows by each group's Count attribute, not by the number of EntityInstance
+        /// children. More children than Count overflows the array, and fewer leaves null slots
+        /// after the group's entities. A missing or zero Count leaves levelEntities as it was.
         /// </summary>
         private static void ProcessEntityInstances( XmlNode parent, SceneData output, Vector2 vOrigin )
         {
@@ -58,10 +58,11 @@ namespace TwoDeePSM
 
             if ( count != 0 )
             {
-                output.levelEntities = new SceneEntity[ count ];
+                int first = output.levelEntities == null ? 0 : output.levelEntities.Length;
+                Array.Resize( ref output.levelEntities, first + count );
 
                 XmlNode xmlNode = parent.FirstChild;
-                count = 0;
+                count = first;
 
                 for ( ; xmlNode != null; xmlNode = xmlNode.NextSibling )
                 {

@@ -47,13 +47,13 @@ namespace MiraFen.Tests
 				Directory.SetCurrentDirectory(szDir);
 				WriteFile("Application/Content/Localisations/strings_en-US.xml",
 					"<XnaContent><Asset Type=\"LocalisationData\"><Strings><Item><Key>HELLO</Key><Value>Hi</Value></Item></Strings></Asset></XnaContent>");
-				// Font height 20: two 10-wide glyphs, 'A' advancing 12 with kerning A-B of -2.
+				// Font height 20, comments among the chars and kernings: two 10-wide glyphs, 'A' advancing 12 with kerning A-B of -2.
 				WriteFile("Application/Content/fonts/test.fnt",
-					"<font><common lineHeight=\"20\"/><pages><page id=\"0\" file=\"test.png\"/></pages><chars count=\"3\">" +
+					"<font><common lineHeight=\"20\"/><pages><page id=\"0\" file=\"test.png\"/></pages><chars count=\"3\"><!-- space -->" +
 					"<char id=\"32\" x=\"0\" y=\"0\" width=\"0\" height=\"0\" xoffset=\"0\" yoffset=\"0\" xadvance=\"5\" page=\"0\"/>" +
 					"<char id=\"65\" x=\"0\" y=\"0\" width=\"10\" height=\"20\" xoffset=\"1\" yoffset=\"0\" xadvance=\"12\" page=\"0\"/>" +
 					"<char id=\"66\" x=\"16\" y=\"0\" width=\"10\" height=\"20\" xoffset=\"0\" yoffset=\"0\" xadvance=\"10\" page=\"0\"/>" +
-					"</chars><kernings count=\"1\"><kerning first=\"65\" second=\"66\" amount=\"-2\"/></kernings></font>");
+					"</chars><kernings count=\"1\"><!-- A B --><kerning first=\"65\" second=\"66\" amount=\"-2\"/></kernings></font>");
 				// Only the PNG header is read: a 32x32 page.
 				byte[] aPng = new byte[24];
 				aPng[19] = 32;
@@ -100,6 +100,7 @@ namespace MiraFen.Tests
 		[Fact]
 		public void QuadThatWouldRunPastTheBufferEndIsSkipped()
 		{
+			CAssetManager.Initialize();
 			CRender.Initialize(new GraphicsContext());
 			// Room for one quad of six vertices and five more, so a second quad must not start.
 			CRenderBuffer rb = new CRenderBuffer(11, 4, 0.0f, 100.0f, 2);
@@ -108,6 +109,30 @@ namespace MiraFen.Tests
 			rb.DrawRect(rb.GetUntexturedMaterial(), 20, 0, 10, 10);
 			rb.EndScene();
 			Assert.Equal(6, (int)GameDriver.Get(rb, "m_iNumVerts"));
+		}
+
+		[Fact]
+		public void SceneKeepsTheEntitiesOfEveryGroupAtTheirOffsets()
+		{
+			string szDir = MakeTempDir();
+			try
+			{
+				// Groups at X 100 and X 200, each with one entity at X 10; the map origin is 1 tile (64).
+				string szGroup = "<Node Type=\"Node\"><XForm X=\"{0}\" Y=\"0\"/><EntityInstances Count=\"1\">" +
+					"<EntityInstance Type=\"{1}\"><XForm X=\"41200000\" Y=\"0\"/></EntityInstance></EntityInstances></Node>";
+				WriteFile(szDir + "/test.2ds", "<Scene><Nodes><Node Type=\"Root\">" +
+					string.Format(szGroup, "42C80000", "SpawnPoint") + string.Format(szGroup, "43480000", "PickupAcorn") +
+					"<Node Type=\"TileMap\" MapWidth=\"1\" MapHeight=\"1\" MapOriginX=\"1\"><Map Row=\"01\"/></Node></Node></Nodes></Scene>");
+
+				SceneData scene = SceneData.Import(szDir + "/test.2ds");
+				Assert.Equal(new[] { "SpawnPoint", "PickupAcorn" }, Array.ConvertAll(scene.levelEntities, e => e.Type));
+				Assert.Equal(110.0f - 64.0f, scene.levelEntities[0].Position.X);
+				Assert.Equal(210.0f - 64.0f, scene.levelEntities[1].Position.X);
+			}
+			finally
+			{
+				Directory.Delete(szDir, true);
+			}
 		}
 
 		[Fact]
